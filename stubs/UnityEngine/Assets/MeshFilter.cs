@@ -1,0 +1,5 @@
+// Stand-in for the Unity engine (UnityEngine): MeshFilter
+namespace UnityEngine
+{
+	public class MeshFilter : Component { }
+}

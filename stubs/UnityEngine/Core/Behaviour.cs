@@ -1,0 +1,5 @@
+// Stand-in for the Unity engine (UnityEngine): Behaviour
+namespace UnityEngine
+{
+	public class Behaviour : Component { public bool enabled = true; }
+}
