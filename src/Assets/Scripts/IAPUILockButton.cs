@@ -1,5 +1,4 @@
 using System;
-using Foundation.Tasks;
 using UnityEngine;
 using FullInspector;
 

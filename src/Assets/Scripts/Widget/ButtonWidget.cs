@@ -2,7 +2,7 @@ using System;
 using FullInspector;
 using UnityEngine;
 
-public class ButtonWidgetStd : MonoBehaviour
+public class ButtonWidget : MonoBehaviour
 {
 
     [Serializable]

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using FullInspector;
-using Message;
 
 [DisallowMultipleComponent]
 public class CPUIViewClose : ButtonWidget 

@@ -3,8 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using FullInspector;
-using Message;
-using Touchy;
 
 [DisallowMultipleComponent]
 public class CPUIViewManager : BaseBehavior

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using FullInspector;
-using Message;
 
 
 [DisallowMultipleComponent]

@@ -1,6 +1,5 @@
 using UnityEngine;
 using FullInspector;
-using Message;
 
 [DisallowMultipleComponent]
 public class GetFullVersionButton : ButtonWidget 

@@ -1,4 +1,3 @@
-using Foundation.Tasks;
 using UnityEngine;
 
 public class Select_Lang_GObj : MonoBehaviour

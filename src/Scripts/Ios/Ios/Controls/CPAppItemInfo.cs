@@ -1,0 +1,36 @@
+using System;
+using UnityEngine;
+
+// Item of the cross-promotion UIView: shows one app of CPStateController.appDataHolder and keeps its store link
+[DisallowMultipleComponent]
+public class CPAppItemInfo : MonoBehaviour
+{
+	[Tooltip("Renderer of the icon; none - the renderer of this object")]
+	public Renderer iconRenderer;
+
+	[NonSerialized]
+	public string uriInStore = string.Empty;
+
+	// shows app index; < 0 if there is no such app or its icon is missing
+	public int UpdateItemInfo(int index)
+	{
+		var apps = CPStateController.Instance.appDataHolder.Apps;
+		if (index < 0 || index >= apps.Count)
+		{
+			uriInStore = string.Empty;
+			return -1;
+		}
+
+		CP31AppInfo app = apps[index];
+		uriInStore = app.uriInStore;
+
+		if (iconRenderer == null)
+			iconRenderer = GetComponent<Renderer>();
+		Texture2D icon = string.IsNullOrEmpty(app.icon) ? null : Resources.Load<Texture2D>(app.icon);
+		if (icon == null)
+			return -1;
+		if (iconRenderer != null)
+			iconRenderer.material.mainTexture = icon;
+		return index;
+	}
+}
