@@ -9,7 +9,8 @@ using Mage.Effects;
 /// </summary>
 public class ParentalGateUIView : MonoBehaviour {
 
-	// child that gets the back screen params; its collider keeps taps off the buttons behind the gate
+	// darkened plane behind the view (AppSettings.Effect.parentalGateBackScreen);
+	// its collider keeps taps off the buttons behind the gate
 	public GameObject backScreen;
 
 	[NonSerialized]
@@ -30,9 +31,15 @@ public class ParentalGateUIView : MonoBehaviour {
 			backScreen = gameObject.FindChild ("backScreen");
 		}
 		if (backScreen != null && backScreenParams != null) {
+			// the darkened plane planeZ behind the view's buttons
+			Vector3 pos = backScreen.transform.localPosition;
+			pos.z = backScreenParams.planeZ;
+			backScreen.transform.localPosition = pos;
 			Renderer r = backScreen.GetComponent<Renderer> ();
-			if (r != null) {
-				r.material.color = backScreenParams.color;
+			if (r != null && r.material != null) {
+				Color c = r.material.color;
+				c.a = backScreenParams.endAlpha;
+				r.material.color = c;
 			}
 		}
 

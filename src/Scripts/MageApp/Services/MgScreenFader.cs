@@ -8,7 +8,7 @@ using Mage.Effects;
 public class MgScreenFader : MonoBehaviour {
 
 	public Camera workCamera;
-	public float planeZ = 0.1f;
+	public float planeZ = 0.05f;
 
 	private FadingParams _fadingParams;
 	private Renderer _renderer;
@@ -57,7 +57,7 @@ public class MgScreenFader : MonoBehaviour {
 	void SetAlpha(float alpha)
 	{
 		_alpha = alpha;
-		if (_renderer != null && _renderer.material.HasProperty ("_Color")) {
+		if (_renderer != null && _renderer.material != null && _renderer.material.HasProperty ("_Color")) {
 			Color c = _renderer.material.color;
 			c.a = alpha;
 			_renderer.material.color = c;
