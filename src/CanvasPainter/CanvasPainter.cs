@@ -273,7 +273,7 @@ public abstract class CanvasPainter
       public override Pixmap<Color32> Show(Pixmap<Color32> pixmap, object args = null, bool force = false)
       {
         int size = ((Boxed<int>) args).Value;
-        if (pixmap.width != size) {
+        if (pixmap.w != size) {
           if (!force) { return null; }
           pixmap = Create(args);
         }

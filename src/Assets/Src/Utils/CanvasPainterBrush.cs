@@ -271,7 +271,7 @@ public static class ConservativePixmaps32
   }
 
 
-  public static Pixmap<Color32> Resample(Pixmap<Color32> pm, float xf, float yf, bool ensure_copy = true)
+  public static Pixmap<Color32> Resample(Pixmap<Color32> pm, float xf, float yf, bool ensure_copy = true, bool postscale_alpha = false)
   {
     Pixmap<Color32> fir = Take(Mathf.CeilToInt(pm.w * xf), Mathf.CeilToInt(pm.h * yf));
     Pixmap<Color32> sec = Take(Mathf.CeilToInt(pm.w * xf), Mathf.CeilToInt(pm.h * yf));

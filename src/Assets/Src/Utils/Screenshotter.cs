@@ -117,6 +117,7 @@ public class Screenshotter : MonoBehaviour
     }
   }
 
+  public static class EncodingState { public const int inactive = 0, encoding = 1; }
   private static ThreadedImageSaver saver;
   private static float HardResetPeriod = 6f;
   private static float HardResetTime = 0;

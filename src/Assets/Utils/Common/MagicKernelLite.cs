@@ -20,9 +20,9 @@ public static class MagicKernelLite
 	private static int key_lenF = -1;
 
 	[ThreadStatic]
-	private static KernelAddressor[] addressorsD = null;
+	internal static KernelAddressor[] addressorsD = null;
 	[ThreadStatic]
-	private static double[] weightsD = null;
+	internal static double[] weightsD = null;
 	[ThreadStatic]
 	private static double key_stepD;
 	[ThreadStatic]
@@ -30,7 +30,7 @@ public static class MagicKernelLite
 	[ThreadStatic]
 	private static int key_lenD = -1;
 
-	private struct KernelAddressor
+	internal struct KernelAddressor
 	{
 		public int Min;
 		public int Max;
@@ -197,7 +197,7 @@ public static class MagicKernelLite
 		return b;
 	}
 
-	private static void CalcKernels( double step, double start, int len ){
+	internal static void CalcKernels( double step, double start, int len ){
 		if( step == key_stepD && start == key_startD && len == key_lenD ){
 			return;
 		}

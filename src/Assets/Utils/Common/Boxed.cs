@@ -1,0 +1,15 @@
+namespace Beldero.Utils
+{
+	/// a reusable box for passing a value as an object (no boxing garbage)
+	public class Boxed<T>
+	{
+		public T Value;
+
+		public Boxed(){
+		}
+
+		public Boxed( T value ){
+			Value = value;
+		}
+	}
+}
