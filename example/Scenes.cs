@@ -1,0 +1,30 @@
+// The scenes that Unity would load from its scene files, built in code: each holds the
+// objects that the app's scene holds.
+using UnityEngine;
+
+public static class Scenes
+{
+	public static void Register()
+	{
+		Host.RegisterScene(0, Logo);
+	}
+
+	/// <summary>The main camera, as every scene of the app has one.</summary>
+	static Camera MainCamera()
+	{
+		var go = new GameObject("Main Camera");
+		go.tag = "MainCamera";
+		go.transform.position = new Vector3(0f, 0f, -10f);
+		var camera = go.AddComponent<Camera>();
+		camera.orthographic = true;
+		camera.orthographicSize = 5f;
+		return camera;
+	}
+
+	/// <summary>Scene 0: the first scene; its components bring the app up in their Awake.</summary>
+	static void Logo()
+	{
+		MainCamera();
+		GlobalSingletonBehaviour<AppState>.instance.ToString();
+	}
+}
