@@ -1,5 +1,231 @@
-// Stand-in for the Unity engine (UnityEngine): Material
+// Stand-in for the Unity engine (UnityEngine): Material (shader name, properties and keywords kept; no GPU)
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json.Linq;
+
 namespace UnityEngine
 {
-	public class Material : Object { }
+	/// A material keeps its shader, its properties (colours and vectors, floats, textures with offset and
+	/// scale, matrices), keywords and render queue. A property exists if the shader declares it or once it is set.
+	public class Material : Object
+	{
+		Shader m_Shader;
+		int m_CustomRenderQueue = -1;
+		readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
+		readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
+		readonly Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
+		readonly Dictionary<string, Vector4> m_TextureST = new Dictionary<string, Vector4>();
+		readonly Dictionary<string, Matrix4x4> m_Matrices = new Dictionary<string, Matrix4x4>();
+		readonly List<string> m_Keywords = new List<string>();
+
+		/// The renderer that made this material as its own copy (Renderer.material).
+		internal Renderer m_InstanceOwner;
+
+		public Material(Shader shader)
+		{
+			name = "";
+			this.shader = shader;
+		}
+
+		public Material(Material source)
+		{
+			name = source.name;
+			m_Shader = source.m_Shader;
+			m_CustomRenderQueue = source.m_CustomRenderQueue;
+			CopyPropertiesFromMaterial(source);
+		}
+
+		/// Setting the shader keeps the properties, adds the ones it declares and resets the render queue to the shader's.
+		public Shader shader {
+			get { return m_Shader; }
+			set {
+				m_Shader = value;
+				m_CustomRenderQueue = -1;
+				if (value == null) return;
+				foreach (string p in value.m_Properties) {
+					if (HasProperty(p)) continue;
+					if (p.EndsWith("Tex") || p.Contains("Tex_")) m_Textures[p] = null;
+					else if (p == "_Cutoff") m_Floats[p] = 0.5f;
+					else m_Colors[p] = Color.white;
+				}
+			}
+		}
+
+		public int renderQueue {
+			get { return m_CustomRenderQueue >= 0 ? m_CustomRenderQueue : (m_Shader != null ? m_Shader.renderQueue : 2000); }
+			set { m_CustomRenderQueue = value; }
+		}
+
+		public int passCount { get { return 1; } }
+
+		public bool SetPass(int pass) { return true; }
+
+		public bool HasProperty(string propertyName)
+		{
+			if (propertyName == null) return false;
+			return m_Colors.ContainsKey(propertyName) || m_Floats.ContainsKey(propertyName) || m_Textures.ContainsKey(propertyName)
+				|| m_Matrices.ContainsKey(propertyName)
+				|| (m_Shader != null && m_Shader.m_Properties.Contains(propertyName));
+		}
+
+		public bool HasProperty(int nameID) { return HasProperty(Shader.IDToProperty(nameID)); }
+
+		// -- main properties --
+
+		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+
+		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+
+		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
+
+		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
+
+		// -- colours and vectors (one store, as Unity) --
+
+		public void SetColor(string name, Color value) { m_Colors[name] = value; }
+		public void SetColor(int nameID, Color value) { SetColor(Shader.IDToProperty(nameID), value); }
+		public Color GetColor(string name) { Color c; return m_Colors.TryGetValue(name, out c) ? c : default(Color); }
+		public Color GetColor(int nameID) { return GetColor(Shader.IDToProperty(nameID)); }
+
+		public void SetVector(string name, Vector4 value) { m_Colors[name] = value; }
+		public void SetVector(int nameID, Vector4 value) { SetVector(Shader.IDToProperty(nameID), value); }
+		public Vector4 GetVector(string name) { return GetColor(name); }
+		public Vector4 GetVector(int nameID) { return GetVector(Shader.IDToProperty(nameID)); }
+
+		// -- floats and ints (ints are floats, as Unity) --
+
+		public void SetFloat(string name, float value) { m_Floats[name] = value; }
+		public void SetFloat(int nameID, float value) { SetFloat(Shader.IDToProperty(nameID), value); }
+		public float GetFloat(string name) { float f; return m_Floats.TryGetValue(name, out f) ? f : 0f; }
+		public float GetFloat(int nameID) { return GetFloat(Shader.IDToProperty(nameID)); }
+
+		public void SetInt(string name, int value) { SetFloat(name, value); }
+		public void SetInt(int nameID, int value) { SetFloat(nameID, value); }
+		public int GetInt(string name) { return (int)GetFloat(name); }
+		public int GetInt(int nameID) { return (int)GetFloat(nameID); }
+
+		// -- textures --
+
+		public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
+		public void SetTexture(int nameID, Texture value) { SetTexture(Shader.IDToProperty(nameID), value); }
+		public Texture GetTexture(string name) { Texture t; return m_Textures.TryGetValue(name, out t) ? t : null; }
+		public Texture GetTexture(int nameID) { return GetTexture(Shader.IDToProperty(nameID)); }
+
+		Vector4 GetST(string name) { Vector4 st; return m_TextureST.TryGetValue(name, out st) ? st : new Vector4(1, 1, 0, 0); }
+
+		public Vector2 GetTextureOffset(string name) { Vector4 st = GetST(name); return new Vector2(st.z, st.w); }
+		public Vector2 GetTextureScale(string name) { Vector4 st = GetST(name); return new Vector2(st.x, st.y); }
+
+		public void SetTextureOffset(string name, Vector2 value)
+		{
+			Vector4 st = GetST(name);
+			m_TextureST[name] = new Vector4(st.x, st.y, value.x, value.y);
+			if (!m_Textures.ContainsKey(name)) m_Textures[name] = null;
+		}
+
+		public void SetTextureScale(string name, Vector2 value)
+		{
+			Vector4 st = GetST(name);
+			m_TextureST[name] = new Vector4(value.x, value.y, st.z, st.w);
+			if (!m_Textures.ContainsKey(name)) m_Textures[name] = null;
+		}
+
+		// -- matrices --
+
+		public void SetMatrix(string name, Matrix4x4 value) { m_Matrices[name] = value; }
+		public void SetMatrix(int nameID, Matrix4x4 value) { SetMatrix(Shader.IDToProperty(nameID), value); }
+		public Matrix4x4 GetMatrix(string name) { Matrix4x4 m; return m_Matrices.TryGetValue(name, out m) ? m : Matrix4x4.identity; }
+		public Matrix4x4 GetMatrix(int nameID) { return GetMatrix(Shader.IDToProperty(nameID)); }
+
+		// -- keywords --
+
+		public void EnableKeyword(string keyword) { if (!m_Keywords.Contains(keyword)) m_Keywords.Add(keyword); }
+
+		public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
+
+		public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
+
+		public string[] shaderKeywords {
+			get { return m_Keywords.ToArray(); }
+			set {
+				m_Keywords.Clear();
+				if (value == null) return;
+				foreach (string k in value) EnableKeyword(k);
+			}
+		}
+
+		/// Copies the properties and keywords of mat (not the shader nor the queue).
+		public void CopyPropertiesFromMaterial(Material mat)
+		{
+			if (ReferenceEquals(mat, this)) return;
+			m_Colors.Clear(); m_Floats.Clear(); m_Textures.Clear(); m_TextureST.Clear(); m_Matrices.Clear(); m_Keywords.Clear();
+			foreach (var kv in mat.m_Colors) m_Colors[kv.Key] = kv.Value;
+			foreach (var kv in mat.m_Floats) m_Floats[kv.Key] = kv.Value;
+			foreach (var kv in mat.m_Textures) m_Textures[kv.Key] = kv.Value;
+			foreach (var kv in mat.m_TextureST) m_TextureST[kv.Key] = kv.Value;
+			foreach (var kv in mat.m_Matrices) m_Matrices[kv.Key] = kv.Value;
+			m_Keywords.AddRange(mat.m_Keywords);
+		}
+
+		public void Lerp(Material start, Material end, float t)
+		{
+			foreach (var kv in start.m_Colors) {
+				if (end.m_Colors.ContainsKey(kv.Key)) m_Colors[kv.Key] = Color.Lerp(kv.Value, end.m_Colors[kv.Key], t);
+			}
+			foreach (var kv in start.m_Floats) {
+				if (end.m_Floats.ContainsKey(kv.Key)) m_Floats[kv.Key] = Mathf.Lerp(kv.Value, end.m_Floats[kv.Key], t);
+			}
+		}
+
+		/// For Resources.Load: a material file `path.json`:
+		/// {"name", "shader", "renderQueue", "keywords": [..], "color": [r,g,b,a], "mainTexture": "resources/path",
+		///  "colors": {"_X": [r,g,b,a]}, "vectors": {"_X": [x,y,z,w]}, "floats": {"_X": 1}, "textures": {"_X": "resources/path"}}
+		/// (colours and vectors also as {"r":..} / {"x":..}; textures load through Resources.Load&lt;Texture&gt;).
+		internal static Material LoadJsonFile(string file)
+		{
+			JObject json = JObject.Parse(File.ReadAllText(file));
+			var mat = new Material(Shader.Find((string)json["shader"] ?? "Standard"));
+			mat.name = (string)json["name"] ?? Path.GetFileNameWithoutExtension(file);
+			if (json["renderQueue"] != null) mat.renderQueue = (int)json["renderQueue"];
+			if (json["keywords"] is JArray keys) {
+				foreach (var k in keys) mat.EnableKeyword((string)k);
+			}
+			if (json["color"] != null) mat.color = ReadVector(json["color"], true);
+			if (json["mainTexture"] != null) mat.mainTexture = LoadTexture(json["mainTexture"]);
+			if (json["colors"] is JObject colors) {
+				foreach (var kv in colors) mat.SetColor(kv.Key, ReadVector(kv.Value, true));
+			}
+			if (json["vectors"] is JObject vectors) {
+				foreach (var kv in vectors) mat.SetVector(kv.Key, ReadVector(kv.Value, false));
+			}
+			if (json["floats"] is JObject floats) {
+				foreach (var kv in floats) mat.SetFloat(kv.Key, (float)kv.Value);
+			}
+			if (json["textures"] is JObject textures) {
+				foreach (var kv in textures) mat.SetTexture(kv.Key, LoadTexture(kv.Value));
+			}
+			return mat;
+		}
+
+		static Texture LoadTexture(JToken token)
+		{
+			string path = (string)token;
+			return string.IsNullOrEmpty(path) ? null : Resources.Load<Texture>(path);
+		}
+
+		static Vector4 ReadVector(JToken token, bool isColor)
+		{
+			var v = new Vector4(0, 0, 0, isColor ? 1 : 0);
+			if (token is JArray a) {
+				for (int i = 0; i < a.Count && i < 4; i++) v[i] = (float)a[i];
+			}
+			else if (token is JObject o) {
+				string[] keys = isColor ? new[] { "r", "g", "b", "a" } : new[] { "x", "y", "z", "w" };
+				for (int i = 0; i < 4; i++) {
+					if (o[keys[i]] != null) v[i] = (float)o[keys[i]];
+				}
+			}
+			return v;
+		}
+	}
 }

@@ -1,5 +1,349 @@
-// Stand-in for the Unity engine (UnityEngine): Mesh
+// Stand-in for the Unity engine (UnityEngine): Mesh (keeps its arrays; nothing is uploaded)
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json.Linq;
+
 namespace UnityEngine
 {
-	public class Mesh : Object { }
+	/// A mesh keeps its vertex channels, its sub-meshes' triangles and its bounds, with Unity's rules:
+	/// a channel of another length than the vertices is refused (error logged), triangles must index
+	/// existing vertices, assigning triangles recalculates the bounds, assigning vertices does not.
+	public sealed class Mesh : Object
+	{
+		Vector3[] m_Vertices = new Vector3[0];
+		Vector3[] m_Normals = new Vector3[0];
+		Vector4[] m_Tangents = new Vector4[0];
+		Vector2[] m_UV = new Vector2[0];
+		Vector2[] m_UV2 = new Vector2[0];
+		Vector2[] m_UV3 = new Vector2[0];
+		Vector2[] m_UV4 = new Vector2[0];
+		Color[] m_Colors = new Color[0];
+		List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
+		Bounds m_Bounds;
+		bool m_Readable = true;
+		bool m_Dynamic;
+
+		/// The MeshFilter that made this mesh as its own copy (MeshFilter.mesh).
+		internal MeshFilter m_InstanceOwner;
+
+		public Mesh()
+		{
+			name = "";
+		}
+
+		public int vertexCount { get { return m_Vertices.Length; } }
+
+		public bool isReadable { get { return m_Readable; } }
+
+		public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
+
+		public Vector3[] vertices {
+			get { return (Vector3[])m_Vertices.Clone(); }
+			set {
+				Vector3[] v = value ?? new Vector3[0];
+				int n = v.Length;
+				if (n != m_Vertices.Length) {
+					ResizeChannel(ref m_Normals, n);
+					ResizeChannel(ref m_Tangents, n);
+					ResizeChannel(ref m_UV, n);
+					ResizeChannel(ref m_UV2, n);
+					ResizeChannel(ref m_UV3, n);
+					ResizeChannel(ref m_UV4, n);
+					ResizeChannel(ref m_Colors, n);
+				}
+				m_Vertices = (Vector3[])v.Clone();
+			}
+		}
+
+		static void ResizeChannel<T>(ref T[] channel, int n)
+		{
+			if (channel.Length > 0) Array.Resize(ref channel, n);
+		}
+
+		bool CheckChannel(int length, string channel)
+		{
+			if (length == 0 || length == m_Vertices.Length) return true;
+			Debug.LogError("Mesh." + channel + " is out of bounds. The supplied array needs to be the same size as the Mesh.vertices array.");
+			return false;
+		}
+
+		public Vector3[] normals {
+			get { return (Vector3[])m_Normals.Clone(); }
+			set { var v = value ?? new Vector3[0]; if (CheckChannel(v.Length, "normals")) m_Normals = (Vector3[])v.Clone(); }
+		}
+
+		public Vector4[] tangents {
+			get { return (Vector4[])m_Tangents.Clone(); }
+			set { var v = value ?? new Vector4[0]; if (CheckChannel(v.Length, "tangents")) m_Tangents = (Vector4[])v.Clone(); }
+		}
+
+		public Vector2[] uv {
+			get { return (Vector2[])m_UV.Clone(); }
+			set { var v = value ?? new Vector2[0]; if (CheckChannel(v.Length, "uv")) m_UV = (Vector2[])v.Clone(); }
+		}
+
+		public Vector2[] uv2 {
+			get { return (Vector2[])m_UV2.Clone(); }
+			set { var v = value ?? new Vector2[0]; if (CheckChannel(v.Length, "uv2")) m_UV2 = (Vector2[])v.Clone(); }
+		}
+
+		public Vector2[] uv3 {
+			get { return (Vector2[])m_UV3.Clone(); }
+			set { var v = value ?? new Vector2[0]; if (CheckChannel(v.Length, "uv3")) m_UV3 = (Vector2[])v.Clone(); }
+		}
+
+		public Vector2[] uv4 {
+			get { return (Vector2[])m_UV4.Clone(); }
+			set { var v = value ?? new Vector2[0]; if (CheckChannel(v.Length, "uv4")) m_UV4 = (Vector2[])v.Clone(); }
+		}
+
+		public Color[] colors {
+			get { return (Color[])m_Colors.Clone(); }
+			set { var v = value ?? new Color[0]; if (CheckChannel(v.Length, "colors")) m_Colors = (Color[])v.Clone(); }
+		}
+
+		public Color32[] colors32 {
+			get {
+				var result = new Color32[m_Colors.Length];
+				for (int i = 0; i < result.Length; i++) result[i] = m_Colors[i];
+				return result;
+			}
+			set {
+				var v = value ?? new Color32[0];
+				if (!CheckChannel(v.Length, "colors32")) return;
+				m_Colors = new Color[v.Length];
+				for (int i = 0; i < v.Length; i++) m_Colors[i] = v[i];
+			}
+		}
+
+		// -- triangles and sub-meshes --
+
+		public int subMeshCount {
+			get { return m_SubMeshes.Count; }
+			set {
+				if (value < 0) return;
+				while (m_SubMeshes.Count > value) m_SubMeshes.RemoveAt(m_SubMeshes.Count - 1);
+				while (m_SubMeshes.Count < value) m_SubMeshes.Add(new int[0]);
+			}
+		}
+
+		/// All sub-meshes' triangles; assigning makes one sub-mesh and recalculates the bounds.
+		public int[] triangles {
+			get {
+				var all = new List<int>();
+				foreach (var t in m_SubMeshes) all.AddRange(t);
+				return all.ToArray();
+			}
+			set {
+				var t = value ?? new int[0];
+				if (!CheckTriangles(t)) return;
+				m_SubMeshes = new List<int[]> { (int[])t.Clone() };
+				RecalculateBounds();
+			}
+		}
+
+		bool CheckTriangles(int[] t)
+		{
+			if (t.Length % 3 != 0) {
+				Debug.LogError("Failed setting triangles. The number of supplied triangle indices must be a multiple of 3.");
+				return false;
+			}
+			foreach (int i in t) {
+				if (i < 0 || i >= m_Vertices.Length) {
+					Debug.LogError("Failed setting triangles. Some indices are referencing out of bounds vertices. IndexCount: " + t.Length + ", VertexCount: " + m_Vertices.Length);
+					return false;
+				}
+			}
+			return true;
+		}
+
+		public int[] GetTriangles(int submesh)
+		{
+			if (submesh < 0 || submesh >= m_SubMeshes.Count) throw new IndexOutOfRangeException("Mesh.GetTriangles: submesh out of range");
+			return (int[])m_SubMeshes[submesh].Clone();
+		}
+
+		public int[] GetIndices(int submesh) { return GetTriangles(submesh); }
+
+		public void SetTriangles(int[] triangles, int submesh) { SetTriangles(triangles, submesh, true); }
+
+		public void SetTriangles(int[] triangles, int submesh, bool calculateBounds)
+		{
+			if (submesh < 0 || submesh >= m_SubMeshes.Count) {
+				Debug.LogError("Failed setting triangles. Submesh index is out of bounds.");
+				return;
+			}
+			var t = triangles ?? new int[0];
+			if (!CheckTriangles(t)) return;
+			m_SubMeshes[submesh] = (int[])t.Clone();
+			if (calculateBounds) RecalculateBounds();
+		}
+
+		public void SetTriangles(List<int> triangles, int submesh) { SetTriangles(triangles.ToArray(), submesh, true); }
+
+		public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds) { SetTriangles(triangles.ToArray(), submesh, calculateBounds); }
+
+		// -- list forms --
+
+		public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
+
+		public void GetVertices(List<Vector3> vertices) { vertices.Clear(); vertices.AddRange(m_Vertices); }
+
+		public void SetNormals(List<Vector3> inNormals) { normals = inNormals.ToArray(); }
+
+		public void GetNormals(List<Vector3> normals) { normals.Clear(); normals.AddRange(m_Normals); }
+
+		public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
+
+		public void SetColors(List<Color32> inColors) { colors32 = inColors.ToArray(); }
+
+		public void GetColors(List<Color> colors) { colors.Clear(); colors.AddRange(m_Colors); }
+
+		public void SetUVs(int channel, List<Vector2> uvs)
+		{
+			switch (channel) {
+			case 0: uv = uvs.ToArray(); break;
+			case 1: uv2 = uvs.ToArray(); break;
+			case 2: uv3 = uvs.ToArray(); break;
+			case 3: uv4 = uvs.ToArray(); break;
+			default: throw new ArgumentException("Mesh.SetUVs: channel must be 0 to 3");
+			}
+		}
+
+		public void SetUVs(int channel, List<Vector4> uvs)
+		{
+			var list = new List<Vector2>(uvs.Count);
+			foreach (var v in uvs) list.Add(new Vector2(v.x, v.y));
+			SetUVs(channel, list);
+		}
+
+		public void GetUVs(int channel, List<Vector2> uvs)
+		{
+			uvs.Clear();
+			switch (channel) {
+			case 0: uvs.AddRange(m_UV); break;
+			case 1: uvs.AddRange(m_UV2); break;
+			case 2: uvs.AddRange(m_UV3); break;
+			case 3: uvs.AddRange(m_UV4); break;
+			default: throw new ArgumentException("Mesh.GetUVs: channel must be 0 to 3");
+			}
+		}
+
+		// -- whole mesh --
+
+		public void Clear() { Clear(true); }
+
+		public void Clear(bool keepVertexLayout)
+		{
+			m_Vertices = new Vector3[0];
+			m_Normals = new Vector3[0];
+			m_Tangents = new Vector4[0];
+			m_UV = new Vector2[0];
+			m_UV2 = new Vector2[0];
+			m_UV3 = new Vector2[0];
+			m_UV4 = new Vector2[0];
+			m_Colors = new Color[0];
+			for (int i = 0; i < m_SubMeshes.Count; i++) m_SubMeshes[i] = new int[0];
+			m_Bounds = new Bounds();
+		}
+
+		/// The box around all vertices (empty at the origin when there are none).
+		public void RecalculateBounds()
+		{
+			bool any = false;
+			Vector3 min = Vector3.zero, max = Vector3.zero;
+			foreach (var v in m_Vertices) {
+				if (!any) { min = max = v; any = true; }
+				else { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
+			}
+			var b = new Bounds();
+			b.SetMinMax(min, max);
+			m_Bounds = b;
+		}
+
+		/// Smooth normals: each vertex gets the normalised sum of its triangles' normals.
+		public void RecalculateNormals()
+		{
+			var n = new Vector3[m_Vertices.Length];
+			foreach (var t in m_SubMeshes) {
+				for (int i = 0; i + 2 < t.Length; i += 3) {
+					Vector3 a = m_Vertices[t[i]], b = m_Vertices[t[i + 1]], c = m_Vertices[t[i + 2]];
+					Vector3 fn = Vector3.Cross(b - a, c - a);
+					n[t[i]] += fn; n[t[i + 1]] += fn; n[t[i + 2]] += fn;
+				}
+			}
+			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
+			m_Normals = n;
+		}
+
+		public void RecalculateTangents() { }
+
+		public void MarkDynamic() { m_Dynamic = true; }
+
+		public void UploadMeshData(bool markNoLongerReadable)
+		{
+			if (markNoLongerReadable) m_Readable = false;
+		}
+
+		public void Optimize() { }
+
+		/// A copy with its own arrays (Instantiate, MeshFilter.mesh).
+		internal Mesh CloneMesh()
+		{
+			var copy = (Mesh)MemberwiseClone();
+			copy.m_SubMeshes = new List<int[]>(m_SubMeshes);
+			copy.m_InstanceOwner = null;
+			return copy;
+		}
+
+		/// For Resources.Load: a mesh file `path.json`: {"name", "vertices": [[x,y,z],..], "uv": [[u,v],..],
+		/// "uv2", "normals", "colors": [[r,g,b,a],..], "triangles": [..] or "submeshes": [[..],[..]], "bounds": [cx,cy,cz,sx,sy,sz]}.
+		internal static Mesh LoadJsonFile(string file)
+		{
+			JObject json = JObject.Parse(File.ReadAllText(file));
+			var mesh = new Mesh();
+			mesh.name = (string)json["name"] ?? Path.GetFileNameWithoutExtension(file);
+			mesh.vertices = ReadArray(json["vertices"], 3, a => new Vector3(a[0], a[1], a[2]));
+			if (json["normals"] != null) mesh.normals = ReadArray(json["normals"], 3, a => new Vector3(a[0], a[1], a[2]));
+			if (json["uv"] != null) mesh.uv = ReadArray(json["uv"], 2, a => new Vector2(a[0], a[1]));
+			if (json["uv2"] != null) mesh.uv2 = ReadArray(json["uv2"], 2, a => new Vector2(a[0], a[1]));
+			if (json["colors"] != null) mesh.colors = ReadArray(json["colors"], 4, a => new Color(a[0], a[1], a[2], a[3]));
+			if (json["submeshes"] is JArray subs) {
+				mesh.subMeshCount = subs.Count;
+				for (int i = 0; i < subs.Count; i++) mesh.SetTriangles(subs[i].ToObject<int[]>(), i);
+			}
+			else if (json["triangles"] != null) {
+				mesh.triangles = json["triangles"].ToObject<int[]>();
+			}
+			else {
+				mesh.RecalculateBounds();
+			}
+			if (json["bounds"] is JArray bb && bb.Count == 6) {
+				mesh.bounds = new Bounds(new Vector3((float)bb[0], (float)bb[1], (float)bb[2]), new Vector3((float)bb[3], (float)bb[4], (float)bb[5]));
+			}
+			return mesh;
+		}
+
+		static T[] ReadArray<T>(JToken token, int size, Func<float[], T> make)
+		{
+			var list = new List<T>();
+			if (token is JArray items) {
+				foreach (var item in items) {
+					var f = new float[4] { 0, 0, 0, 1 };
+					if (item is JArray a) {
+						for (int i = 0; i < a.Count && i < 4; i++) f[i] = (float)a[i];
+					}
+					else if (item is JObject o) {
+						string[] keys = size == 4 ? new[] { "r", "g", "b", "a" } : new[] { "x", "y", "z", "w" };
+						for (int i = 0; i < 4; i++) {
+							if (o[keys[i]] != null) f[i] = (float)o[keys[i]];
+						}
+					}
+					list.Add(make(f));
+				}
+			}
+			return list.ToArray();
+		}
+	}
 }

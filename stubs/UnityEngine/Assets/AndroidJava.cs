@@ -1,0 +1,44 @@
+// Stand-in for the Unity engine (UnityEngine): AndroidJavaObject, AndroidJavaClass (no device: calls do nothing)
+using System;
+
+namespace UnityEngine
+{
+	/// A Java object on no device: calls do nothing and answer default values; a Java object
+	/// asked for (AndroidJavaObject / AndroidJavaClass typed) is another such stand-in, never null.
+	public class AndroidJavaObject : IDisposable
+	{
+		readonly string m_ClassName;
+
+		public AndroidJavaObject(string className, params object[] args)
+		{
+			m_ClassName = className;
+		}
+
+		internal string ClassName { get { return m_ClassName; } }
+
+		internal static T Answer<T>(string member)
+		{
+			if (typeof(T) == typeof(AndroidJavaClass)) return (T)(object)new AndroidJavaClass(member);
+			if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(member);
+			return default(T);
+		}
+
+		public void Call(string methodName, params object[] args) { }
+		public T Call<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
+		public void CallStatic(string methodName, params object[] args) { }
+		public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
+		public T Get<T>(string fieldName) { return Answer<T>(fieldName); }
+		public void Set<T>(string fieldName, T val) { }
+		public T GetStatic<T>(string fieldName) { return Answer<T>(fieldName); }
+		public void SetStatic<T>(string fieldName, T val) { }
+		public IntPtr GetRawObject() { return IntPtr.Zero; }
+		public IntPtr GetRawClass() { return IntPtr.Zero; }
+
+		public void Dispose() { }
+	}
+
+	public class AndroidJavaClass : AndroidJavaObject
+	{
+		public AndroidJavaClass(string className) : base(className) { }
+	}
+}
