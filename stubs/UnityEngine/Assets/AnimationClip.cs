@@ -43,8 +43,14 @@ namespace UnityEngine
 		/// A copy of the clip (Instantiate).
 		internal AnimationClip CloneClip()
 		{
-			var copy = (AnimationClip)MemberwiseClone();
+			var copy = new AnimationClip();
+			copy.name = name;
+			copy.m_Length = m_Length;
+			copy.m_SampleRate = m_SampleRate;
+			copy.m_WrapMode = m_WrapMode;
+			copy.m_Legacy = m_Legacy;
 			copy.m_Events = new List<AnimationEvent>(m_Events);
+			copy.localBounds = localBounds;
 			return copy;
 		}
 	}

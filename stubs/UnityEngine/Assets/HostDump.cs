@@ -48,7 +48,8 @@ namespace UnityEngine
 
 		static string F(float f)
 		{
-			return f.ToString("0.###", CultureInfo.InvariantCulture);
+			string s = f.ToString("0.###", CultureInfo.InvariantCulture);
+			return s == "-0" ? "0" : s;
 		}
 	}
 }

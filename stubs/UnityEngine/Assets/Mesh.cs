@@ -288,12 +288,23 @@ namespace UnityEngine
 
 		public void Optimize() { }
 
-		/// A copy with its own arrays (Instantiate, MeshFilter.mesh).
+		/// A copy (Instantiate, MeshFilter.mesh): arrays are shared until replaced, as every setter replaces them.
 		internal Mesh CloneMesh()
 		{
-			var copy = (Mesh)MemberwiseClone();
+			var copy = new Mesh();
+			copy.name = name;
+			copy.m_Vertices = m_Vertices;
+			copy.m_Normals = m_Normals;
+			copy.m_Tangents = m_Tangents;
+			copy.m_UV = m_UV;
+			copy.m_UV2 = m_UV2;
+			copy.m_UV3 = m_UV3;
+			copy.m_UV4 = m_UV4;
+			copy.m_Colors = m_Colors;
 			copy.m_SubMeshes = new List<int[]>(m_SubMeshes);
-			copy.m_InstanceOwner = null;
+			copy.m_Bounds = m_Bounds;
+			copy.m_Readable = m_Readable;
+			copy.m_Dynamic = m_Dynamic;
 			return copy;
 		}
 
