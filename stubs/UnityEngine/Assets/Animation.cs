@@ -73,6 +73,8 @@ namespace UnityEngine
 			m_LastSync = Time.time;
 		}
 
+		internal Animation Owner { get { return m_Owner; } }
+
 		public string name { get { return m_Name; } set { m_Name = value; } }
 		public AnimationClip clip { get { return m_Clip; } }
 		public float length { get { return m_Clip != null ? m_Clip.length : 0f; } }
@@ -128,17 +130,15 @@ namespace UnityEngine
 		[SerializeField] AnimationCullingType m_CullingType = AnimationCullingType.AlwaysAnimate;
 
 		List<AnimationState> m_States;
-		Animation m_StatesOwner;
 		internal bool m_Held;
 
 		/// Enabled on an active object: states advance.
-		internal bool IsLive { get { return enabled && gameObject != null && gameObject.activeInHierarchy; } }
+		internal bool IsLive { get { return isActiveAndEnabled; } }
 
 		/// The states, built from the serialised clips (once per component, clones get their own).
 		List<AnimationState> States {
 			get {
-				if (m_States == null || m_StatesOwner != this) {
-					m_StatesOwner = this;
+				if (m_States == null || (m_States.Count > 0 && m_States[0].Owner != this)) {
 					m_States = new List<AnimationState>();
 					if (m_Animations == null) m_Animations = new AnimationClip[0];
 					for (int i = 0; i < m_Animations.Length; i++) {

@@ -111,7 +111,7 @@ namespace UnityEngine
 
 		float Now { get { return m_UpdateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledTime : Time.time; } }
 
-		bool IsLive { get { return enabled && gameObject != null && gameObject.activeInHierarchy; } }
+		bool IsLive { get { return isActiveAndEnabled; } }
 
 		AnimationClip State {
 			get {

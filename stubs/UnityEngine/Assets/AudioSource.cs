@@ -7,7 +7,8 @@ namespace UnityEngine
 
 	/// Plays nothing, but keeps Unity's state: while playing, `time` advances with the unscaled game clock
 	/// times `pitch` (held while paused, or while AudioListener.pause unless ignoreListenerPause), wraps when
-	/// looping, and a clip that is not looping stops at its end (time back to 0).
+	/// looping, and a clip that is not looping stops at its end (time back to 0). A source found disabled
+	/// or on an inactive object is stopped; a disabled source does not play.
 	public sealed class AudioSource : Behaviour
 	{
 		[SerializeField] AudioClip m_audioClip;
@@ -50,6 +51,17 @@ namespace UnityEngine
 			float now = Now;
 			float from = m_LastSync;
 			m_LastSync = now;
+			if (!isActiveAndEnabled) {
+				// a disabled source, or one on an inactive object, is stopped
+				if (m_Playing || m_OneShots.Count > 0) {
+					m_Playing = false;
+					m_Paused = false;
+					m_Time = 0;
+					m_OneShots.Clear();
+				}
+				s_Active.Remove(this);
+				return;
+			}
 			if (!Advancing) return;
 			if (m_Playing && !m_Paused) {
 				float start = from > m_DelayUntil ? from : m_DelayUntil;
@@ -118,6 +130,10 @@ namespace UnityEngine
 		{
 			Sync();
 			if (m_audioClip == null) return;
+			if (!isActiveAndEnabled) {
+				Debug.LogWarning("Can not play a disabled audio source");
+				return;
+			}
 			if (m_Paused) {
 				m_Paused = false;
 				return;
@@ -146,6 +162,10 @@ namespace UnityEngine
 		{
 			Sync();
 			if (clip == null || clip.length <= 0) return;
+			if (!isActiveAndEnabled) {
+				Debug.LogWarning("Can not play a disabled audio source");
+				return;
+			}
 			m_OneShots.Add(clip.length);
 			Activate();
 		}

@@ -12,8 +12,7 @@ namespace UnityEngine
 		public static string Dump()
 		{
 			var sb = new StringBuilder();
-			foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>()) {
-				if (go == null || go.transform.parent != null) continue;
+			foreach (GameObject go in Runtime.SceneRoots()) {
 				DumpObject(sb, go.transform, 0);
 			}
 			return sb.ToString();
