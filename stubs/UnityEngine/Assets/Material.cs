@@ -183,11 +183,15 @@ namespace UnityEngine
 		/// (colours and vectors also as {"r":..} / {"x":..}; textures load through Resources.Load&lt;Texture&gt;).
 		internal static Material LoadJsonFile(string file)
 		{
-			JObject json = JObject.Parse(File.ReadAllText(file));
+			return FromJson(JObject.Parse(File.ReadAllText(file)), Path.GetFileNameWithoutExtension(file));
+		}
+
+		internal static Material FromJson(JObject json, string defaultName)
+		{
 			var mat = new Material(Shader.Find((string)json["shader"] ?? "Standard"));
-			mat.name = (string)json["name"] ?? Path.GetFileNameWithoutExtension(file);
+			mat.name = (string)json["name"] ?? defaultName;
 			if (json["renderQueue"] != null) mat.renderQueue = (int)json["renderQueue"];
-			if (json["keywords"] is JArray keys) {
+			if ((json["keywords"] ?? json["shaderKeywords"]) is JArray keys) {
 				foreach (var k in keys) mat.EnableKeyword((string)k);
 			}
 			if (json["color"] != null) mat.color = ReadVector(json["color"], true);

@@ -1,8 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): Mesh (keeps its arrays; nothing is uploaded)
 using System;
 using System.Collections.Generic;
-using System.IO;
-using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
@@ -306,55 +304,6 @@ namespace UnityEngine
 			copy.m_Readable = m_Readable;
 			copy.m_Dynamic = m_Dynamic;
 			return copy;
-		}
-
-		/// For Resources.Load: a mesh file `path.json`: {"name", "vertices": [[x,y,z],..], "uv": [[u,v],..],
-		/// "uv2", "normals", "colors": [[r,g,b,a],..], "triangles": [..] or "submeshes": [[..],[..]], "bounds": [cx,cy,cz,sx,sy,sz]}.
-		internal static Mesh LoadJsonFile(string file)
-		{
-			JObject json = JObject.Parse(File.ReadAllText(file));
-			var mesh = new Mesh();
-			mesh.name = (string)json["name"] ?? Path.GetFileNameWithoutExtension(file);
-			mesh.vertices = ReadArray(json["vertices"], 3, a => new Vector3(a[0], a[1], a[2]));
-			if (json["normals"] != null) mesh.normals = ReadArray(json["normals"], 3, a => new Vector3(a[0], a[1], a[2]));
-			if (json["uv"] != null) mesh.uv = ReadArray(json["uv"], 2, a => new Vector2(a[0], a[1]));
-			if (json["uv2"] != null) mesh.uv2 = ReadArray(json["uv2"], 2, a => new Vector2(a[0], a[1]));
-			if (json["colors"] != null) mesh.colors = ReadArray(json["colors"], 4, a => new Color(a[0], a[1], a[2], a[3]));
-			if (json["submeshes"] is JArray subs) {
-				mesh.subMeshCount = subs.Count;
-				for (int i = 0; i < subs.Count; i++) mesh.SetTriangles(subs[i].ToObject<int[]>(), i);
-			}
-			else if (json["triangles"] != null) {
-				mesh.triangles = json["triangles"].ToObject<int[]>();
-			}
-			else {
-				mesh.RecalculateBounds();
-			}
-			if (json["bounds"] is JArray bb && bb.Count == 6) {
-				mesh.bounds = new Bounds(new Vector3((float)bb[0], (float)bb[1], (float)bb[2]), new Vector3((float)bb[3], (float)bb[4], (float)bb[5]));
-			}
-			return mesh;
-		}
-
-		static T[] ReadArray<T>(JToken token, int size, Func<float[], T> make)
-		{
-			var list = new List<T>();
-			if (token is JArray items) {
-				foreach (var item in items) {
-					var f = new float[4] { 0, 0, 0, 1 };
-					if (item is JArray a) {
-						for (int i = 0; i < a.Count && i < 4; i++) f[i] = (float)a[i];
-					}
-					else if (item is JObject o) {
-						string[] keys = size == 4 ? new[] { "r", "g", "b", "a" } : new[] { "x", "y", "z", "w" };
-						for (int i = 0; i < 4; i++) {
-							if (o[keys[i]] != null) f[i] = (float)o[keys[i]];
-						}
-					}
-					list.Add(make(f));
-				}
-			}
-			return list.ToArray();
 		}
 	}
 }

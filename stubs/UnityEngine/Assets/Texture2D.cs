@@ -349,6 +349,20 @@ namespace UnityEngine
 			}
 		}
 
+		/// A copy with its own pixels (Instantiate).
+		internal Texture2D CloneTexture()
+		{
+			var copy = new Texture2D(m_Width, m_Height, m_Format, m_MipChain);
+			copy.m_Pixels = (Color32[])m_Pixels.Clone();
+			copy.m_Readable = m_Readable;
+			copy.name = name;
+			copy.filterMode = filterMode;
+			copy.wrapMode = wrapMode;
+			copy.anisoLevel = anisoLevel;
+			copy.mipMapBias = mipMapBias;
+			return copy;
+		}
+
 		// -- PNG --
 
 		/// A PNG of level 0 (RGB for formats without alpha, else RGBA), 8 bits a channel.
