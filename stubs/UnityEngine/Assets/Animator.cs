@@ -137,6 +137,13 @@ namespace UnityEngine
 			m_StateTime += dt * speed;
 		}
 
+		/// Advances the current state by deltaTime seconds times speed (as Unity's manual update).
+		public void Update(float deltaTime)
+		{
+			Sync();
+			if (State != null) m_StateTime += deltaTime * speed;
+		}
+
 		public void Rebind()
 		{
 			m_StateChosen = false;
