@@ -1,5 +1,345 @@
-// Stand-in for the Unity engine (UnityEngine): GameObject
+// Stand-in for the Unity engine (UnityEngine): GameObject and SendMessageOptions.
+using System;
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
-	public sealed class GameObject : Object { public Transform transform; }
+	public enum SendMessageOptions
+	{
+		RequireReceiver = 0,
+		DontRequireReceiver = 1
+	}
+
+	public sealed partial class GameObject : Object
+	{
+		internal readonly List<Component> m_Components = new List<Component>();
+		Transform m_Transform;
+		internal bool m_ActiveSelf = true;
+		// the state that OnEnable/OnDisable were last sent for (scene objects only)
+		internal bool m_ActiveCached;
+		// a prefab loaded from Resources: not in the scene, receives no messages
+		internal bool m_IsAsset;
+		internal bool m_DontDestroyOnLoad;
+		string m_Tag = "Untagged";
+
+		public GameObject() : this("New Game Object") { }
+
+		public GameObject(string name) : this(name, false)
+		{
+			Runtime.RefreshActive(this);
+		}
+
+		public GameObject(string name, params Type[] components) : this(name, false)
+		{
+			Runtime.RefreshActive(this);
+			if (components != null)
+				foreach (Type t in components)
+					AddComponent(t);
+		}
+
+		internal GameObject(string name, bool asset)
+		{
+			this.name = name;
+			m_IsAsset = asset;
+			m_Transform = new Transform();
+			m_Transform.m_GameObject = this;
+			m_Components.Add(m_Transform);
+			if (!asset)
+				Runtime.Register(this);
+		}
+
+		public Transform transform { get { return m_Transform; } }
+
+		public GameObject gameObject { get { return this; } }
+
+		public bool activeSelf { get { return m_ActiveSelf; } }
+
+		public bool activeInHierarchy {
+			get {
+				if (m_Destroyed)
+					return false;
+				Transform p = m_Transform.parent;
+				return m_ActiveSelf && (p == null || p.gameObject.activeInHierarchy);
+			}
+		}
+
+		[Obsolete("use activeSelf / activeInHierarchy / SetActive")]
+		public bool active {
+			get { return activeInHierarchy; }
+			set { SetActive(value); }
+		}
+
+		/// <summary>Activates or deactivates the object: OnEnable/OnDisable (and a first Awake) go to the affected objects.</summary>
+		public void SetActive(bool value)
+		{
+			if (m_ActiveSelf == value)
+				return;
+			m_ActiveSelf = value;
+			Runtime.RefreshActive(this);
+		}
+
+		public string tag {
+			get { return m_Tag; }
+			set { m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
+		}
+
+		public bool CompareTag(string tag) { return m_Tag == tag; }
+
+		public int layer { get; set; }
+
+		public bool isStatic { get; set; }
+
+		// --- finding ---
+
+		/// <summary>The first active object with the name (or hierarchy path "a/b", "/root/b").</summary>
+		public static GameObject Find(string name)
+		{
+			if (name == null)
+				return null;
+			bool rooted = name.StartsWith("/");
+			string[] parts = name.Trim('/').Split('/');
+			foreach (GameObject go in Runtime.SceneObjects()) {
+				if (!go.activeInHierarchy || go.name != parts[parts.Length - 1])
+					continue;
+				Transform t = go.transform;
+				bool ok = true;
+				for (int i = parts.Length - 2; i >= 0 && ok; i--) {
+					t = t.parent;
+					ok = t != null && t.name == parts[i];
+				}
+				if (ok && rooted && t.parent != null)
+					ok = false;
+				if (ok)
+					return go;
+			}
+			return null;
+		}
+
+		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
+
+		public static GameObject FindGameObjectWithTag(string tag)
+		{
+			foreach (GameObject go in Runtime.SceneObjects())
+				if (go.activeInHierarchy && go.m_Tag == tag)
+					return go;
+			return null;
+		}
+
+		public static GameObject[] FindGameObjectsWithTag(string tag)
+		{
+			List<GameObject> res = new List<GameObject>();
+			foreach (GameObject go in Runtime.SceneObjects())
+				if (go.activeInHierarchy && go.m_Tag == tag)
+					res.Add(go);
+			return res.ToArray();
+		}
+
+		// --- components ---
+
+		public T AddComponent<T>() where T : Component
+		{
+			return (T)AddComponent(typeof(T));
+		}
+
+		/// <summary>Adds the component ([RequireComponent] ones first); on an active object it gets Awake then OnEnable at once.</summary>
+		public Component AddComponent(Type componentType)
+		{
+			return Runtime.AddComponent(this, componentType, true);
+		}
+
+		public T GetComponent<T>()
+		{
+			Component c = GetComponent(typeof(T));
+			return c == null ? default(T) : (T)(object)c;
+		}
+
+		public Component GetComponent(Type type)
+		{
+			foreach (Component c in m_Components)
+				if (!c.m_Destroyed && type.IsInstanceOfType(c))
+					return c;
+			return null;
+		}
+
+		/// <summary>The component whose class (or a base class) has the given name.</summary>
+		public Component GetComponent(string type)
+		{
+			foreach (Component c in m_Components) {
+				if (c.m_Destroyed)
+					continue;
+				for (Type t = c.GetType(); t != null && t != typeof(Object); t = t.BaseType)
+					if (t.Name == type || t.FullName == type)
+						return c;
+			}
+			return null;
+		}
+
+		public T[] GetComponents<T>()
+		{
+			List<T> res = new List<T>();
+			GetComponents<T>(res);
+			return res.ToArray();
+		}
+
+		public void GetComponents<T>(List<T> results)
+		{
+			results.Clear();
+			foreach (Component c in m_Components)
+				if (!c.m_Destroyed && c is T)
+					results.Add((T)(object)c);
+		}
+
+		public Component[] GetComponents(Type type)
+		{
+			List<Component> res = new List<Component>();
+			foreach (Component c in m_Components)
+				if (!c.m_Destroyed && type.IsInstanceOfType(c))
+					res.Add(c);
+			return res.ToArray();
+		}
+
+		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
+
+		public T GetComponentInChildren<T>(bool includeInactive)
+		{
+			Component c = GetComponentInChildren(typeof(T), includeInactive);
+			return c == null ? default(T) : (T)(object)c;
+		}
+
+		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
+
+		public Component GetComponentInChildren(Type type, bool includeInactive)
+		{
+			List<Component> res = new List<Component>();
+			CollectInChildren(type, includeInactive, res, true);
+			return res.Count > 0 ? res[0] : null;
+		}
+
+		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
+
+		public T[] GetComponentsInChildren<T>(bool includeInactive)
+		{
+			List<Component> res = new List<Component>();
+			CollectInChildren(typeof(T), includeInactive, res, false);
+			T[] arr = new T[res.Count];
+			for (int i = 0; i < arr.Length; i++)
+				arr[i] = (T)(object)res[i];
+			return arr;
+		}
+
+		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
+		{
+			results.Clear();
+			results.AddRange(GetComponentsInChildren<T>(includeInactive));
+		}
+
+		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
+
+		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
+		{
+			List<Component> res = new List<Component>();
+			CollectInChildren(type, includeInactive, res, false);
+			return res.ToArray();
+		}
+
+		// depth first, this object first
+		internal void CollectInChildren(Type type, bool includeInactive, List<Component> res, bool firstOnly)
+		{
+			if (!includeInactive && !activeInHierarchy)
+				return;
+			foreach (Component c in m_Components) {
+				if (!c.m_Destroyed && type.IsInstanceOfType(c)) {
+					res.Add(c);
+					if (firstOnly)
+						return;
+				}
+			}
+			foreach (Transform child in m_Transform.m_Children.ToArray()) {
+				child.gameObject.CollectInChildren(type, includeInactive, res, firstOnly);
+				if (firstOnly && res.Count > 0)
+					return;
+			}
+		}
+
+		public T GetComponentInParent<T>()
+		{
+			Component c = GetComponentInParent(typeof(T));
+			return c == null ? default(T) : (T)(object)c;
+		}
+
+		public Component GetComponentInParent(Type type)
+		{
+			for (Transform t = m_Transform; t != null; t = t.parent) {
+				if (!t.gameObject.activeInHierarchy)
+					continue;
+				Component c = t.gameObject.GetComponent(type);
+				if (c != null)
+					return c;
+			}
+			return null;
+		}
+
+		public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
+
+		public T[] GetComponentsInParent<T>(bool includeInactive)
+		{
+			List<T> res = new List<T>();
+			for (Transform t = m_Transform; t != null; t = t.parent) {
+				if (!includeInactive && !t.gameObject.activeInHierarchy)
+					continue;
+				res.AddRange(t.gameObject.GetComponents<T>());
+			}
+			return res.ToArray();
+		}
+
+		// --- messages ---
+
+		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
+		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
+
+		/// <summary>Calls the method on every MonoBehaviour of this object (private ones too).</summary>
+		public void SendMessage(string methodName, object value, SendMessageOptions options)
+		{
+			bool received = Runtime.SendMessageTo(this, methodName, value);
+			if (!received && options == SendMessageOptions.RequireReceiver)
+				Debug.LogError("SendMessage " + methodName + " has no receiver!");
+		}
+
+		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
+		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
+
+		/// <summary>SendMessage to this object and every active child.</summary>
+		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+		{
+			bool received = Broadcast(this, methodName, parameter);
+			if (!received && options == SendMessageOptions.RequireReceiver)
+				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+		}
+
+		static bool Broadcast(GameObject go, string methodName, object parameter)
+		{
+			if (!go.activeInHierarchy)
+				return false;
+			bool received = Runtime.SendMessageTo(go, methodName, parameter);
+			foreach (Transform child in go.transform.m_Children.ToArray())
+				received |= Broadcast(child.gameObject, methodName, parameter);
+			return received;
+		}
+
+		public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
+		public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
+		public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
+
+		/// <summary>SendMessage to this object and each of its ancestors.</summary>
+		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
+		{
+			bool received = false;
+			for (Transform t = m_Transform; t != null; t = t.parent)
+				received |= Runtime.SendMessageTo(t.gameObject, methodName, value);
+			if (!received && options == SendMessageOptions.RequireReceiver)
+				Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
+		}
+	}
 }
