@@ -98,7 +98,11 @@ namespace UnityEngine
 		static Object CloneAsset(Object src)
 		{
 			Type type = src.GetType();
-			Object dst;
+			Object dst = AssetCopy.Clone(src);
+			if ((object)dst != null) {
+				dst.name = src.name + "(Clone)";
+				return dst;
+			}
 			try {
 				dst = (Object)Activator.CreateInstance(type, true);
 			} catch (MissingMethodException) {

@@ -164,10 +164,12 @@ namespace UnityEngine
 			}
 		}
 
+		static readonly UnityContractResolver s_Resolver = new UnityContractResolver();
+
 		static JsonSerializer Serializer(GameObject prefabRoot)
 		{
 			JsonSerializerSettings settings = new JsonSerializerSettings {
-				ContractResolver = new UnityContractResolver(),
+				ContractResolver = s_Resolver,
 				ObjectCreationHandling = ObjectCreationHandling.Replace,
 				ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,
 				MissingMemberHandling = MissingMemberHandling.Ignore,
@@ -207,6 +209,24 @@ namespace UnityEngine
 			Messages.Call(so, "Awake", null);
 			Messages.Call(so, "OnEnable", null);
 			return so;
+		}
+
+		/// <summary>Another asset (a Material {"shader": name, "mainTexture": path, "color": [..]} ...): a new one with the JSON's fields and settable properties.</summary>
+		internal static Object LoadAsset(JObject j, Type type, string name)
+		{
+			if (type == typeof(Material)) {
+				Material mat = new Material(Shader.Find(j["shader"] != null ? (string)j["shader"] : "Standard"));
+				j.Remove("shader");
+				Populate(mat, j, null);
+				mat.name = name;
+				return mat;
+			}
+			if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+				return null;
+			Object asset = (Object)Activator.CreateInstance(type, true);
+			Populate(asset, j, null);
+			asset.name = name;
+			return asset;
 		}
 
 		class PendingFields { public Component component; public JToken fields; }

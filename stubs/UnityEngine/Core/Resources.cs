@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): Resources, reading <Resources.Root>/<path>.json (settings assets, prefabs) and <path>.png (textures).
+// Stand-in for the Unity engine (UnityEngine): Resources, reading <Resources.Root>/<path>.json (settings assets, prefabs), <path>.png (textures), text files (TextAsset).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,11 +25,13 @@ namespace UnityEngine
 				return null;
 			Type type = systemTypeInstance ?? typeof(Object);
 			path = path.Replace('\\', '/').Trim().Trim('/');
+			// a text file read as TextAsset is another asset than what the same path gives otherwise
+			string key = type == typeof(TextAsset) ? path + "|text" : path;
 			Object asset;
-			if (!s_Cache.TryGetValue(path, out asset) || asset == null) {
+			if (!s_Cache.TryGetValue(key, out asset) || asset == null) {
 				asset = Read(path, type);
 				if (asset != null)
-					s_Cache[path] = asset;
+					s_Cache[key] = asset;
 			}
 			return Pick(asset, type);
 		}
@@ -46,6 +48,8 @@ namespace UnityEngine
 			return null;
 		}
 
+		static readonly string[] s_TextExtensions = { ".txt", ".bytes", ".json", ".xml", ".csv", ".html", ".htm", ".yaml", ".fnt" };
+
 		static Object Read(string path, Type type)
 		{
 			string file = Path.Combine(Root, path);
@@ -55,6 +59,15 @@ namespace UnityEngine
 				if (tex != null)
 					tex.name = name;
 				return tex;
+			}
+			if (type == typeof(TextAsset)) {
+				foreach (string ext in s_TextExtensions)
+					if (File.Exists(file + ext)) {
+						TextAsset text = new TextAsset(File.ReadAllBytes(file + ext));
+						text.name = name;
+						return text;
+					}
+				return null;
 			}
 			if (!File.Exists(file + ".json"))
 				return null;
@@ -79,6 +92,9 @@ namespace UnityEngine
 			}
 			if (JsonAssets.IsPrefab(j) && (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
 				return JsonAssets.LoadPrefab(j, name);
+			// another asset type (a Material ...): a new one with the JSON's fields and settable properties
+			if (type != typeof(Object) && type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+				return JsonAssets.LoadAsset(j, type, name);
 			return null;
 		}
 

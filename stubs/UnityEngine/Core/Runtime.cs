@@ -199,10 +199,13 @@ namespace UnityEngine
 
 		// --- messages to everything ---
 
-		/// <summary>Calls the method on every MonoBehaviour of go (enabled or not); true if one had it.</summary>
+		/// <summary>Calls the method on every MonoBehaviour of an active go (enabled or not); true if one had it.</summary>
 		internal static bool SendMessageTo(GameObject go, string methodName, object value)
 		{
 			bool received = false;
+			// messages are not sent to inactive objects
+			if (go.m_Destroyed || !go.activeInHierarchy)
+				return false;
 			foreach (Component c in go.m_Components.ToArray()) {
 				if (c.m_Destroyed || !(c is MonoBehaviour))
 					continue;
