@@ -89,6 +89,16 @@ namespace UnityEngine
 
 		public bool isStatic { get; set; }
 
+		/// <summary>The loaded scene (the DontDestroyOnLoad one for kept objects); not valid for a prefab asset.</summary>
+		public UnityEngine.SceneManagement.Scene scene {
+			get {
+				if (m_IsAsset || m_Destroyed)
+					return new UnityEngine.SceneManagement.Scene { m_Index = -1 };
+				GameObject root = m_Transform.root.gameObject;
+				return root.m_DontDestroyOnLoad ? UnityEngine.SceneManagement.Scene.DontDestroyOnLoad() : UnityEngine.SceneManagement.Scene.Active();
+			}
+		}
+
 		// --- finding ---
 
 		/// <summary>The first active object with the name (or hierarchy path "a/b", "/root/b").</summary>

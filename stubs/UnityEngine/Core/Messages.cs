@@ -51,7 +51,11 @@ namespace UnityEngine
 			MethodInfo[] ms = Find(target.GetType(), name);
 			if (ms.Length == 0)
 				return null;
-			return Invoke(target, Pick(ms, arg), arg);
+			MethodInfo m = Pick(ms, arg);
+			// a message without an argument is only called on a method without parameters
+			if (arg == null && m.GetParameters().Length != 0)
+				return null;
+			return Invoke(target, m, arg);
 		}
 
 		/// <summary>SendMessage / Invoke / StartCoroutine(string): the method by name, with the value if it takes one.</summary>

@@ -91,6 +91,10 @@ namespace UnityEngine
 		{
 			if ((object)obj == null || obj.m_Destroyed)
 				return;
+			if (IsPrefabAsset(obj)) {
+				Debug.LogError("Destroying assets is not permitted to avoid data loss.");
+				return;
+			}
 			Runtime.ScheduleDestroy(obj, t);
 		}
 
@@ -100,10 +104,23 @@ namespace UnityEngine
 		{
 			if ((object)obj == null || obj.m_Destroyed)
 				return;
+			if (!allowDestroyingAssets && IsPrefabAsset(obj)) {
+				Debug.LogError("Destroying assets is not permitted to avoid data loss.");
+				return;
+			}
 			Runtime.DestroyNow(obj);
 		}
 
 		public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
+
+		// a prefab from Resources (or a part of one)
+		static bool IsPrefabAsset(Object obj)
+		{
+			GameObject go = obj as GameObject;
+			if ((object)go == null && obj is Component)
+				go = ((Component)obj).gameObject;
+			return (object)go != null && go.m_IsAsset;
+		}
 
 		public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
 		public static void DestroyObject(Object obj) { Destroy(obj, 0f); }

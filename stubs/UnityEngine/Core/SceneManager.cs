@@ -6,21 +6,45 @@ namespace UnityEngine.SceneManagement
 	public struct Scene
 	{
 		internal int m_Index;
+		internal bool m_Valid;
+		internal string m_Name;
 
 		public int buildIndex { get { return m_Index; } }
 
 		public string name {
 			get {
+				if (m_Name != null)
+					return m_Name;
 				Runtime.SceneEntry e;
 				return Runtime.s_Scenes.TryGetValue(m_Index, out e) ? (e.name ?? "") : "";
 			}
 		}
 
-		public bool isLoaded { get { return m_Index >= 0 && m_Index == Runtime.s_LoadedLevel; } }
+		/// <summary>As Unity names it: "Assets/<name>.unity" (empty for no scene).</summary>
+		public string path { get { return m_Valid && m_Name == null && name.Length > 0 ? "Assets/" + name + ".unity" : ""; } }
 
-		public bool IsValid() { return m_Index >= 0; }
+		public bool isLoaded { get { return m_Valid; } }
 
-		public GameObject[] GetRootGameObjects() { return Runtime.SceneRoots().ToArray(); }
+		public bool IsValid() { return m_Valid; }
+
+		/// <summary>The root objects of the loaded scene (of the DontDestroyOnLoad scene for that one).</summary>
+		public GameObject[] GetRootGameObjects()
+		{
+			List<GameObject> res = new List<GameObject>();
+			if (m_Valid)
+				foreach (GameObject go in Runtime.SceneRoots())
+					if (go.scene == this)
+						res.Add(go);
+			return res.ToArray();
+		}
+
+		public static bool operator ==(Scene lhs, Scene rhs) { return lhs.m_Valid == rhs.m_Valid && lhs.m_Index == rhs.m_Index && lhs.m_Name == rhs.m_Name; }
+		public static bool operator !=(Scene lhs, Scene rhs) { return !(lhs == rhs); }
+		public override bool Equals(object other) { return other is Scene && this == (Scene)other; }
+		public override int GetHashCode() { return m_Index; }
+
+		internal static Scene Active() { return new Scene { m_Index = Runtime.s_LoadedLevel, m_Valid = true }; }
+		internal static Scene DontDestroyOnLoad() { return new Scene { m_Index = -1, m_Valid = true, m_Name = "DontDestroyOnLoad" }; }
 	}
 
 	public static partial class SceneManager
@@ -42,7 +66,7 @@ namespace UnityEngine.SceneManagement
 			Runtime.RequestLoad(index);
 		}
 
-		public static Scene GetActiveScene() { return new Scene { m_Index = Runtime.s_LoadedLevel }; }
+		public static Scene GetActiveScene() { return Scene.Active(); }
 
 		public static int sceneCountInBuildSettings { get { return Runtime.s_Scenes.Count; } }
 	}
