@@ -214,13 +214,8 @@ namespace UnityEngine
 		/// <summary>Another asset (a Material {"shader": name, "mainTexture": path, "color": [..]} ...): a new one with the JSON's fields and settable properties.</summary>
 		internal static Object LoadAsset(JObject j, Type type, string name)
 		{
-			if (type == typeof(Material)) {
-				Material mat = new Material(Shader.Find(j["shader"] != null ? (string)j["shader"] : "Standard"));
-				j.Remove("shader");
-				Populate(mat, j, null);
-				mat.name = name;
-				return mat;
-			}
+			if (type == typeof(Material))
+				return Material.FromJson(j, name);
 			if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
 				return null;
 			Object asset = (Object)Activator.CreateInstance(type, true);

@@ -144,8 +144,7 @@ namespace UnityEngine
 			Behaviour b = c as Behaviour;
 			if ((object)b != null && b.enabled && !b.m_EnableSent && !c.m_Destroyed && c.gameObject.m_ActiveCached) {
 				b.m_EnableSent = true;
-				if (c is MonoBehaviour)
-					Messages.Call(c, "OnEnable", null);
+				Messages.Call(c, "OnEnable", null);
 			}
 		}
 
@@ -154,8 +153,7 @@ namespace UnityEngine
 			Behaviour b = c as Behaviour;
 			if ((object)b != null && b.m_EnableSent) {
 				b.m_EnableSent = false;
-				if (c is MonoBehaviour)
-					Messages.Call(c, "OnDisable", null);
+				Messages.Call(c, "OnDisable", null);
 			}
 		}
 
