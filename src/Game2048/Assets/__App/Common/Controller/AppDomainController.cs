@@ -224,7 +224,7 @@ public class AppDomainController : GlobalSingletonBehaviour<AppDomainController>
 
 	private void Start()
 	{
-		MgCoroutineHelper.WaitThenCallback(7, () => { RefreshAppLinks(); });
+		StartCoroutine(MgCoroutineHelper.WaitThenCallback(7, () => { RefreshAppLinks(); }));
 	}
 
 	private void OnApplicationPause(bool pauseStatus)
@@ -234,7 +234,7 @@ public class AppDomainController : GlobalSingletonBehaviour<AppDomainController>
 			return;
 		}
 		//при возврате в приложение обновить состояние ссылок с задержкой
-		MgCoroutineHelper.WaitThenCallback(3, () => { RefreshAppLinks(); });
+		StartCoroutine(MgCoroutineHelper.WaitThenCallback(3, () => { RefreshAppLinks(); }));
 	}
 
 	#endregion
