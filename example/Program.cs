@@ -32,6 +32,7 @@ public static class Program
 	public static void Start(string data, SystemLanguage language)
 	{
 		Host.Reset();
+		Messenger.eventTable.Clear();
 		Directory.CreateDirectory(data);
 		Application.persistentDataPath = Path.GetFullPath(data);
 		Application.systemLanguage = language;
