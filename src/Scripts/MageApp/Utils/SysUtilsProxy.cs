@@ -9,16 +9,15 @@ public static class SysUtilsProxy {
 		return player.GetStatic<AndroidJavaObject> ("currentActivity");
 	}
 
+	/// <summary>Launch intent of the installed app (package appUri), else null</summary>
 	static AndroidJavaObject GetLaunchIntent(AndroidJavaObject activity, string appUri)
 	{
-		if (activity == null) {
-			return null;
-		}
 		AndroidJavaObject pm = activity.Call<AndroidJavaObject> ("getPackageManager");
-		if (pm == null) {
+		AndroidJavaObject intent = pm.Call<AndroidJavaObject> ("getLaunchIntentForPackage", appUri);
+		if (intent == null || intent.Call<string> ("getPackage") != appUri) {
 			return null;
 		}
-		return pm.Call<AndroidJavaObject> ("getLaunchIntentForPackage", appUri);
+		return intent;
 	}
 
 	public static bool AppIsInstalled(string appUri)
