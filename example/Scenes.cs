@@ -17,7 +17,7 @@ public static class Scenes
 		go.transform.position = new Vector3(0f, 0f, -10f);
 		var camera = go.AddComponent<Camera>();
 		camera.orthographic = true;
-		camera.orthographicSize = 5f;
+		camera.orthographicSize = 384f;
 		return camera;
 	}
 
