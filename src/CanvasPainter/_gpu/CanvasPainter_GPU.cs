@@ -42,7 +42,7 @@ public class CanvasPainter_GPU : CanvasPainter
     float w2 = Brush.Width * 0.5f;
     float h2 = Brush.Height * 0.5f;
     GL.PushMatrix();
-    GL.LoadPixelMatrix(0, tile.size, 0, tile.size);
+    GL.LoadPixelMatrix(); // the tile camera's pixel rect: tile.size square
     GL.Begin(GL.QUADS);
     foreach (Vector2 p in list) {
       float x = p.x - tile.tx * TS;
