@@ -8,8 +8,6 @@ namespace Beldero.Utils
 	public class SkipmapCache
 	{
 		public uint[] Skipmap { get; private set; }
-		public int StepX { get; private set; }
-		public int StepY { get; private set; }
 
 		public SkipmapCache( Pixmap<Color32> pixmap, int step_x, int step_y ){
 			Update( pixmap, step_x, step_y );
@@ -17,8 +15,6 @@ namespace Beldero.Utils
 
 		// rebuilds from the pixmap's current pixels; no pixmap or steps < 1: nothing to skip
 		public void Update( Pixmap<Color32> pixmap, int step_x, int step_y ){
-			StepX = step_x;
-			StepY = step_y;
 			if( pixmap == null || step_x < 1 || step_y < 1 ){
 				Skipmap = null;
 				return;
