@@ -32,7 +32,7 @@ public static class BelderoUberShader
 			if (string.IsNullOrEmpty(shader_name)) return info;
 			if (!shader_name.StartsWith(BelderoUberShader.PREFIX)) return info;
 
-			var start = 9;
+			var start = BelderoUberShader.PREFIX.Length;
 			
 			if (shader_name.IndexOf("RGBA/", start, 5) >= 0)
 			{
