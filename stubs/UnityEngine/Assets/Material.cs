@@ -43,7 +43,7 @@ namespace UnityEngine
 				m_CustomRenderQueue = -1;
 				if (value == null) return;
 				foreach (string p in value.m_Properties) {
-					if (HasProperty(p)) continue;
+					if (m_Colors.ContainsKey(p) || m_Floats.ContainsKey(p) || m_Textures.ContainsKey(p) || m_Matrices.ContainsKey(p)) continue;
 					if (p.EndsWith("Tex") || p.Contains("Tex_")) m_Textures[p] = null;
 					else if (p == "_Cutoff") m_Floats[p] = 0.5f;
 					else m_Colors[p] = Color.white;
