@@ -32,7 +32,6 @@ public static class Billing
 	/// <summary>Asks for the products the user has bought before: done(productIds, success, error).</summary>
 	public static void Restore(Action<List<string>, bool, string> done)
 	{
-		Console.WriteLine("Billing Restore " + _owned.Count);
 		done(new List<string>(_owned), true, null);
 	}
 }
