@@ -118,6 +118,8 @@ public class UIViewRecognizer: MonoBehaviour {
 
 	void OnDestroy()
 	{
+		if (Messenger.eventTable.ContainsKey(AppState.EventTypes.closeUIView))
+			Messenger.RemoveListener<MageAppUIViewMode>(AppState.EventTypes.closeUIView, OnCloseUIView);
 		_appState = null;
 		_exitView = null;
 		_obj = null;
