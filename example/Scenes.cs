@@ -7,6 +7,7 @@ public static class Scenes
 	public static void Register()
 	{
 		Host.RegisterScene(0, Logo);
+		Host.RegisterScene(2, Gallery);
 	}
 
 	/// <summary>The main camera, as every scene of the app has one.</summary>
@@ -26,5 +27,12 @@ public static class Scenes
 	{
 		MainCamera();
 		GlobalSingletonBehaviour<AppState>.instance.ToString();
+	}
+
+	/// <summary>Scene 2: the gallery with the app's menu buttons and views.</summary>
+	static void Gallery()
+	{
+		MainCamera();
+		UIScene.Build();
 	}
 }
