@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine (UnityEngine): AndroidJavaObject, AndroidJavaClass (no device: calls do nothing)
+// Stand-in for the Unity engine (UnityEngine): AndroidJavaObject, AndroidJavaClass (no device: calls do nothing, but the host may list installed apps)
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -8,6 +9,11 @@ namespace UnityEngine
 	public class AndroidJavaObject : IDisposable
 	{
 		readonly string m_ClassName;
+		string m_Package;
+
+		/// For the host (not a Unity API): the packages installed on the device; for them
+		/// getLaunchIntentForPackage answers an intent whose getPackage is the package.
+		public static readonly HashSet<string> InstalledPackages = new HashSet<string>();
 
 		public AndroidJavaObject(string className, params object[] args)
 		{
@@ -24,7 +30,14 @@ namespace UnityEngine
 		}
 
 		public void Call(string methodName, params object[] args) { }
-		public T Call<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
+		public T Call<T>(string methodName, params object[] args)
+		{
+			if (methodName == "getLaunchIntentForPackage" && args.Length > 0 && InstalledPackages.Contains(args[0] as string))
+				return (T)(object)new AndroidJavaObject("android.content.Intent") { m_Package = (string)args[0] };
+			if (methodName == "getPackage" && m_Package != null)
+				return (T)(object)m_Package;
+			return Answer<T>(methodName);
+		}
 		public void CallStatic(string methodName, params object[] args) { }
 		public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
 		public T Get<T>(string fieldName) { return Answer<T>(fieldName); }
