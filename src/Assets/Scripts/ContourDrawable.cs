@@ -6,7 +6,6 @@ using System.Threading;
 using UnityEngine;
 using Beldero;
 using Beldero.Utils;
-using Foundation.Tasks;
 
 /// <summary>
 /// Управляет рисованием контуров
