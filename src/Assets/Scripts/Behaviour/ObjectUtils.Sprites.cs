@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Beldero.Utils
 {
-	// Sprite meshes: touches of the pointer, the mesh of an object
+	// Touches of the pointer on sprite meshes
 	public static partial class ObjectUtils
 	{
 		/// <summary>
@@ -147,43 +147,6 @@ namespace Beldero.Utils
 			}
 			t = t0;
 			return true;
-		}
-
-		/// <summary>
-		/// The mesh of the object's MeshFilter, null if none
-		/// </summary>
-		public static Mesh GetMesh( this GameObject obj )
-		{
-			if( obj == null ){
-				return null;
-			}
-			MeshFilter mf = obj.GetComponent<MeshFilter>();
-			return mf != null ? mf.sharedMesh : null;
-		}
-
-		/// <summary>
-		/// Gives dst the same mesh and renderer (materials, enabled) as src
-		/// </summary>
-		public static void CloneMeshAndRenderer( this GameObject src, GameObject dst )
-		{
-			MeshFilter src_mf = src.GetComponent<MeshFilter>();
-			if( src_mf != null ){
-				MeshFilter dst_mf = dst.GetComponent<MeshFilter>();
-				if( dst_mf == null ){
-					dst_mf = dst.AddComponent<MeshFilter>();
-				}
-				dst_mf.sharedMesh = src_mf.sharedMesh;
-			}
-
-			MeshRenderer src_rndr = src.GetComponent<MeshRenderer>();
-			if( src_rndr != null ){
-				MeshRenderer dst_rndr = dst.GetComponent<MeshRenderer>();
-				if( dst_rndr == null ){
-					dst_rndr = dst.AddComponent<MeshRenderer>();
-				}
-				dst_rndr.sharedMaterials = src_rndr.sharedMaterials;
-				dst_rndr.enabled = src_rndr.enabled;
-			}
 		}
 	}
 }

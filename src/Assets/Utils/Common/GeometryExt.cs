@@ -12,11 +12,6 @@ namespace Beldero.Utils
 			return new Vector2( a.x / b.x, a.y / b.y );
 		}
 
-		public static Vector2 Div( this Vector2 a, Vector2i b )
-		{
-			return new Vector2( a.x / b.x, a.y / b.y );
-		}
-
 		public static Vector2 Mul( this Vector2 a, Vector2 b )
 		{
 			return new Vector2( a.x * b.x, a.y * b.y );
