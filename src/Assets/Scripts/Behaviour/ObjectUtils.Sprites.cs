@@ -30,7 +30,7 @@ namespace Beldero.Utils
 		/// <summary>
 		/// Distance along the ray to the hit of the sprite, -1 if none (see DetectSpriteCollision)
 		/// </summary>
-		public static float SpriteCollisionDistance( Transform tfm, float alpha, Ray ray, float distance, Bounds bounds )
+		internal static float SpriteCollisionDistance( Transform tfm, float alpha, Ray ray, float distance, Bounds bounds )
 		{
 			if( tfm == null || !tfm.gameObject.activeInHierarchy ){
 				return -1;
