@@ -4,7 +4,6 @@ using System;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Beldero.Utils;
-using Foundation.Tasks;
 using Object = UnityEngine.Object;
 
 public static class ScenarioStages
@@ -1845,6 +1844,20 @@ public static class ScenarioStages
             {
                 start_time = ParseFloatDefault(start_arg, 1);
             }
+            if (clip == null && !string.IsNullOrEmpty(filename))
+            {
+                clip = Resources.Load<AudioClip>(filename);
+            }
+            audio_source = ScenarioUtils.PlaySound(clip, volume);
+            if (audio_source != null)
+            {
+                audio_source.loop = is_loop;
+                audio_source.pitch = useTime ? speed * clip.length : speed;
+                if (start_time.HasValue)
+                {
+                    audio_source.time = start_time.Value;
+                }
+            }
             is_finished = sync_time < 0 || audio_source == null;
         }
         public override void Update()
@@ -1856,6 +1869,7 @@ public static class ScenarioStages
             if (audio_source == null)
             {
                 is_finished = true;
+                return;
             }
             if (!audio_source.isPlaying)
             {

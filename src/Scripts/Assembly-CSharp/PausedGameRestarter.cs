@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Beldero.Routines;
 using Beldero.Utils;
 
 public class PausedGameRestarter : MonoBehaviour {
