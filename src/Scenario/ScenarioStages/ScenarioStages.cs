@@ -1844,10 +1844,6 @@ public static class ScenarioStages
             {
                 start_time = ParseFloatDefault(start_arg, 1);
             }
-            if (clip == null && !string.IsNullOrEmpty(filename))
-            {
-                clip = Resources.Load<AudioClip>(filename);
-            }
             audio_source = ScenarioUtils.PlaySound(clip, volume);
             if (audio_source != null)
             {
