@@ -1,8 +1,9 @@
 using System;
 using UnityEngine;
 
-/// <summary>Parental gate: an adult's question before a gated action</summary>
 public interface IParentalGateService {
-	/// <summary>Opens the gate: success(gate) on the right answer, reject(gate) otherwise</summary>
+
+	// asks an adult's question: success(gate) on a right answer, reject(gate) on a wrong one or a close;
+	// ignored while the gate is open
 	void CreateUIView(Action<MonoBehaviour> success, Action<MonoBehaviour> reject = null);
 }
