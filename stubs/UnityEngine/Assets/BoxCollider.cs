@@ -11,6 +11,8 @@ namespace UnityEngine
 
 		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
 		public Vector3 size { get { return m_Size; } set { m_Size = value; } }
+		/// Unity 5's (obsolete) half size.
+		public Vector3 extents { get { return m_Size * 0.5f; } set { m_Size = value * 2f; } }
 
 		internal override bool GetWorldBounds(out Bounds bounds)
 		{
