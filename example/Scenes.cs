@@ -7,6 +7,7 @@ public static class Scenes
 	public static void Register()
 	{
 		Host.RegisterScene(0, Logo);
+		Host.RegisterScene(2, GalleryScene.Build);
 	}
 
 	/// <summary>The main camera, as every scene of the app has one.</summary>
