@@ -11,6 +11,7 @@ namespace UnityEngine
 
 		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
 		public Vector3 size { get { return m_Size; } set { m_Size = value; } }
+		public Vector3 extents { get { return m_Size * 0.5f; } set { m_Size = value * 2f; } }
 
 		internal override bool GetWorldBounds(out Bounds bounds)
 		{
