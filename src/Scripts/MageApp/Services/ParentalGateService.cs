@@ -1,53 +1,80 @@
 using System;
 using UnityEngine;
-using Mage.Effects;
 
-/// <summary>
-/// Parental gate service (start-up form): while a gate is open it holds ParentalGateView
-/// and waits for the gate's answer (pgSuccess / pgReject).
-/// </summary>
 public class ParentalGateService : IParentalGateService {
 
-	BackScreenParams _backScreen;
-	Action<MonoBehaviour> _success;
-	Action<MonoBehaviour> _reject;
+	public const string uriUIView = "UI/parentalGateUIView_L";
 
-	public ParentalGateService()
-	{
-		_backScreen = AppSettings.instance.Effect.parentalGateBackScreen;
-	}
+	private ParentalGateUIView _view;
+	private Action<MonoBehaviour> _success;
+	private Action<MonoBehaviour> _reject;
+
+	#region IParentalGateService
 
 	public void CreateUIView(Action<MonoBehaviour> success, Action<MonoBehaviour> reject = null)
 	{
 		AppState appState = AppState.instance;
-		if (appState.IsShowParentalGate) {
+		if (_view != null) {
 			return;
 		}
+
+		GameObject prefab = Resources.Load<GameObject> (uriUIView);
+		if (prefab == null) {
+			Debug.LogError ("ParentalGateService: no prefab ".AddTime () + uriUIView);
+			if (reject != null) {
+				reject (null);
+			}
+			return;
+		}
+
 		_success = success;
 		_reject = reject;
 		appState.UIViewMode |= MageAppUIViewMode.ParentalGateView;
-		Messenger.AddListener (AppState.EventTypes.pgSuccess, OnSuccess);
-		Messenger.AddListener (AppState.EventTypes.pgReject, OnReject);
-	}
 
-	void Close(Action<MonoBehaviour> callback)
-	{
-		Messenger.RemoveListener (AppState.EventTypes.pgSuccess, OnSuccess);
-		Messenger.RemoveListener (AppState.EventTypes.pgReject, OnReject);
-		AppState.instance.UIViewMode &= ~MageAppUIViewMode.ParentalGateView;
-		_success = _reject = null;
-		if (callback != null) {
-			callback (null);
+		GameObject uiView = UnityEngine.Object.Instantiate (prefab) as GameObject;
+		GameObject parent = appState.UIContainer;
+		if (parent != null) {
+			uiView.transform.parent = parent.transform;
+			uiView.transform.localPosition = prefab.transform.localPosition;
+			uiView.transform.localRotation = prefab.transform.localRotation;
+			uiView.transform.localScale = prefab.transform.localScale;
+		}
+
+		_view = uiView.GetComponent<ParentalGateUIView> ();
+		if (_view == null) {
+			_view = uiView.AddComponent<ParentalGateUIView> ();
+		}
+		_view.Pose (this, AppSettings.instance.Effect.parentalGateBackScreen);
+
+		if (Messenger.eventTable.ContainsKey (AppState.EventTypes.pgShowUIView)) {
+			Messenger.Broadcast (AppState.EventTypes.pgShowUIView);
 		}
 	}
 
-	void OnSuccess()
-	{
-		Close (_success);
-	}
+	#endregion
 
-	void OnReject()
+	// the view answered: right answer -> success, wrong one or close -> reject
+	public void OnResult(ParentalGateUIView view, bool success)
 	{
-		Close (_reject);
+		if (view == null || view != _view) {
+			return;
+		}
+
+		Action<MonoBehaviour> callback = success ? _success : _reject;
+		_view = null;
+		_success = null;
+		_reject = null;
+
+		AppState.instance.UIViewMode &= ~MageAppUIViewMode.ParentalGateView;
+		UnityEngine.Object.Destroy (view.gameObject);
+
+		string eventType = success ? AppState.EventTypes.pgSuccess : AppState.EventTypes.pgReject;
+		if (Messenger.eventTable.ContainsKey (eventType)) {
+			Messenger.Broadcast (eventType);
+		}
+
+		if (callback != null) {
+			callback (view);
+		}
 	}
 }
