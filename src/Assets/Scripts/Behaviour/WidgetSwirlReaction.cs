@@ -1,4 +1,5 @@
 using UnityEngine;
+using Beldero.Utils;
 
 public class WidgetSwirlReaction : MonoBehaviour
 {
