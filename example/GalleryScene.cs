@@ -1,4 +1,4 @@
-// Scene 2, the gallery of mini-games, built in code as the app's Unity scene holds it: the main camera with
+// The gallery part of scene 2, built in code as the app's Unity scene holds it: on the main camera
 // the gallery strip, the pack buttons and the UI container; MainSceneObject with the games (each a colouring
 // template with its scenario and its _ACT preview); the GUI with the drawing toolbar; the GameController.
 using System.IO;
@@ -11,12 +11,8 @@ public static class GalleryScene
 
 	public static void Build()
 	{
-		var camGo = new GameObject("Main Camera");
-		camGo.tag = "MainCamera";
-		camGo.transform.position = new Vector3(0f, 0f, -10f);
-		var cam = camGo.AddComponent<Camera>();
-		cam.orthographic = true;
-		cam.orthographicSize = 384f;
+		var cam = Camera.main;
+		var camGo = cam.gameObject;
 		camGo.AddComponent<Screenshotter>();
 
 		var gallery = Child("gallery", camGo.transform, new Vector3(0f, 0f, 10f)).AddComponent<MiniGalleryController>();
