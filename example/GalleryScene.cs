@@ -113,16 +113,10 @@ public static class GalleryScene
 		root.AddComponent<Animation>().AddClip(Clip("Choose", 0.5f), "Choose");
 		root.AddComponent<SpriteGUIController>();
 		root.AddComponent<GUI_Reactions_New>();
-		string[] chips = { "c1:color=230,40,40", "c2:color=40,180,60", "c3:color=40,90,230", "c4:color=250,210,40", "c5:color=eraser", "c6:color=random" };
-		for (int i = 0; i < chips.Length; i++) {
-			var chip = Widget(root.transform, chips[i], 70f, 620f - 90f * i, 80f);
-			if (i < 4) {
-				var color = chip.GetComponent<Renderer>().material;
-				string[] rgb = chips[i].Substring(9).Split(',');
-				color.color = new Color32(byte.Parse(rgb[0]), byte.Parse(rgb[1]), byte.Parse(rgb[2]), 255);
-			}
-		}
-		root.transform.Find(chips[5]).gameObject.AddComponent<WidgetSwirlReaction>();
+		string[] colors = { "230,40,40", "40,180,60", "40,90,230", "250,210,40", "eraser", "random" };
+		for (int i = 0; i < colors.Length; i++)
+			Widget(root.transform, "c" + (i + 1) + ":color=" + colors[i], 70f, 620f - 90f * i, 80f);
+		root.transform.Find("c6:color=random").gameObject.AddComponent<WidgetSwirlReaction>();
 		Widget(root.transform, "btn:home", 1210f, 640f, 80f);
 		Off(Widget(root.transform, "btn:camera", 1210f, 540f, 80f));
 		Widget(root.transform, "btn:cheat", 1210f, 440f, 80f);
