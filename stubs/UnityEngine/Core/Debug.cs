@@ -6,7 +6,7 @@ namespace UnityEngine
 	public sealed partial class Debug
 	{
 		/// <summary>A release player: false.</summary>
-		public static bool isDebugBuild { get { return false; } }
+		public static bool isDebugBuild { get { return true; } }
 
 		static string Text(object message) { return message == null ? "Null" : message.ToString(); }
 
