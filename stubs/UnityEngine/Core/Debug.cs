@@ -5,7 +5,7 @@ namespace UnityEngine
 {
 	public sealed partial class Debug
 	{
-		/// <summary>A release player: false.</summary>
+		/// <summary>A development build, as the host runs the app: true.</summary>
 		public static bool isDebugBuild { get { return true; } }
 
 		static string Text(object message) { return message == null ? "Null" : message.ToString(); }
