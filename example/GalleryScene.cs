@@ -78,6 +78,7 @@ public static class GalleryScene
 			E("enddraw 1"),
 			E("anim dance", model));
 		Scenario(game.transform, "scenario_ACT",
+			E("print preview", model),
 			E("anim preview", model),
 			E("getscenario me 0"),
 			E("destroy {me}"));
