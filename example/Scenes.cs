@@ -22,11 +22,20 @@ public static class Scenes
 		return camera;
 	}
 
-	/// <summary>Scene 0: the first scene; its components bring the app up in their Awake.</summary>
+	/// <summary>Scene 0: the first scene; its components bring the app up in their Awake, and the
+	/// painting performance test measures the device, then loads the gallery.</summary>
 	static void Logo()
 	{
 		MainCamera();
 		GlobalSingletonBehaviour<AppState>.instance.ToString();
+		var settings = new GameObject("ContourAnalyzisSettings").AddComponent<ContourAnalyzisSettings>();
+		settings.DrawingZoneMaterial = Resources.Load<Material>("MiniGame/Materials/drawingZone");
+		var test = new GameObject("PaintingPerformanceTest");
+		test.SetActive(false);
+		var performance = test.AddComponent<PaintingPerformanceTest>();
+		performance.TestOncePerInstall = true;
+		performance.levelLoad = 2;
+		test.SetActive(true);
 	}
 
 	/// <summary>Scene 2: the gallery with the app's menu buttons and views.</summary>
