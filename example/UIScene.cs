@@ -37,26 +37,27 @@ public static class UIScene
 		Button<QuitAppBtn>(ui, "quit", 480f, Top, null);
 		Button<BaseSelectedButtonWidget>(ui, "tinted", 600f, Top, null);
 
-		// bottom edge: locked products, cross-promotion, language switchers
+		// bottom edge, left and right of the gallery's pack buttons: locked products, language
+		// switchers, cross-promotion
 		Button<IAPUILockButton>(ui, "lock_red", -600f, Bottom, b => b.productId = "com.melrovik.drawing.mi.red");
 		Button<IAPUILockButton>(ui, "lock_orange", -480f, Bottom, b => b.productId = "com.melrovik.drawing.mi.orange");
 		Make<IAPUILinkedLock>(Quad(ui, "chain_red", -540f, Bottom, 30f, 30f), l => l.productId = "com.melrovik.drawing.mi.red");
 		Button<InfoButton>(ui, "promo", 600f, Bottom, b => b.infoSettings.customInfoUIView = false);
 
-		Make<TextureLangSwitcher>(Quad(ui, "title", -360f, Bottom, 200f, 60f), null);
-		Make<MeshLangSwitcher>(Quad(ui, "sign", -180f, Bottom, 100f, 60f), null);
-		var labels = Group(ui, "labels", -60f, Bottom);
+		Make<TextureLangSwitcher>(Quad(ui, "title", -350f, Bottom, 160f, 60f), null);
+		Make<MeshLangSwitcher>(Quad(ui, "sign", -220f, Bottom, 80f, 60f), null);
+		var labels = Group(ui, "labels", 220f, Bottom);
 		Make<ObjectLangSwitcher>(labels, s => s.settings.langObjects = new Dictionary<MageAppUILang, GameObject> {
 			{ MageAppUILang.en, Quad(labels.transform, "label_en", 0f, 0f, 80f, 40f) },
 			{ MageAppUILang.ru, Quad(labels.transform, "label_ru", 0f, 0f, 80f, 40f) } });
-		Make<PositionLangSwitcher>(Quad(ui, "flag", 60f, Bottom, 60f, 40f), s => s.localPositions.positions = new Dictionary<MageAppUILang, Vector3> {
-			{ MageAppUILang.none, new Vector3(60f, Bottom, 0f) },
-			{ MageAppUILang.ru, new Vector3(60f, Bottom + 30f, 0f) } });
-		var marks = Group(ui, "marks", 180f, Bottom);
+		Make<PositionLangSwitcher>(Quad(ui, "flag", 320f, Bottom, 60f, 40f), s => s.localPositions.positions = new Dictionary<MageAppUILang, Vector3> {
+			{ MageAppUILang.none, new Vector3(320f, Bottom, 0f) },
+			{ MageAppUILang.ru, new Vector3(320f, Bottom + 30f, 0f) } });
+		var marks = Group(ui, "marks", 420f, Bottom);
 		Make<RendererLangSwitcher>(marks, s => s.settings.activateRendererCurrLang = new Dictionary<MageAppUILang, GameObject> {
 			{ MageAppUILang.en, Quad(marks.transform, "mark_en", 0f, 0f, 60f, 40f) },
 			{ MageAppUILang.ru, Quad(marks.transform, "mark_ru", 0f, 0f, 60f, 40f) } });
-		var heads = Group(ui, "heads", 300f, Bottom);
+		var heads = Group(ui, "heads", 510f, Bottom);
 		Make<Select_Lang_GObj>(heads, s => {
 			s.ruGO = Quad(heads.transform, "head_ru", 0f, 0f, 60f, 40f);
 			s.enGO = Quad(heads.transform, "head_en", 0f, 0f, 60f, 40f);
