@@ -42,7 +42,7 @@ public static class Scenes
 	static void Gallery()
 	{
 		MainCamera();
-		UIScene.Build();
 		GalleryScene.Build();
+		UIScene.Build();
 	}
 }
