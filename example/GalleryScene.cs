@@ -170,7 +170,7 @@ public static class GalleryScene
 
 	// A colouring template made in code: the distance-field texture (R: the outline, G and A: the zone) and the
 	// metadata written with ContourMetadata, where every reference-map pixel inside the shape is a contour point.
-	class ZoneTemplate
+	public class ZoneTemplate
 	{
 		const int Size = 64, RefSize = 32;
 		Material material;
