@@ -5,8 +5,8 @@ namespace UnityEngine
 {
 	public sealed partial class Debug
 	{
-		/// <summary>A release player: false.</summary>
-		public static bool isDebugBuild { get { return false; } }
+		/// <summary>A development build, as the host runs the app: true.</summary>
+		public static bool isDebugBuild { get { return true; } }
 
 		static string Text(object message) { return message == null ? "Null" : message.ToString(); }
 
