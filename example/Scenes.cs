@@ -11,7 +11,7 @@ public static class Scenes
 	}
 
 	/// <summary>The main camera, as every scene of the app has one.</summary>
-	static Camera MainCamera()
+	public static Camera MainCamera()
 	{
 		var go = new GameObject("Main Camera");
 		go.tag = "MainCamera";

@@ -19,8 +19,11 @@ public class ColouringTests : IDisposable
 
 	public ColouringTests()
 	{
+		ContourAnalyzisSettings.PerformanceMeasured = false;
+		data = StartupTests.Start(); // scene 0 measures the device and loads the gallery
 		ContourAnalyzisSettings.PerformanceMeasured = false; // paint at the settings' resolution
-		data = StartupTests.Start();
+		Host.RegisterScene(1, () => Scenes.MainCamera());
+		UnityEngine.SceneManagement.SceneManager.LoadScene(1);
 		Scene();
 	}
 
@@ -291,27 +294,17 @@ public class ColouringTests : IDisposable
 	[Fact]
 	public void ThePerformanceTestMeasuresOncePerInstallAndLoadsTheNextScene()
 	{
-		var test = settings.gameObject.AddComponent<PaintingPerformanceTest>();
-		test.levelLoad = 2;
-		test.TestOncePerInstall = true;
-		Host.Frame();
-		Assert.True(ContourAnalyzisSettings.PerformanceMeasured);
-		Assert.True(ContourAnalyzisSettings.AutoSpatialResolution >= 1f);
-		Assert.True(ContourAnalyzisSettings.MaxBakingPixels > 0f);
+		// the start measured in scene 0, stored the measures and loaded the gallery
 		Assert.Equal("CPU:RGBA", PlayerPrefs.GetString("PaintingTest:Mode"));
-		Assert.NotNull(GameObject.Find("MainSceneObject"));
-		Assert.True(test == null);
+		float stored = PlayerPrefs.GetFloat("PaintingTest:MBR");
+		Assert.True(stored > 0f && PlayerPrefs.GetFloat("PaintingTest:ASR") >= 1f);
 
 		// the next start takes the stored measures
-		float stored = ContourAnalyzisSettings.MaxBakingPixels;
 		ContourAnalyzisSettings.PerformanceMeasured = false;
 		ContourAnalyzisSettings.MaxBakingPixels = 0f;
 		StartupTests.Start(data: data);
-		Scene();
-		test = settings.gameObject.AddComponent<PaintingPerformanceTest>();
-		test.TestOncePerInstall = true;
-		Host.Frame();
 		Assert.True(ContourAnalyzisSettings.PerformanceMeasured);
+		Assert.NotNull(GameObject.Find("MainSceneObject"));
 		Assert.Equal(stored, ContourAnalyzisSettings.MaxBakingPixels);
 	}
 }
