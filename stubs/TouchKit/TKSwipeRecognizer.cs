@@ -1,5 +1,6 @@
 // Stand-in for prime31's TouchKit: a swipe, a touch that travels at least minimumDistanceCm along one of
-// the directions to detect within timeToSwipe seconds; recognised when the touch ends.
+// the directions to detect within timeToSwipe seconds; recognised, as in TouchKit, on the move that meets
+// these criteria (so before a pan on the same touch ends), else when the touch ends.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -57,6 +58,8 @@ public class TKSwipeRecognizer : TKAbstractGestureRecognizer
 	{
 		if (state == TKGestureRecognizerState.Began && Time.time - _startTime > timeToSwipe)
 			state = TKGestureRecognizerState.FailedOrEnded;
+		else if (state == TKGestureRecognizerState.Began && pixelsToCm((touchLocation() - _startPoint).magnitude) >= _minimumDistanceCm)
+			touchesEnded(touches);
 	}
 
 	internal override void touchesEnded(List<TKTouch> touches)
