@@ -1,6 +1,6 @@
 // The menu part of the gallery scene: the buttons, views and language switchers that the
-// app's scene holds. Buttons lie along the top and bottom edges of the screen, under
-// AppState's UIContainer (screen pixel = 640 + 0.9375 x, 360 + 0.9375 y of a local x, y).
+// app's scene holds. Buttons lie along the top and bottom edges of the screen, in the
+// gallery's mainUIView (screen pixel = 640 + 0.9375 x, 360 + 0.9375 y of a local x, y).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -11,7 +11,7 @@ public static class UIScene
 
 	public static void Build()
 	{
-		Transform ui = AppState.instance.UIContainer.transform;
+		Transform ui = Camera.main.transform.Find("mainUIView");
 
 		// top edge: language, views, links, exit
 		Button<SelectLangButton>(ui, "lang_en", -600f, Top, b => b.lang = MageAppUILang.en);
