@@ -13,10 +13,13 @@ public class ScenarioTests
 		void Hello(string v) { got = v; }
 	}
 
-	/// <summary>The app started, with the interpreter's statics (which Host.Reset keeps) cleared.</summary>
+	/// <summary>The app started (scene 0 loads the gallery), then a bare scene with the main camera; the
+	/// interpreter's statics (which Host.Reset keeps) cleared.</summary>
 	static void Start()
 	{
 		StartupTests.Start();
+		Host.RegisterScene(1, () => Scenes.MainCamera());
+		UnityEngine.SceneManagement.SceneManager.LoadScene(1);
 		ScenarioPlayer.global_vars.Clear();
 		ScenarioPlayer.global_obj_vars.Clear();
 		ScenarioPlayer.SyncTimeSound = null;
@@ -347,6 +350,8 @@ public class ScenarioTests
 	public void DrawColoursEachZoneInTurnAndEnddrawKeepsTheProgress()
 	{
 		Start();
+		bool measured = ContourAnalyzisSettings.PerformanceMeasured;
+		ContourAnalyzisSettings.PerformanceMeasured = false; // the settings' resolution, not the device's
 		Program.Run("scene 2");
 		var game = GameObject.Find("MainSceneObject").transform.Find("0_0");
 		var zoneA = game.Find("model/zone_disc").GetComponent<ContourDrawable>();
@@ -375,6 +380,7 @@ public class ScenarioTests
 		Assert.Equal(2, PlayerPrefs.GetInt("[endpers]"));
 		Assert.Equal("1", Var("enddraw"));
 		Assert.Empty(Host.Exceptions);
+		ContourAnalyzisSettings.PerformanceMeasured = measured;
 	}
 
 	[Fact]
@@ -396,7 +402,7 @@ public class ScenarioTests
 		Assert.Equal(-1, fader.direction);
 		Host.Frames(15);
 		Assert.Equal(0, fader.direction);
-		fader.LoadScene(0);
+		fader.LoadScene(1);
 		Host.Frames(15);
 		Assert.Null(GameObject.Find("MainSceneObject"));
 		Assert.True(model != null && zone == null);
