@@ -38,10 +38,13 @@ public static class Scenes
 		test.SetActive(true);
 	}
 
-	/// <summary>Scene 2: the gallery with the app's menu buttons and views.</summary>
+	/// <summary>Scene 2: the gallery with the app's menu buttons and views; its camera fades the
+	/// scene in and restarts the game after a long pause.</summary>
 	static void Gallery()
 	{
-		MainCamera();
+		var camera = MainCamera().gameObject;
+		camera.AddComponent<SceneFader>();
+		camera.AddComponent<PausedGameRestarter>().sceneToLoad = 2;
 		GalleryScene.Build();
 		UIScene.Build();
 	}
