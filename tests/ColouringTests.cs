@@ -20,10 +20,8 @@ public class ColouringTests : IDisposable
 	public ColouringTests()
 	{
 		ContourAnalyzisSettings.PerformanceMeasured = false;
-		data = StartupTests.Start(); // scene 0 measures the device and loads the gallery
+		data = StartupTests.StartInBareScene(); // scene 0 measures the device
 		ContourAnalyzisSettings.PerformanceMeasured = false; // paint at the settings' resolution
-		Host.RegisterScene(1, () => Scenes.MainCamera());
-		UnityEngine.SceneManagement.SceneManager.LoadScene(1);
 		Scene();
 	}
 

@@ -17,9 +17,7 @@ public class ScenarioTests
 	/// interpreter's statics (which Host.Reset keeps) cleared.</summary>
 	static void Start()
 	{
-		StartupTests.Start();
-		Host.RegisterScene(1, () => Scenes.MainCamera());
-		UnityEngine.SceneManagement.SceneManager.LoadScene(1);
+		StartupTests.StartInBareScene();
 		ScenarioPlayer.global_vars.Clear();
 		ScenarioPlayer.global_obj_vars.Clear();
 		ScenarioPlayer.SyncTimeSound = null;

@@ -16,6 +16,15 @@ public class StartupTests
 		return data;
 	}
 
+	/// <summary>Starts the app (scene 0 loads the gallery), then a bare scene that holds the main camera.</summary>
+	public static string StartInBareScene()
+	{
+		var data = Start();
+		Host.RegisterScene(1, () => Scenes.MainCamera());
+		UnityEngine.SceneManagement.SceneManager.LoadScene(1);
+		return data;
+	}
+
 	[Fact]
 	public void SceneZeroStartsTheAppAndItsServices()
 	{
