@@ -23,7 +23,6 @@ public class CanvasBrushPreset
     /// </summary>
     public bool random;
     public AudioClip sound;
-    public AudioClip eraser_sound;
 
     /// <summary>
     /// The brushes of one drawable: one per texture, sized and coloured
@@ -92,7 +91,7 @@ public class CanvasBrushPreset
     /// The brush sound loops with a volume by the stroke speed; silent when still
     /// </summary>
     public void UpdateSound(bool eraser, float speed) {
-        AudioClip clip = eraser && eraser_sound != null ? eraser_sound : sound;
+        AudioClip clip = sound;
         float volume = Mathf.Clamp01(speed);
         if (clip == null || volume <= 0.01f) {
             StopSound();

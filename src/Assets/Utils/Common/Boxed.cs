@@ -4,12 +4,5 @@ namespace Beldero.Utils
 	public class Boxed<T>
 	{
 		public T Value;
-
-		public Boxed(){
-		}
-
-		public Boxed( T value ){
-			Value = value;
-		}
 	}
 }

@@ -76,10 +76,5 @@ namespace Beldero.Utils
 		{
 			return (Color32)(Color)hsv;
 		}
-
-		public override string ToString()
-		{
-			return string.Format( "HSVA({0:F3}, {1:F3}, {2:F3}, {3:F3})", h, s, v, a );
-		}
 	}
 }

@@ -64,7 +64,7 @@ namespace Beldero.Utils
 			var vertices = mesh.vertices;
 			var uv = mesh.uv;
 			if( vertices.Length == 0 || uv.Length != vertices.Length ){
-				return mesh.CalculateBounds().ToXYRect();
+				return mesh.CalculateBounds().ToRect();
 			}
 			int u0 = 0, u1 = 0, v0 = 0, v1 = 0;
 			for( int i = 1; i < uv.Length; ++i ){
@@ -75,7 +75,7 @@ namespace Beldero.Utils
 			}
 			float du = uv[ u1 ].x - uv[ u0 ].x, dv = uv[ v1 ].y - uv[ v0 ].y;
 			if( du <= 0 || dv <= 0 ){
-				return mesh.CalculateBounds().ToXYRect();
+				return mesh.CalculateBounds().ToRect();
 			}
 			// x = x0 + u * sx, y = y0 + v * sy
 			float sx = ( vertices[ u1 ].x - vertices[ u0 ].x ) / du;
@@ -83,10 +83,6 @@ namespace Beldero.Utils
 			float x0 = vertices[ u0 ].x - uv[ u0 ].x * sx;
 			float y0 = vertices[ v0 ].y - uv[ v0 ].y * sy;
 			return new Rect( x0, y0, sx, sy );
-		}
-
-		private static Rect ToXYRect( this Bounds b ){
-			return new Rect( b.min.x, b.min.y, b.size.x, b.size.y );
 		}
 	}
 }

@@ -8,8 +8,6 @@ namespace Beldero.Utils
 		public Pixmap<Color32> Brush { get; private set; }
 		public uint[] Skipmap { get; private set; }
 		public bool IsStroke { get; private set; }
-		public int X { get; private set; }
-		public int Y { get; private set; }
 
 		private SkipmapCache skipmap_cache;
 
@@ -25,8 +23,6 @@ namespace Beldero.Utils
 			if( skipmap_cache != null ){
 				Skipmap = skipmap_cache.Skipmap;
 			}
-			X = x;
-			Y = y;
 			IsStroke = true;
 		}
 

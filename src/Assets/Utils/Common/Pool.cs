@@ -22,7 +22,6 @@ namespace Beldero.Utils
 		}
 
 		public readonly string listName;
-		public float min_size;
 		public float max_size;
 		public bool auto_reset;
 		public bool use_monitor;
@@ -35,7 +34,6 @@ namespace Beldero.Utils
 		{
 			this.gate = gate;
 			this.listName = listName ?? typeof(T).Name;
-			this.min_size = min_size;
 			this.max_size = max_size;
 			this.auto_reset = auto_reset;
 			this.use_monitor = use_monitor;

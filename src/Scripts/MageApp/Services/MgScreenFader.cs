@@ -7,7 +7,6 @@ using Mage.Effects;
 /// </summary>
 public class MgScreenFader : MonoBehaviour {
 
-	public Camera workCamera;
 	public float planeZ = 0.05f;
 
 	private FadingParams _fadingParams;
@@ -24,9 +23,7 @@ public class MgScreenFader : MonoBehaviour {
 	{
 		_fadingParams = fadingParams;
 
-		if (workCamera == null) {
-			workCamera = Camera.main;
-		}
+		Camera workCamera = Camera.main;
 		if (workCamera != null) {
 			MgCommonUtils.SetObjectPlane (gameObject, true, workCamera, planeZ);
 		}

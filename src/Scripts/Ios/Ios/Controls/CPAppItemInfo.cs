@@ -5,9 +5,6 @@ using UnityEngine;
 [DisallowMultipleComponent]
 public class CPAppItemInfo : MonoBehaviour
 {
-	[Tooltip("Renderer of the icon; none - the renderer of this object")]
-	public Renderer iconRenderer;
-
 	[NonSerialized]
 	public string uriInStore = string.Empty;
 
@@ -24,11 +21,10 @@ public class CPAppItemInfo : MonoBehaviour
 		CP31AppInfo app = apps[index];
 		uriInStore = app.uriInStore;
 
-		if (iconRenderer == null)
-			iconRenderer = GetComponent<Renderer>();
 		Texture2D icon = string.IsNullOrEmpty(app.icon) ? null : Resources.Load<Texture2D>(app.icon);
 		if (icon == null)
 			return -1;
+		Renderer iconRenderer = GetComponent<Renderer>();
 		if (iconRenderer != null)
 			iconRenderer.material.mainTexture = icon;
 		return index;

@@ -13,10 +13,6 @@ public class OpenUIView : ButtonWidget
 	public GameObject uiView;
 
 	[InspectorCategory("Action")]
-	[InspectorTooltip("Родитель окна; если не указан - AppState.UIContainer")]
-	public GameObject parentUIView;
-
-	[InspectorCategory("Action")]
 	public MageAppUIViewMode uiViewMode;
 
 	protected override bool DoBreakTouch()
@@ -31,7 +27,7 @@ public class OpenUIView : ButtonWidget
 		appState.UIViewMode |= uiViewMode;
 
 		GameObject view = Instantiate(uiView) as GameObject;
-		GameObject parent = parentUIView != null ? parentUIView : appState.UIContainer;
+		GameObject parent = appState.UIContainer;
 		if (parent != null)
 		{
 			view.transform.parent = parent.transform;
