@@ -14,8 +14,6 @@ public class ParentalGateUIView : MonoBehaviour {
 	public GameObject backScreen;
 
 	[NonSerialized]
-	public string question = string.Empty;
-	[NonSerialized]
 	public int rightAnswer;
 
 	private ParentalGateService _service;
@@ -46,7 +44,7 @@ public class ParentalGateUIView : MonoBehaviour {
 		int a = UnityEngine.Random.Range (3, 10);
 		int b = UnityEngine.Random.Range (3, 10);
 		rightAnswer = a * b;
-		question = a + " x " + b + " = ?";
+		string question = a + " x " + b + " = ?";
 
 		List<ParentalGateButton> answers = new List<ParentalGateButton> ();
 		foreach (ParentalGateButton btn in GetComponentsInChildren<ParentalGateButton> (true)) {
