@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Beldero.Utils
 {
-	/// holds the brush of a stroke and where it was last moved to
+	/// holds the brush of a stroke and its skipmap
 	public class PixmapPainter
 	{
 		public Pixmap<Color32> Brush { get; private set; }
