@@ -25,21 +25,14 @@ public class ParentalGateUIView : MonoBehaviour {
 		_service = service;
 		_answered = false;
 
-		if (backScreen == null) {
-			backScreen = gameObject.FindChild ("backScreen");
-		}
-		if (backScreen != null && backScreenParams != null) {
-			// the darkened plane planeZ behind the view's buttons
-			Vector3 pos = backScreen.transform.localPosition;
-			pos.z = backScreenParams.planeZ;
-			backScreen.transform.localPosition = pos;
-			Renderer r = backScreen.GetComponent<Renderer> ();
-			if (r != null && r.material != null) {
-				Color c = r.material.color;
-				c.a = backScreenParams.endAlpha;
-				r.material.color = c;
-			}
-		}
+		// the darkened plane planeZ behind the view's buttons
+		Vector3 pos = backScreen.transform.localPosition;
+		pos.z = backScreenParams.planeZ;
+		backScreen.transform.localPosition = pos;
+		Material back = backScreen.GetComponent<Renderer> ().material;
+		Color c = back.color;
+		c.a = backScreenParams.endAlpha;
+		back.color = c;
 
 		int a = UnityEngine.Random.Range (3, 10);
 		int b = UnityEngine.Random.Range (3, 10);

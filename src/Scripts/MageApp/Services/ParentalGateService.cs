@@ -19,13 +19,6 @@ public class ParentalGateService : IParentalGateService {
 		}
 
 		GameObject prefab = Resources.Load<GameObject> (uriUIView);
-		if (prefab == null) {
-			Debug.LogError ("ParentalGateService: no prefab ".AddTime () + uriUIView);
-			if (reject != null) {
-				reject (null);
-			}
-			return;
-		}
 
 		_success = success;
 		_reject = reject;
@@ -41,9 +34,6 @@ public class ParentalGateService : IParentalGateService {
 		}
 
 		_view = uiView.GetComponent<ParentalGateUIView> ();
-		if (_view == null) {
-			_view = uiView.AddComponent<ParentalGateUIView> ();
-		}
 		_view.Pose (this, AppSettings.instance.Effect.parentalGateBackScreen);
 
 		if (Messenger.eventTable.ContainsKey (AppState.EventTypes.pgShowUIView)) {
