@@ -1,6 +1,7 @@
 // Stand-in for the OneSignal push notification SDK for Unity (OneSignal 1.x: Init with a
 // NotificationReceived handler). No service is contacted: the host delivers a notification
 // with DeliverNotification (the example's `push MESSAGE`).
+using System;
 using System.Collections.Generic;
 
 public static class OneSignal
@@ -37,6 +38,8 @@ public static class OneSignal
 	{
 		if (notificationDelegate == null)
 			return false;
+		if (!isActive || notificationsWhenActive)
+			Console.WriteLine("Notification " + message); // what the device shows in its notification bar
 		notificationDelegate(message, additionalData ?? new Dictionary<string, object>(), isActive);
 		return true;
 	}
