@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace FullInspector
 {
-	public enum CommentType { None, Info, Warning, Error }
+	public enum CommentType { None, Info, Warning }
 
 	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Method)]
 	public class InspectorOrderAttribute : Attribute { public double Order; public InspectorOrderAttribute(double order) { Order = order; } }

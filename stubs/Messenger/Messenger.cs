@@ -44,14 +44,12 @@ public static class Messenger
 	public static void AddListener<T, U>(string eventType, Action<T, U> handler) { Add(eventType, handler); }
 	public static void AddListener<T, U, V>(string eventType, Action<T, U, V> handler) { Add(eventType, handler); }
 	public static void AddListener<T, U, V, W>(string eventType, Action<T, U, V, W> handler) { Add(eventType, handler); }
-	public static void AddListener<T, U, V, W, X>(string eventType, Action<T, U, V, W, X> handler) { Add(eventType, handler); }
 
 	public static void RemoveListener(string eventType, Action handler) { Remove(eventType, handler); }
 	public static void RemoveListener<T>(string eventType, Action<T> handler) { Remove(eventType, handler); }
 	public static void RemoveListener<T, U>(string eventType, Action<T, U> handler) { Remove(eventType, handler); }
 	public static void RemoveListener<T, U, V>(string eventType, Action<T, U, V> handler) { Remove(eventType, handler); }
 	public static void RemoveListener<T, U, V, W>(string eventType, Action<T, U, V, W> handler) { Remove(eventType, handler); }
-	public static void RemoveListener<T, U, V, W, X>(string eventType, Action<T, U, V, W, X> handler) { Remove(eventType, handler); }
 
 	public static void Broadcast(string eventType) { var d = Get<Action>(eventType); if (d != null) d(); }
 	public static void Broadcast<T>(string eventType, T a) { var d = Get<Action<T>>(eventType); if (d != null) d(a); }

@@ -14,8 +14,6 @@ public struct TKRect
 	public float yMin { get { return y; } }
 	public float yMax { get { return y + height; } }
 
-	public Vector2 center { get { return new Vector2(x + width / 2f, y + height / 2f); } }
-
 	public TKRect(float x, float y, float width, float height)
 	{
 		this.x = x;
