@@ -28,74 +28,8 @@ namespace UnityEngine
 		}
 
 		public void Encapsulate(Vector3 point) { SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point)); }
-		public void Encapsulate(Bounds bounds)
-		{
-			Encapsulate(bounds.center - bounds.extents);
-			Encapsulate(bounds.center + bounds.extents);
-		}
-		public void Expand(float amount)
-		{
-			amount *= 0.5f;
-			extents += new Vector3(amount, amount, amount);
-		}
-		public void Expand(Vector3 amount) { extents += amount * 0.5f; }
 
-		public bool Intersects(Bounds bounds)
-		{
-			Vector3 mn = min, mx = max, omn = bounds.min, omx = bounds.max;
-			return mn.x <= omx.x && mx.x >= omn.x && mn.y <= omx.y && mx.y >= omn.y && mn.z <= omx.z && mx.z >= omn.z;
-		}
-
-		public bool Contains(Vector3 point)
-		{
-			Vector3 mn = min, mx = max;
-			return point.x >= mn.x && point.x <= mx.x && point.y >= mn.y && point.y <= mx.y && point.z >= mn.z && point.z <= mx.z;
-		}
-
-		public float SqrDistance(Vector3 point)
-		{
-			Vector3 d = ClosestPoint(point) - point;
-			return d.sqrMagnitude;
-		}
-		public Vector3 ClosestPoint(Vector3 point)
-		{
-			Vector3 mn = min, mx = max;
-			return new Vector3(Mathf.Clamp(point.x, mn.x, mx.x), Mathf.Clamp(point.y, mn.y, mx.y), Mathf.Clamp(point.z, mn.z, mx.z));
-		}
-
-		public bool IntersectRay(Ray ray)
-		{
-			float distance;
-			return IntersectRay(ray, out distance);
-		}
 		// slab test; the distance is negative when the ray starts inside the box
-		public bool IntersectRay(Ray ray, out float distance)
-		{
-			Vector3 o = ray.origin, d = ray.direction, mn = min, mx = max;
-			float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
-			for (int i = 0; i < 3; i++) {
-				if (Math.Abs(d[i]) < 1e-12f) {
-					if (o[i] < mn[i] || o[i] > mx[i]) {
-						distance = 0f;
-						return false;
-					}
-				} else {
-					float t1 = (mn[i] - o[i]) / d[i];
-					float t2 = (mx[i] - o[i]) / d[i];
-					if (t1 > t2) {
-						float t = t1; t1 = t2; t2 = t;
-					}
-					if (t1 > tmin) tmin = t1;
-					if (t2 < tmax) tmax = t2;
-				}
-			}
-			if (tmax < tmin || tmax < 0f) {
-				distance = 0f;
-				return false;
-			}
-			distance = tmin;
-			return true;
-		}
 
 		public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs.center == rhs.center && lhs.extents == rhs.extents; }
 		public static bool operator !=(Bounds lhs, Bounds rhs) { return !(lhs == rhs); }
@@ -105,9 +39,5 @@ namespace UnityEngine
 		public override int GetHashCode() { return center.GetHashCode() ^ (extents.GetHashCode() << 2); }
 
 		public override string ToString() { return string.Format("Center: {0}, Extents: {1}", m_Center, m_Extents); }
-		public string ToString(string format)
-		{
-			return string.Format("Center: {0}, Extents: {1}", m_Center.ToString(format), m_Extents.ToString(format));
-		}
 	}
 }

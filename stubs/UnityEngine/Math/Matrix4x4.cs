@@ -13,14 +13,6 @@ namespace UnityEngine
 		public float m02, m12, m22, m32;
 		public float m03, m13, m23, m33;
 
-		public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
-		{
-			m00 = column0.x; m01 = column1.x; m02 = column2.x; m03 = column3.x;
-			m10 = column0.y; m11 = column1.y; m12 = column2.y; m13 = column3.y;
-			m20 = column0.z; m21 = column1.z; m22 = column2.z; m23 = column3.z;
-			m30 = column0.w; m31 = column1.w; m32 = column2.w; m33 = column3.w;
-		}
-
 		public float this[int row, int column] {
 			get { return this[row + column * 4]; }
 			set { this[row + column * 4] = value; }
@@ -82,15 +74,6 @@ namespace UnityEngine
 		}
 
 		public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
-		public Vector4 GetRow(int index) { return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]); }
-		public void SetColumn(int index, Vector4 column)
-		{
-			this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-		}
-		public void SetRow(int index, Vector4 row)
-		{
-			this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
-		}
 
 		public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
 		{
@@ -116,17 +99,6 @@ namespace UnityEngine
 		}
 		public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) { return !(lhs == rhs); }
 
-		public Vector3 MultiplyPoint(Vector3 point)
-		{
-			Vector3 res;
-			res.x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-			res.y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-			res.z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-			float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-			w = 1f / w;
-			res.x *= w; res.y *= w; res.z *= w;
-			return res;
-		}
 		public Vector3 MultiplyPoint3x4(Vector3 point)
 		{
 			Vector3 res;
@@ -144,12 +116,6 @@ namespace UnityEngine
 			return res;
 		}
 
-		public static Matrix4x4 Translate(Vector3 vector)
-		{
-			Matrix4x4 m = identity;
-			m.m03 = vector.x; m.m13 = vector.y; m.m23 = vector.z;
-			return m;
-		}
 		public static Matrix4x4 Scale(Vector3 vector)
 		{
 			Matrix4x4 m = new Matrix4x4();
@@ -177,42 +143,6 @@ namespace UnityEngine
 			m.m02 *= s.z; m.m12 *= s.z; m.m22 *= s.z;
 			m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
 			return m;
-		}
-		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
-
-		public Quaternion rotation {
-			get {
-				Vector3 xa = new Vector3(m00, m10, m20).normalized;
-				Vector3 ya = new Vector3(m01, m11, m21).normalized;
-				Vector3 za = new Vector3(m02, m12, m22).normalized;
-				if (Vector3.Dot(Vector3.Cross(xa, ya), za) < 0f) xa = -xa;
-				return Quaternion.FromBasis(xa, ya, za);
-			}
-		}
-		public Vector3 lossyScale {
-			get {
-				return new Vector3(new Vector3(m00, m10, m20).magnitude, new Vector3(m01, m11, m21).magnitude,
-					new Vector3(m02, m12, m22).magnitude);
-			}
-		}
-		public bool isIdentity { get { return this == identity; } }
-
-		public float determinant { get { return Determinant(this); } }
-		public static float Determinant(Matrix4x4 m)
-		{
-			float s0 = m.m00 * m.m11 - m.m10 * m.m01;
-			float s1 = m.m00 * m.m12 - m.m10 * m.m02;
-			float s2 = m.m00 * m.m13 - m.m10 * m.m03;
-			float s3 = m.m01 * m.m12 - m.m11 * m.m02;
-			float s4 = m.m01 * m.m13 - m.m11 * m.m03;
-			float s5 = m.m02 * m.m13 - m.m12 * m.m03;
-			float c5 = m.m22 * m.m33 - m.m32 * m.m23;
-			float c4 = m.m21 * m.m33 - m.m31 * m.m23;
-			float c3 = m.m21 * m.m32 - m.m31 * m.m22;
-			float c2 = m.m20 * m.m33 - m.m30 * m.m23;
-			float c1 = m.m20 * m.m32 - m.m30 * m.m22;
-			float c0 = m.m20 * m.m31 - m.m30 * m.m21;
-			return s0 * c5 - s1 * c4 + s2 * c3 + s3 * c2 - s4 * c1 + s5 * c0;
 		}
 
 		public Matrix4x4 inverse { get { return Inverse(this); } }
@@ -254,16 +184,6 @@ namespace UnityEngine
 			return r;
 		}
 
-		public Matrix4x4 transpose { get { return Transpose(this); } }
-		public static Matrix4x4 Transpose(Matrix4x4 m)
-		{
-			Matrix4x4 r = new Matrix4x4();
-			for (int i = 0; i < 4; i++)
-				for (int j = 0; j < 4; j++)
-					r[i, j] = m[j, i];
-			return r;
-		}
-
 		// OpenGL-style projections, as Unity's Matrix4x4.Ortho / Perspective
 		public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
 		{
@@ -274,37 +194,6 @@ namespace UnityEngine
 			m.m03 = -(right + left) / (right - left);
 			m.m13 = -(top + bottom) / (top - bottom);
 			m.m23 = -(zFar + zNear) / (zFar - zNear);
-			return m;
-		}
-		public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-		{
-			float cotangent = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
-			float deltaZ = zNear - zFar;
-			Matrix4x4 m = new Matrix4x4();
-			m.m00 = cotangent / aspect;
-			m.m11 = cotangent;
-			m.m22 = (zFar + zNear) / deltaZ;
-			m.m23 = 2f * zNear * zFar / deltaZ;
-			m.m32 = -1f;
-			return m;
-		}
-		public static Matrix4x4 Frustum(float left, float right, float bottom, float top, float zNear, float zFar)
-		{
-			Matrix4x4 m = new Matrix4x4();
-			m.m00 = 2f * zNear / (right - left);
-			m.m11 = 2f * zNear / (top - bottom);
-			m.m02 = (right + left) / (right - left);
-			m.m12 = (top + bottom) / (top - bottom);
-			m.m22 = -(zFar + zNear) / (zFar - zNear);
-			m.m23 = -2f * zFar * zNear / (zFar - zNear);
-			m.m32 = -1f;
-			return m;
-		}
-		// object at 'from' facing 'to' (Unity's LookAt: z axis towards the target)
-		public static Matrix4x4 LookAt(Vector3 from, Vector3 to, Vector3 up)
-		{
-			Matrix4x4 m = Rotate(Quaternion.LookRotation(to - from, up));
-			m.m03 = from.x; m.m13 = from.y; m.m23 = from.z;
 			return m;
 		}
 
