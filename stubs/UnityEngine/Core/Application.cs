@@ -81,33 +81,13 @@ namespace UnityEngine
 			set { s_PersistentDataPath = value; }
 		}
 
-		public static string temporaryCachePath { get { return Path.Combine(persistentDataPath, "cache"); } }
-
 		public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
 
-		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
-
 		public static bool isPlaying { get { return true; } }
-
-		public static bool isEditor { get { return platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.LinuxEditor; } }
-
-		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
 
 		public static int targetFrameRate { get; set; } = -1;
 
 		public static bool runInBackground { get; set; }
-
-		public static string version { get; set; } = "1.0";
-
-		public static string identifier { get; set; } = "com.company.app";
-
-		public static string bundleIdentifier { get { return identifier; } set { identifier = value; } }
-
-		public static string productName { get; set; } = "App";
-
-		public static string companyName { get; set; } = "Company";
-
-		public static string unityVersion { get { return "2017.4.0f1"; } }
 
 		/// <summary>Prints "OpenURL url".</summary>
 		public static void OpenURL(string url)
@@ -125,11 +105,6 @@ namespace UnityEngine
 		// --- scenes (old API) ---
 
 		public static void LoadLevel(int index) { UnityEngine.SceneManagement.SceneManager.LoadScene(index); }
-		public static void LoadLevel(string name) { UnityEngine.SceneManagement.SceneManager.LoadScene(name); }
-
-		public static int loadedLevel { get { return Runtime.s_LoadedLevel; } }
-		public static string loadedLevelName { get { return Runtime.s_LoadedLevelName; } }
-		public static int levelCount { get { return Runtime.s_Scenes.Count; } }
 
 		internal static void Reset()
 		{

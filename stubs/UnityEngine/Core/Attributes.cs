@@ -37,12 +37,6 @@ namespace UnityEngine
 
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
 		public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-		{
-			m_Type0 = requiredComponent;
-			m_Type1 = requiredComponent2;
-			m_Type2 = requiredComponent3;
-		}
 	}
 
 	/// <summary>AddComponent refuses a second component of the class.</summary>
@@ -56,8 +50,6 @@ namespace UnityEngine
 	public sealed class AddComponentMenu : Attribute
 	{
 		public string componentMenu { get; private set; }
-		public int componentOrder { get; private set; }
 		public AddComponentMenu(string menuName) { componentMenu = menuName; }
-		public AddComponentMenu(string menuName, int order) { componentMenu = menuName; componentOrder = order; }
 	}
 }

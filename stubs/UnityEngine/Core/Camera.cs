@@ -8,8 +8,6 @@ namespace UnityEngine
 	{
 		Skybox = 1,
 		Color = 2,
-		SolidColor = 2,
-		Depth = 3,
 		Nothing = 4
 	}
 
@@ -54,8 +52,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static int allCamerasCount { get { return allCameras.Length; } }
-
 		// --- sizes ---
 
 		float TargetWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
@@ -72,9 +68,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int pixelWidth { get { return (int)pixelRect.width; } }
-		public int pixelHeight { get { return (int)pixelRect.height; } }
-
 		/// <summary>pixelWidth / pixelHeight unless set.</summary>
 		public float aspect {
 			get {
@@ -86,8 +79,6 @@ namespace UnityEngine
 			set { m_Aspect = value; }
 		}
 
-		public void ResetAspect() { m_Aspect = -1f; }
-
 		// --- matrices ---
 
 		Matrix4x4 m_Projection;
@@ -97,8 +88,6 @@ namespace UnityEngine
 			get { return m_CustomProjection ? m_Projection : DefaultProjection(); }
 			set { m_Projection = value; m_CustomProjection = true; }
 		}
-
-		public void ResetProjectionMatrix() { m_CustomProjection = false; }
 
 		Matrix4x4 DefaultProjection()
 		{

@@ -152,26 +152,6 @@ namespace UnityEngine
 			s_All.Remove(co);
 		}
 
-		internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-		{
-			foreach (Coroutine co in s_All.ToArray())
-				if (co.m_Owner == (object)owner && co.m_Routine == routine)
-					Stop(co);
-		}
-
-		internal static void Stop(MonoBehaviour owner, Coroutine routine)
-		{
-			if (routine != null && routine.m_Owner == (object)owner)
-				Stop(routine);
-		}
-
-		internal static void Stop(MonoBehaviour owner, string methodName)
-		{
-			foreach (Coroutine co in s_All.ToArray())
-				if (co.m_Owner == (object)owner && co.m_MethodName == methodName)
-					Stop(co);
-		}
-
 		internal static void StopAll(MonoBehaviour owner)
 		{
 			foreach (Coroutine co in s_All.ToArray())
@@ -227,14 +207,6 @@ namespace UnityEngine
 			foreach (Entry e in s_List)
 				if (e.owner == (object)owner && (name == null || e.name == name))
 					e.cancelled = true;
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string name)
-		{
-			foreach (Entry e in s_List)
-				if (!e.cancelled && e.owner == (object)owner && (name == null || e.name == name))
-					return true;
-			return false;
 		}
 
 		internal static void Clear() { s_List.Clear(); }

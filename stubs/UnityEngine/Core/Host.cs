@@ -19,12 +19,6 @@ namespace UnityEngine
 			Runtime.s_Scenes[index] = new Runtime.SceneEntry { name = name ?? ("Scene" + index), build = build };
 		}
 
-		/// <summary>SceneManager.LoadScene(index): at once between frames, else at the end of the current frame.</summary>
-		public static void LoadScene(int index)
-		{
-			Runtime.RequestLoad(index);
-		}
-
 		/// <summary>One frame: fixed steps, Update, coroutines, LateUpdate, camera render messages, OnGUI, end-of-frame
 		/// coroutines, pending destroys (then a scene load asked for in the frame). Time.deltaTime is 1/60 * timeScale.</summary>
 		public static void Frame()
@@ -82,8 +76,5 @@ namespace UnityEngine
 			Resources.ClearCache();
 			QuitRequested = false;
 		}
-
-		/// <summary>The root objects of the scene in creation order (inactive ones too).</summary>
-		internal static List<GameObject> SceneRoots() { return Runtime.SceneRoots(); }
 	}
 }

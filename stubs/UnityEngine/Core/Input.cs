@@ -41,7 +41,7 @@ namespace UnityEngine
 
 	public static partial class Input
 	{
-		enum EventKind { Down, Move, Up }
+		enum EventKind { Down, Move }
 		struct PointerEvent { public EventKind kind; public Vector2 pos; }
 
 		static readonly Queue<PointerEvent> s_Events = new Queue<PointerEvent>();
@@ -137,8 +137,6 @@ namespace UnityEngine
 		/// <summary>Screen pixels, origin bottom left.</summary>
 		public static Vector3 mousePosition { get { return new Vector3(s_Pos.x, s_Pos.y, 0f); } }
 
-		public static bool mousePresent { get { return false; } }
-
 		public static bool GetMouseButton(int button) { return button == 0 && s_Held; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && s_DownThisFrame; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && s_UpThisFrame; }
@@ -146,8 +144,6 @@ namespace UnityEngine
 		// --- touches ---
 
 		public static int touchCount { get { return s_TouchActive ? 1 : 0; } }
-
-		public static bool touchSupported { get { return true; } }
 
 		public static Touch GetTouch(int index)
 		{
@@ -164,18 +160,9 @@ namespace UnityEngine
 			};
 		}
 
-		public static Touch[] touches {
-			get { return s_TouchActive ? new Touch[] { GetTouch(0) } : new Touch[0]; }
-		}
-
 		// --- keys ---
 
-		public static bool GetKey(KeyCode key) { return s_KeysHeld.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return s_KeysDown.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return s_KeysUp.Contains(key); }
-
-		public static bool anyKey { get { return s_KeysHeld.Count > 0 || s_Held; } }
-		public static bool anyKeyDown { get { return s_KeysDown.Count > 0 || s_DownThisFrame; } }
 
 		/// <summary>For the rest of this frame no key or button reads as pressed, pressed down or released.</summary>
 		public static void ResetInputAxes()

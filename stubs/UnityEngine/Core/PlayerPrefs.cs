@@ -7,11 +7,6 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
-	public class PlayerPrefsException : Exception
-	{
-		public PlayerPrefsException(string error) : base(error) { }
-	}
-
 	public sealed partial class PlayerPrefs
 	{
 		internal const string FileName = "PlayerPrefs.json";
@@ -102,12 +97,6 @@ namespace UnityEngine
 		}
 
 		public static string GetString(string key) { return GetString(key, ""); }
-
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-
-		public static void DeleteKey(string key) { Values.Remove(key); }
-
-		public static void DeleteAll() { Values.Clear(); }
 
 		// forgets the values read (the next use reads the file again)
 		internal static void ResetCache() { s_Values = null; }

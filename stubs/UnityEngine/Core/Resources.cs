@@ -138,9 +138,5 @@ namespace UnityEngine
 	/// <summary>An engine operation that runs in the background; here it is done at once.</summary>
 	public class AsyncOperation : YieldInstruction
 	{
-		public bool isDone { get { return true; } }
-		public float progress { get { return 1f; } }
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 	}
 }

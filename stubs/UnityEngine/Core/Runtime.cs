@@ -49,19 +49,6 @@ namespace UnityEngine
 			return res;
 		}
 
-		internal static int RootIndex(Transform t)
-		{
-			int i = 0;
-			foreach (GameObject go in s_Objects) {
-				if (go.m_Destroyed || go.transform.parent != null)
-					continue;
-				if (go.transform == t)
-					return i;
-				i++;
-			}
-			return -1;
-		}
-
 		/// <summary>Live objects of the type: GameObjects and components of (active, unless includeInactive) scene objects, ScriptableObjects.</summary>
 		internal static List<Object> FindObjects(Type type, bool includeInactive)
 		{
@@ -440,14 +427,6 @@ namespace UnityEngine
 				s_PendingScene = index;
 			else
 				LoadNow(index);
-		}
-
-		internal static int SceneIndex(string name)
-		{
-			foreach (KeyValuePair<int, SceneEntry> kv in s_Scenes)
-				if (kv.Value.name == name)
-					return kv.Key;
-			return -1;
 		}
 
 		/// <summary>Destroys every object not kept (DontDestroyOnLoad, or hideFlags DontSave), builds scene n, sends OnLevelWasLoaded(n).</summary>

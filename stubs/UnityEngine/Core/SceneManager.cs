@@ -9,8 +9,6 @@ namespace UnityEngine.SceneManagement
 		internal bool m_Valid;
 		internal string m_Name;
 
-		public int buildIndex { get { return m_Index; } }
-
 		public string name {
 			get {
 				if (m_Name != null)
@@ -23,20 +21,7 @@ namespace UnityEngine.SceneManagement
 		/// <summary>As Unity names it: "Assets/<name>.unity" (empty for no scene).</summary>
 		public string path { get { return m_Valid && m_Name == null && name.Length > 0 ? "Assets/" + name + ".unity" : ""; } }
 
-		public bool isLoaded { get { return m_Valid; } }
-
 		public bool IsValid() { return m_Valid; }
-
-		/// <summary>The root objects of the loaded scene (of the DontDestroyOnLoad scene for that one).</summary>
-		public GameObject[] GetRootGameObjects()
-		{
-			List<GameObject> res = new List<GameObject>();
-			if (m_Valid)
-				foreach (GameObject go in Runtime.SceneRoots())
-					if (go.scene == this)
-						res.Add(go);
-			return res.ToArray();
-		}
 
 		public static bool operator ==(Scene lhs, Scene rhs) { return lhs.m_Valid == rhs.m_Valid && lhs.m_Index == rhs.m_Index && lhs.m_Name == rhs.m_Name; }
 		public static bool operator !=(Scene lhs, Scene rhs) { return !(lhs == rhs); }
@@ -56,18 +41,6 @@ namespace UnityEngine.SceneManagement
 			Runtime.RequestLoad(sceneBuildIndex);
 		}
 
-		public static void LoadScene(string sceneName)
-		{
-			int index = Runtime.SceneIndex(sceneName);
-			if (index < 0) {
-				Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings.");
-				return;
-			}
-			Runtime.RequestLoad(index);
-		}
-
 		public static Scene GetActiveScene() { return Scene.Active(); }
-
-		public static int sceneCountInBuildSettings { get { return Runtime.s_Scenes.Count; } }
 	}
 }

@@ -23,8 +23,6 @@ namespace UnityEngine
 
 		public static float time { get { return (float)(s_InFixedStep ? s_FixedTime : s_Time); } }
 		public static float unscaledTime { get { return (float)s_UnscaledTime; } }
-		public static float fixedTime { get { return (float)s_FixedTime; } }
-		public static float timeSinceLevelLoad { get { return (float)(s_Time - s_LevelLoadTime); } }
 
 		/// <summary>Real time as the frames count it (unscaled game time), so runs repeat exactly.</summary>
 		public static float realtimeSinceStartup { get { return (float)s_UnscaledTime; } }
@@ -41,8 +39,6 @@ namespace UnityEngine
 			get { return s_TimeScale; }
 			set { s_TimeScale = value < 0f ? 0f : value; }
 		}
-
-		public static bool inFixedTimeStep { get { return s_InFixedStep; } }
 
 		internal static void BeginFrame()
 		{
