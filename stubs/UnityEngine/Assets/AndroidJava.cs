@@ -20,8 +20,6 @@ namespace UnityEngine
 			m_ClassName = className;
 		}
 
-		internal string ClassName { get { return m_ClassName; } }
-
 		internal static T Answer<T>(string member)
 		{
 			if (typeof(T) == typeof(AndroidJavaClass)) return (T)(object)new AndroidJavaClass(member);
@@ -38,14 +36,8 @@ namespace UnityEngine
 				return (T)(object)m_Package;
 			return Answer<T>(methodName);
 		}
-		public void CallStatic(string methodName, params object[] args) { }
 		public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
-		public T Get<T>(string fieldName) { return Answer<T>(fieldName); }
-		public void Set<T>(string fieldName, T val) { }
 		public T GetStatic<T>(string fieldName) { return Answer<T>(fieldName); }
-		public void SetStatic<T>(string fieldName, T val) { }
-		public IntPtr GetRawObject() { return IntPtr.Zero; }
-		public IntPtr GetRawClass() { return IntPtr.Zero; }
 
 		public void Dispose() { }
 	}

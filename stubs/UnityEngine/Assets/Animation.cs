@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): Animation (legacy), AnimationState, PlayMode, AnimationBlendMode, AnimationCullingType
+// Stand-in for the Unity engine (UnityEngine): Animation (legacy), AnimationState, PlayMode, AnimationCullingType
 using System.Collections;
 using System.Collections.Generic;
 
@@ -6,9 +6,7 @@ namespace UnityEngine
 {
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
-	public enum AnimationBlendMode { Blend = 0, Additive = 1 }
-
-	public enum AnimationCullingType { AlwaysAnimate = 0, BasedOnRenderers = 1, BasedOnClipBounds = 2, BasedOnUserBounds = 3 }
+	public enum AnimationCullingType { AlwaysAnimate = 0 }
 
 	/// One clip in an Animation: its time advances with the game clock (Time.time) times speed while it is
 	/// enabled and its Animation is enabled on an active object. Once (and Default) stop at the end and rewind
@@ -26,7 +24,6 @@ namespace UnityEngine
 		float m_LastSync;
 
 		public int layer;
-		public AnimationBlendMode blendMode = AnimationBlendMode.Blend;
 
 		internal AnimationState(Animation owner, AnimationClip clip, string name)
 		{
@@ -84,21 +81,9 @@ namespace UnityEngine
 			set { Sync(); m_Enabled = value; }
 		}
 
-		public float weight { get { Sync(); return m_Weight; } set { Sync(); m_Weight = value; } }
-
 		public float time { get { Sync(); return m_Time; } set { Sync(); m_Time = value; } }
 
-		public float normalizedTime {
-			get { float len = length; return len > 0 ? time / len : 0f; }
-			set { time = value * length; }
-		}
-
 		public float speed { get { return m_Speed; } set { Sync(); m_Speed = value; } }
-
-		public float normalizedSpeed {
-			get { float len = length; return len > 0 ? m_Speed / len : 0f; }
-			set { speed = value * length; }
-		}
 
 		public WrapMode wrapMode { get { return m_WrapMode; } set { Sync(); m_WrapMode = value; } }
 
@@ -179,19 +164,8 @@ namespace UnityEngine
 
 		public AnimationCullingType cullingType { get { return m_CullingType; } set { m_CullingType = value; } }
 
-		public Bounds localBounds;
-
 		public AnimationState this[string name] {
 			get { return Find(name); }
-		}
-
-		public bool isPlaying {
-			get {
-				foreach (var s in States) {
-					if (s.enabled) return true;
-				}
-				return false;
-			}
 		}
 
 		public bool IsPlaying(string name)
@@ -225,50 +199,11 @@ namespace UnityEngine
 			return true;
 		}
 
-		public void CrossFade(string animation) { CrossFade(animation, 0.3f, PlayMode.StopSameLayer); }
-
-		public void CrossFade(string animation, float fadeLength) { CrossFade(animation, fadeLength, PlayMode.StopSameLayer); }
-
-		/// As Play: there is no blending to fade.
-		public void CrossFade(string animation, float fadeLength, PlayMode mode) { Play(animation, mode); }
-
-		public void Blend(string animation) { Blend(animation, 1f, 0.3f); }
-
-		public void Blend(string animation, float targetWeight) { Blend(animation, targetWeight, 0.3f); }
-
-		/// Starts the state beside the others, at the target weight.
-		public void Blend(string animation, float targetWeight, float fadeLength)
-		{
-			var state = this[animation];
-			if (state == null) return;
-			state.Start();
-			state.weight = targetWeight;
-		}
-
-		public void Stop()
-		{
-			foreach (var s in States) s.Stop();
-		}
-
 		public void Stop(string name)
 		{
 			var s = this[name];
 			if (s != null) s.Stop();
 		}
-
-		public void Rewind()
-		{
-			foreach (var s in States) s.time = 0;
-		}
-
-		public void Rewind(string name)
-		{
-			var s = this[name];
-			if (s != null) s.time = 0;
-		}
-
-		/// No curves: nothing to apply.
-		public void Sample() { }
 
 		public void AddClip(AnimationClip clip, string newName)
 		{
@@ -285,53 +220,6 @@ namespace UnityEngine
 			else { clips.Add(clip); names.Add(newName); }
 			m_Animations = clips.ToArray();
 			m_AnimationNames = names.ToArray();
-		}
-
-		public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame) { AddClip(clip, newName, firstFrame, lastFrame, false); }
-
-		/// A part of the clip, frames firstFrame to lastFrame, as a clip of its own.
-		public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame, bool addLoopFrame)
-		{
-			if (clip == null) return;
-			var part = clip.CloneClip();
-			part.name = newName;
-			part.length = (lastFrame - firstFrame + (addLoopFrame ? 1 : 0)) / (clip.frameRate > 0 ? clip.frameRate : 60f);
-			AddClip(part, newName);
-		}
-
-		public void RemoveClip(string clipName)
-		{
-			var s = this[clipName];
-			if (s != null) States.Remove(s);
-			RemoveSerialized(n => n == clipName, null);
-		}
-
-		public void RemoveClip(AnimationClip clip)
-		{
-			States.RemoveAll(s => s.clip == clip);
-			RemoveSerialized(null, clip);
-		}
-
-		void RemoveSerialized(System.Predicate<string> byName, AnimationClip byClip)
-		{
-			var clips = new List<AnimationClip>();
-			var names = new List<string>();
-			for (int i = 0; i < m_Animations.Length; i++) {
-				string n = m_AnimationNames != null && i < m_AnimationNames.Length && !string.IsNullOrEmpty(m_AnimationNames[i]) ? m_AnimationNames[i] : (m_Animations[i] != null ? m_Animations[i].name : "");
-				if ((byName != null && byName(n)) || (byClip != null && m_Animations[i] == byClip)) continue;
-				clips.Add(m_Animations[i]);
-				names.Add(n);
-			}
-			m_Animations = clips.ToArray();
-			m_AnimationNames = names.ToArray();
-		}
-
-		public int GetClipCount() { return States.Count; }
-
-		public AnimationClip GetClip(string name)
-		{
-			var s = this[name];
-			return s != null ? s.clip : null;
 		}
 
 		public IEnumerator GetEnumerator()

@@ -1,16 +1,14 @@
-// Stand-in for the Unity engine (UnityEngine): Animator, AnimatorStateInfo, AnimatorClipInfo, RuntimeAnimatorController, Avatar and their enums
+// Stand-in for the Unity engine (UnityEngine): Animator, AnimatorStateInfo, RuntimeAnimatorController, Avatar and their enums
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
+	public enum AnimatorUpdateMode { Normal = 0, UnscaledTime = 2 }
 
-	public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2, BasedOnRenderers = 1 }
+	public enum AnimatorCullingMode { AlwaysAnimate = 0 }
 
 	public class Avatar : Object
 	{
-		public bool isValid { get { return true; } }
-		public bool isHuman { get { return false; } }
 	}
 
 	/// The controller of an Animator: here, its states are its clips, by clip name; the first is the default state.
@@ -19,11 +17,6 @@ namespace UnityEngine
 		[SerializeField] AnimationClip[] m_AnimationClips = new AnimationClip[0];
 
 		public RuntimeAnimatorController() { }
-
-		public RuntimeAnimatorController(params AnimationClip[] clips)
-		{
-			m_AnimationClips = clips ?? new AnimationClip[0];
-		}
 
 		public AnimationClip[] animationClips { get { return (AnimationClip[])(m_AnimationClips ?? new AnimationClip[0]).Clone(); } }
 	}
@@ -43,25 +36,10 @@ namespace UnityEngine
 			return hash == m_Name || hash == m_FullPath;
 		}
 
-		public bool IsTag(string tag) { return false; }
-		public int fullPathHash { get { return m_FullPath; } }
-		public int shortNameHash { get { return m_Name; } }
-		public int nameHash { get { return m_FullPath; } }
-		public int tagHash { get { return 0; } }
 		public float normalizedTime { get { return m_NormalizedTime; } }
 		public float length { get { return m_Length; } }
 		public float speed { get { return m_Speed; } }
-		public float speedMultiplier { get { return 1f; } }
 		public bool loop { get { return m_Loop; } }
-	}
-
-	public struct AnimatorClipInfo
-	{
-		internal AnimationClip m_Clip;
-		internal float m_Weight;
-
-		public AnimationClip clip { get { return m_Clip; } }
-		public float weight { get { return m_Weight; } }
 	}
 
 	/// Mecanim stand-in, one layer: the current state is a clip of the controller (the first at the start);
@@ -90,24 +68,11 @@ namespace UnityEngine
 		float m_StateTime;
 		float m_LastSync = float.NaN;
 		internal bool m_Held;
-		readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
-		readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
-		readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
-
-		public RuntimeAnimatorController runtimeAnimatorController {
-			get { return m_Controller; }
-			set { m_Controller = value; m_StateChosen = false; m_State = null; m_StateTime = 0; }
-		}
 
 		public Avatar avatar { get { return m_Avatar; } set { m_Avatar = value; } }
 		public bool applyRootMotion { get { return m_ApplyRootMotion; } set { m_ApplyRootMotion = value; } }
 		public AnimatorUpdateMode updateMode { get { return m_UpdateMode; } set { Sync(); m_UpdateMode = value; m_LastSync = Now; } }
 		public AnimatorCullingMode cullingMode { get { return m_CullingMode; } set { m_CullingMode = value; } }
-		public bool isInitialized { get { return m_Controller != null; } }
-		public bool hasRootMotion { get { return false; } }
-		public bool isHuman { get { return false; } }
-		public int layerCount { get { return 1; } }
-		public float playbackTime { get { return m_StateTime; } }
 
 		float Now { get { return m_UpdateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledTime : Time.time; } }
 
@@ -144,12 +109,6 @@ namespace UnityEngine
 			if (State != null) m_StateTime += deltaTime * speed;
 		}
 
-		public void Rebind()
-		{
-			m_StateChosen = false;
-			m_LastSync = Now;
-		}
-
 		AnimationClip FindClip(int hash)
 		{
 			if (m_Controller == null) return null;
@@ -161,11 +120,7 @@ namespace UnityEngine
 
 		public bool HasState(int layerIndex, int stateID) { return layerIndex == 0 && FindClip(stateID) != null; }
 
-		public void Play(string stateName) { Play(StringToHash(stateName), -1, float.NegativeInfinity); }
-		public void Play(string stateName, int layer) { Play(StringToHash(stateName), layer, float.NegativeInfinity); }
 		public void Play(string stateName, int layer, float normalizedTime) { Play(StringToHash(stateName), layer, normalizedTime); }
-		public void Play(int stateNameHash) { Play(stateNameHash, -1, float.NegativeInfinity); }
-		public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, float.NegativeInfinity); }
 
 		/// Goes to the state at normalizedTime (from its start when it is another state and no time is given).
 		public void Play(int stateNameHash, int layer, float normalizedTime)
@@ -182,11 +137,6 @@ namespace UnityEngine
 			else if (current != clip) m_StateTime = 0;
 		}
 
-		public void CrossFade(string stateName, float transitionDuration) { Play(StringToHash(stateName), -1, float.NegativeInfinity); }
-		public void CrossFade(string stateName, float transitionDuration, int layer) { Play(StringToHash(stateName), layer, float.NegativeInfinity); }
-		public void CrossFade(string stateName, float transitionDuration, int layer, float normalizedTime) { Play(StringToHash(stateName), layer, normalizedTime); }
-		public void CrossFade(int stateNameHash, float transitionDuration, int layer, float normalizedTime) { Play(stateNameHash, layer, normalizedTime); }
-
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
 			Sync();
@@ -202,44 +152,7 @@ namespace UnityEngine
 			return info;
 		}
 
-		public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
-
-		public bool IsInTransition(int layerIndex) { return false; }
-
-		public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
-		{
-			AnimationClip clip = State;
-			if (clip == null) return new AnimatorClipInfo[0];
-			return new[] { new AnimatorClipInfo { m_Clip = clip, m_Weight = 1f } };
-		}
-
-		public float GetLayerWeight(int layerIndex) { return layerIndex == 0 ? 1f : 0f; }
-		public void SetLayerWeight(int layerIndex, float weight) { }
-		public string GetLayerName(int layerIndex) { return layerIndex == 0 ? "Base Layer" : ""; }
-		public int GetLayerIndex(string layerName) { return layerName == "Base Layer" ? 0 : -1; }
-
 		// -- parameters --
-
-		public void SetFloat(string name, float value) { m_Floats[StringToHash(name)] = value; }
-		public void SetFloat(int id, float value) { m_Floats[id] = value; }
-		public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
-		public float GetFloat(int id) { float v; return m_Floats.TryGetValue(id, out v) ? v : 0f; }
-
-		public void SetInteger(string name, int value) { m_Ints[StringToHash(name)] = value; }
-		public void SetInteger(int id, int value) { m_Ints[id] = value; }
-		public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-		public int GetInteger(int id) { int v; return m_Ints.TryGetValue(id, out v) ? v : 0; }
-
-		public void SetBool(string name, bool value) { m_Bools[StringToHash(name)] = value; }
-		public void SetBool(int id, bool value) { m_Bools[id] = value; }
-		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-		public bool GetBool(int id) { bool v; return m_Bools.TryGetValue(id, out v) && v; }
-
-		/// A trigger is a bool that stays set until a transition would consume it (none here) or ResetTrigger.
-		public void SetTrigger(string name) { SetBool(name, true); }
-		public void SetTrigger(int id) { SetBool(id, true); }
-		public void ResetTrigger(string name) { SetBool(name, false); }
-		public void ResetTrigger(int id) { SetBool(id, false); }
 
 		/// CRC-32 of the name, as Unity hashes state and parameter names.
 		public static int StringToHash(string name)

@@ -1,10 +1,8 @@
-// Stand-in for the Unity engine (UnityEngine): AudioSource, AudioRolloffMode (state and play time; no sound)
+// Stand-in for the Unity engine (UnityEngine): AudioSource (state and play time; no sound)
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
-
 	/// Plays nothing, but keeps Unity's state: while playing, `time` advances with the unscaled game clock
 	/// times `pitch` (held while paused, or while AudioListener.pause unless ignoreListenerPause), wraps when
 	/// looping, and a clip that is not looping stops at its end (time back to 0). A source found disabled
@@ -15,22 +13,10 @@ namespace UnityEngine
 		[SerializeField] float m_Volume = 1f;
 		[SerializeField] float m_Pitch = 1f;
 		[SerializeField] bool m_Loop;
-		[SerializeField] bool m_Mute;
 		[SerializeField] bool m_PlayOnAwake = true;
 
-		public int priority = 128;
 		public float spatialBlend;
-		public float panStereo;
-		public float minDistance = 1f;
-		public float maxDistance = 500f;
-		public float dopplerLevel = 1f;
-		public float spread;
-		public AudioRolloffMode rolloffMode = AudioRolloffMode.Logarithmic;
 		public bool ignoreListenerPause;
-		public bool ignoreListenerVolume;
-		public bool bypassEffects;
-		public bool bypassListenerEffects;
-		public bool bypassReverbZones;
 
 		bool m_Playing;
 		bool m_Paused;
@@ -105,7 +91,6 @@ namespace UnityEngine
 		public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
 		public float pitch { get { return m_Pitch; } set { Sync(); m_Pitch = value; } }
 		public bool loop { get { return m_Loop; } set { Sync(); m_Loop = value; } }
-		public bool mute { get { return m_Mute; } set { m_Mute = value; } }
 		public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
 
 		/// The play position in seconds.
@@ -116,11 +101,6 @@ namespace UnityEngine
 				float len = m_audioClip != null ? m_audioClip.length : 0f;
 				m_Time = value < 0 ? 0 : (value > len ? len : value);
 			}
-		}
-
-		public int timeSamples {
-			get { return m_audioClip != null ? (int)(time * m_audioClip.frequency) : 0; }
-			set { if (m_audioClip != null) time = (float)value / m_audioClip.frequency; }
 		}
 
 		/// Playing (paused by AudioListener.pause still counts), or a one-shot sounding.
@@ -143,20 +123,6 @@ namespace UnityEngine
 			m_DelayUntil = 0;
 			Activate();
 		}
-
-		public void Play(ulong delay)
-		{
-			PlayDelayed(delay / 44100f);
-		}
-
-		public void PlayDelayed(float delay)
-		{
-			Play();
-			if (m_Playing) m_DelayUntil = Now + (delay > 0 ? delay : 0);
-		}
-
-		/// Sounds the clip once beside the current one (clip and time are not changed).
-		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
 
 		public void PlayOneShot(AudioClip clip, float volumeScale)
 		{
@@ -185,15 +151,6 @@ namespace UnityEngine
 			Sync();
 			if (m_Playing) m_Paused = true;
 		}
-
-		public void UnPause()
-		{
-			Sync();
-			m_Paused = false;
-		}
-
-		/// A "One shot audio" object at the position that plays the clip and is destroyed at its end.
-		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { PlayClipAtPoint(clip, position, 1f); }
 
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
 		{

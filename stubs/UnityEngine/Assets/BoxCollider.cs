@@ -13,12 +13,6 @@ namespace UnityEngine
 		public Vector3 size { get { return m_Size; } set { m_Size = value; } }
 		public Vector3 extents { get { return m_Size * 0.5f; } set { m_Size = value * 2f; } }
 
-		internal override bool GetWorldBounds(out Bounds bounds)
-		{
-			bounds = Renderer.TransformBounds(transform.localToWorldMatrix, new Bounds(m_Center, m_Size));
-			return true;
-		}
-
 		/// Slab test in local space; distance and point in world space, normal of the face hit.
 		internal override bool RaycastShape(Ray ray, float maxDistance, ref RaycastHit hit)
 		{

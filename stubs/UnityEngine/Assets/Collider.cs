@@ -14,29 +14,12 @@ namespace UnityEngine
 		/// Enabled and on an active object: what physics queries see.
 		internal bool IsLive { get { return m_Enabled && gameObject != null && gameObject.activeInHierarchy; } }
 
-		/// The world axis-aligned box of the shape (empty when disabled).
-		public Bounds bounds {
-			get {
-				Bounds b;
-				if (!IsLive || !GetWorldBounds(out b)) return new Bounds();
-				return b;
-			}
-		}
-
-		public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
-
 		/// Casts the ray against this collider only, ignoring the others. A ray that starts inside does not hit.
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
 		{
 			hitInfo = new RaycastHit();
 			if (!IsLive) return false;
 			return RaycastShape(ray, maxDistance, ref hitInfo);
-		}
-
-		internal virtual bool GetWorldBounds(out Bounds bounds)
-		{
-			bounds = new Bounds(transform.position, Vector3.zero);
-			return true;
 		}
 
 		/// The hit of the ray with the shape within maxDistance (world units), filling hit.

@@ -1,9 +1,7 @@
-// Stand-in for the Unity engine (UnityEngine): Light, LightType, LightShadows (state only)
+// Stand-in for the Unity engine (UnityEngine): Light, LightType (state only)
 namespace UnityEngine
 {
-	public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
-
-	public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
+	public enum LightType { Point = 2 }
 
 	public sealed class Light : Behaviour
 	{
@@ -11,10 +9,5 @@ namespace UnityEngine
 		public Color color = Color.white;
 		public float intensity = 1f;
 		public float range = 10f;
-		public float spotAngle = 30f;
-		public LightShadows shadows = LightShadows.None;
-		public float shadowStrength = 1f;
-		public int cullingMask = -1;
-		public float bounceIntensity = 1f;
 	}
 }

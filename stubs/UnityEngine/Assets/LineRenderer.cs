@@ -11,17 +11,11 @@ namespace UnityEngine
 		[SerializeField] Color m_EndColor = Color.white;
 
 		public bool useWorldSpace { get { return m_UseWorldSpace; } set { m_UseWorldSpace = value; } }
-		public float startWidth { get { return m_StartWidth; } set { m_StartWidth = value; } }
-		public float endWidth { get { return m_EndWidth; } set { m_EndWidth = value; } }
-		public Color startColor { get { return m_StartColor; } set { m_StartColor = value; } }
-		public Color endColor { get { return m_EndColor; } set { m_EndColor = value; } }
 
 		public int positionCount {
 			get { return m_Positions.Length; }
 			set { System.Array.Resize(ref m_Positions, value < 0 ? 0 : value); }
 		}
-
-		public int numPositions { get { return positionCount; } set { positionCount = value; } }
 
 		public void SetVertexCount(int count) { positionCount = count; }
 
@@ -36,13 +30,6 @@ namespace UnityEngine
 				return;
 			}
 			m_Positions[index] = position;
-		}
-
-		public Vector3 GetPosition(int index) { return m_Positions[index]; }
-
-		public void SetPositions(Vector3[] positions)
-		{
-			for (int i = 0; i < positions.Length && i < m_Positions.Length; i++) m_Positions[i] = positions[i];
 		}
 
 		internal override bool GetLocalBounds(out Bounds local, out bool worldSpace)

@@ -56,8 +56,6 @@ namespace UnityEngine
 			set { m_CustomRenderQueue = value; }
 		}
 
-		public int passCount { get { return 1; } }
-
 		public bool SetPass(int pass) { return true; }
 
 		public bool HasProperty(string propertyName)
@@ -68,74 +66,29 @@ namespace UnityEngine
 				|| (m_Shader != null && m_Shader.m_Properties.Contains(propertyName));
 		}
 
-		public bool HasProperty(int nameID) { return HasProperty(Shader.IDToProperty(nameID)); }
-
 		// -- main properties --
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
-		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-
-		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
-
 		// -- colours and vectors (one store, as Unity) --
 
 		public void SetColor(string name, Color value) { m_Colors[name] = value; }
-		public void SetColor(int nameID, Color value) { SetColor(Shader.IDToProperty(nameID), value); }
 		public Color GetColor(string name) { Color c; return m_Colors.TryGetValue(name, out c) ? c : default(Color); }
-		public Color GetColor(int nameID) { return GetColor(Shader.IDToProperty(nameID)); }
 
 		public void SetVector(string name, Vector4 value) { m_Colors[name] = value; }
-		public void SetVector(int nameID, Vector4 value) { SetVector(Shader.IDToProperty(nameID), value); }
-		public Vector4 GetVector(string name) { return GetColor(name); }
-		public Vector4 GetVector(int nameID) { return GetVector(Shader.IDToProperty(nameID)); }
 
 		// -- floats and ints (ints are floats, as Unity) --
 
 		public void SetFloat(string name, float value) { m_Floats[name] = value; }
-		public void SetFloat(int nameID, float value) { SetFloat(Shader.IDToProperty(nameID), value); }
-		public float GetFloat(string name) { float f; return m_Floats.TryGetValue(name, out f) ? f : 0f; }
-		public float GetFloat(int nameID) { return GetFloat(Shader.IDToProperty(nameID)); }
-
-		public void SetInt(string name, int value) { SetFloat(name, value); }
-		public void SetInt(int nameID, int value) { SetFloat(nameID, value); }
-		public int GetInt(string name) { return (int)GetFloat(name); }
-		public int GetInt(int nameID) { return (int)GetFloat(nameID); }
 
 		// -- textures --
 
 		public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
-		public void SetTexture(int nameID, Texture value) { SetTexture(Shader.IDToProperty(nameID), value); }
 		public Texture GetTexture(string name) { Texture t; return m_Textures.TryGetValue(name, out t) ? t : null; }
-		public Texture GetTexture(int nameID) { return GetTexture(Shader.IDToProperty(nameID)); }
-
-		Vector4 GetST(string name) { Vector4 st; return m_TextureST.TryGetValue(name, out st) ? st : new Vector4(1, 1, 0, 0); }
-
-		public Vector2 GetTextureOffset(string name) { Vector4 st = GetST(name); return new Vector2(st.z, st.w); }
-		public Vector2 GetTextureScale(string name) { Vector4 st = GetST(name); return new Vector2(st.x, st.y); }
-
-		public void SetTextureOffset(string name, Vector2 value)
-		{
-			Vector4 st = GetST(name);
-			m_TextureST[name] = new Vector4(st.x, st.y, value.x, value.y);
-			if (!m_Textures.ContainsKey(name)) m_Textures[name] = null;
-		}
-
-		public void SetTextureScale(string name, Vector2 value)
-		{
-			Vector4 st = GetST(name);
-			m_TextureST[name] = new Vector4(value.x, value.y, st.z, st.w);
-			if (!m_Textures.ContainsKey(name)) m_Textures[name] = null;
-		}
 
 		// -- matrices --
-
-		public void SetMatrix(string name, Matrix4x4 value) { m_Matrices[name] = value; }
-		public void SetMatrix(int nameID, Matrix4x4 value) { SetMatrix(Shader.IDToProperty(nameID), value); }
-		public Matrix4x4 GetMatrix(string name) { Matrix4x4 m; return m_Matrices.TryGetValue(name, out m) ? m : Matrix4x4.identity; }
-		public Matrix4x4 GetMatrix(int nameID) { return GetMatrix(Shader.IDToProperty(nameID)); }
 
 		// -- keywords --
 
@@ -144,15 +97,6 @@ namespace UnityEngine
 		public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
 
 		public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
-
-		public string[] shaderKeywords {
-			get { return m_Keywords.ToArray(); }
-			set {
-				m_Keywords.Clear();
-				if (value == null) return;
-				foreach (string k in value) EnableKeyword(k);
-			}
-		}
 
 		/// Copies the properties and keywords of mat (not the shader nor the queue).
 		public void CopyPropertiesFromMaterial(Material mat)
@@ -165,25 +109,6 @@ namespace UnityEngine
 			foreach (var kv in mat.m_TextureST) m_TextureST[kv.Key] = kv.Value;
 			foreach (var kv in mat.m_Matrices) m_Matrices[kv.Key] = kv.Value;
 			m_Keywords.AddRange(mat.m_Keywords);
-		}
-
-		public void Lerp(Material start, Material end, float t)
-		{
-			foreach (var kv in start.m_Colors) {
-				if (end.m_Colors.ContainsKey(kv.Key)) m_Colors[kv.Key] = Color.Lerp(kv.Value, end.m_Colors[kv.Key], t);
-			}
-			foreach (var kv in start.m_Floats) {
-				if (end.m_Floats.ContainsKey(kv.Key)) m_Floats[kv.Key] = Mathf.Lerp(kv.Value, end.m_Floats[kv.Key], t);
-			}
-		}
-
-		/// For Resources.Load: a material file `path.json`:
-		/// {"name", "shader", "renderQueue", "keywords": [..], "color": [r,g,b,a], "mainTexture": "resources/path",
-		///  "colors": {"_X": [r,g,b,a]}, "vectors": {"_X": [x,y,z,w]}, "floats": {"_X": 1}, "textures": {"_X": "resources/path"}}
-		/// (colours and vectors also as {"r":..} / {"x":..}; textures load through Resources.Load&lt;Texture&gt;).
-		internal static Material LoadJsonFile(string file)
-		{
-			return FromJson(JObject.Parse(File.ReadAllText(file)), Path.GetFileNameWithoutExtension(file));
 		}
 
 		internal static Material FromJson(JObject json, string defaultName)

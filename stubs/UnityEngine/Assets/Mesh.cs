@@ -30,10 +30,6 @@ namespace UnityEngine
 			name = "";
 		}
 
-		public int vertexCount { get { return m_Vertices.Length; } }
-
-		public bool isReadable { get { return m_Readable; } }
-
 		public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
 
 		public Vector3[] vertices {
@@ -66,34 +62,9 @@ namespace UnityEngine
 			return false;
 		}
 
-		public Vector3[] normals {
-			get { return (Vector3[])m_Normals.Clone(); }
-			set { var v = value ?? new Vector3[0]; if (CheckChannel(v.Length, "normals")) m_Normals = (Vector3[])v.Clone(); }
-		}
-
-		public Vector4[] tangents {
-			get { return (Vector4[])m_Tangents.Clone(); }
-			set { var v = value ?? new Vector4[0]; if (CheckChannel(v.Length, "tangents")) m_Tangents = (Vector4[])v.Clone(); }
-		}
-
 		public Vector2[] uv {
 			get { return (Vector2[])m_UV.Clone(); }
 			set { var v = value ?? new Vector2[0]; if (CheckChannel(v.Length, "uv")) m_UV = (Vector2[])v.Clone(); }
-		}
-
-		public Vector2[] uv2 {
-			get { return (Vector2[])m_UV2.Clone(); }
-			set { var v = value ?? new Vector2[0]; if (CheckChannel(v.Length, "uv2")) m_UV2 = (Vector2[])v.Clone(); }
-		}
-
-		public Vector2[] uv3 {
-			get { return (Vector2[])m_UV3.Clone(); }
-			set { var v = value ?? new Vector2[0]; if (CheckChannel(v.Length, "uv3")) m_UV3 = (Vector2[])v.Clone(); }
-		}
-
-		public Vector2[] uv4 {
-			get { return (Vector2[])m_UV4.Clone(); }
-			set { var v = value ?? new Vector2[0]; if (CheckChannel(v.Length, "uv4")) m_UV4 = (Vector2[])v.Clone(); }
 		}
 
 		public Color[] colors {
@@ -116,15 +87,6 @@ namespace UnityEngine
 		}
 
 		// -- triangles and sub-meshes --
-
-		public int subMeshCount {
-			get { return m_SubMeshes.Count; }
-			set {
-				if (value < 0) return;
-				while (m_SubMeshes.Count > value) m_SubMeshes.RemoveAt(m_SubMeshes.Count - 1);
-				while (m_SubMeshes.Count < value) m_SubMeshes.Add(new int[0]);
-			}
-		}
 
 		/// All sub-meshes' triangles; assigning makes one sub-mesh and recalculates the bounds.
 		public int[] triangles {
@@ -156,77 +118,7 @@ namespace UnityEngine
 			return true;
 		}
 
-		public int[] GetTriangles(int submesh)
-		{
-			if (submesh < 0 || submesh >= m_SubMeshes.Count) throw new IndexOutOfRangeException("Mesh.GetTriangles: submesh out of range");
-			return (int[])m_SubMeshes[submesh].Clone();
-		}
-
-		public int[] GetIndices(int submesh) { return GetTriangles(submesh); }
-
-		public void SetTriangles(int[] triangles, int submesh) { SetTriangles(triangles, submesh, true); }
-
-		public void SetTriangles(int[] triangles, int submesh, bool calculateBounds)
-		{
-			if (submesh < 0 || submesh >= m_SubMeshes.Count) {
-				Debug.LogError("Failed setting triangles. Submesh index is out of bounds.");
-				return;
-			}
-			var t = triangles ?? new int[0];
-			if (!CheckTriangles(t)) return;
-			m_SubMeshes[submesh] = (int[])t.Clone();
-			if (calculateBounds) RecalculateBounds();
-		}
-
-		public void SetTriangles(List<int> triangles, int submesh) { SetTriangles(triangles.ToArray(), submesh, true); }
-
-		public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds) { SetTriangles(triangles.ToArray(), submesh, calculateBounds); }
-
 		// -- list forms --
-
-		public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
-
-		public void GetVertices(List<Vector3> vertices) { vertices.Clear(); vertices.AddRange(m_Vertices); }
-
-		public void SetNormals(List<Vector3> inNormals) { normals = inNormals.ToArray(); }
-
-		public void GetNormals(List<Vector3> normals) { normals.Clear(); normals.AddRange(m_Normals); }
-
-		public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
-
-		public void SetColors(List<Color32> inColors) { colors32 = inColors.ToArray(); }
-
-		public void GetColors(List<Color> colors) { colors.Clear(); colors.AddRange(m_Colors); }
-
-		public void SetUVs(int channel, List<Vector2> uvs)
-		{
-			switch (channel) {
-			case 0: uv = uvs.ToArray(); break;
-			case 1: uv2 = uvs.ToArray(); break;
-			case 2: uv3 = uvs.ToArray(); break;
-			case 3: uv4 = uvs.ToArray(); break;
-			default: throw new ArgumentException("Mesh.SetUVs: channel must be 0 to 3");
-			}
-		}
-
-		public void SetUVs(int channel, List<Vector4> uvs)
-		{
-			var list = new List<Vector2>(uvs.Count);
-			foreach (var v in uvs) list.Add(new Vector2(v.x, v.y));
-			SetUVs(channel, list);
-		}
-
-		public void GetUVs(int channel, List<Vector2> uvs)
-		{
-			uvs.Clear();
-			switch (channel) {
-			case 0: uvs.AddRange(m_UV); break;
-			case 1: uvs.AddRange(m_UV2); break;
-			case 2: uvs.AddRange(m_UV3); break;
-			case 3: uvs.AddRange(m_UV4); break;
-			default: throw new ArgumentException("Mesh.GetUVs: channel must be 0 to 3");
-			}
-		}
 
 		// -- whole mesh --
 
@@ -260,31 +152,7 @@ namespace UnityEngine
 			m_Bounds = b;
 		}
 
-		/// Smooth normals: each vertex gets the normalised sum of its triangles' normals.
-		public void RecalculateNormals()
-		{
-			var n = new Vector3[m_Vertices.Length];
-			foreach (var t in m_SubMeshes) {
-				for (int i = 0; i + 2 < t.Length; i += 3) {
-					Vector3 a = m_Vertices[t[i]], b = m_Vertices[t[i + 1]], c = m_Vertices[t[i + 2]];
-					Vector3 fn = Vector3.Cross(b - a, c - a);
-					n[t[i]] += fn; n[t[i + 1]] += fn; n[t[i + 2]] += fn;
-				}
-			}
-			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-			m_Normals = n;
-		}
-
-		public void RecalculateTangents() { }
-
 		public void MarkDynamic() { m_Dynamic = true; }
-
-		public void UploadMeshData(bool markNoLongerReadable)
-		{
-			if (markNoLongerReadable) m_Readable = false;
-		}
-
-		public void Optimize() { }
 
 		/// A copy (Instantiate, MeshFilter.mesh): arrays are shared until replaced, as every setter replaces them.
 		internal Mesh CloneMesh()

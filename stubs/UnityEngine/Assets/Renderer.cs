@@ -1,31 +1,16 @@
-// Stand-in for the Unity engine (UnityEngine): Renderer, UnityEngine.Rendering.ShadowCastingMode (state only, nothing is drawn)
+// Stand-in for the Unity engine (UnityEngine): Renderer (state only, nothing is drawn)
 using System.Collections.Generic;
-
-namespace UnityEngine.Rendering
-{
-	public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
-}
 
 namespace UnityEngine
 {
-	/// What draws an object: enabled state, materials, sorting and shadow flags, world bounds.
+	/// What draws an object: enabled state, materials, world bounds.
 	public class Renderer : Component
 	{
 		[SerializeField] bool m_Enabled = true;
 		[SerializeField] Material[] m_Materials = new Material[0];
-		[SerializeField] int m_SortingOrder;
-		[SerializeField] string m_SortingLayerName = "Default";
-		[SerializeField] int m_SortingLayerID;
-		[SerializeField] bool m_ReceiveShadows = true;
-		[SerializeField] Rendering.ShadowCastingMode m_CastShadows = Rendering.ShadowCastingMode.On;
-		[SerializeField] int m_LightmapIndex = -1;
-		[SerializeField] bool m_UseLightProbes = true;
 
 		/// A component toggle: no messages are sent.
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-
-		/// Enabled on an active object (the stand-in does not cull).
-		public bool isVisible { get { return m_Enabled && gameObject != null && gameObject.activeInHierarchy; } }
 
 		public Material sharedMaterial {
 			get { return m_Materials != null && m_Materials.Length > 0 ? m_Materials[0] : null; }
@@ -33,11 +18,6 @@ namespace UnityEngine
 				if (m_Materials == null || m_Materials.Length == 0) m_Materials = new Material[1];
 				m_Materials[0] = value;
 			}
-		}
-
-		public Material[] sharedMaterials {
-			get { return m_Materials == null ? new Material[0] : (Material[])m_Materials.Clone(); }
-			set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); }
 		}
 
 		/// The renderer's own copy of its first material, made once (named "<name> (Instance)"), as Unity does.
@@ -54,17 +34,6 @@ namespace UnityEngine
 			set { sharedMaterial = value; }
 		}
 
-		public Material[] materials {
-			get {
-				if (m_Materials == null) return new Material[0];
-				for (int i = 0; i < m_Materials.Length; i++) {
-					if (m_Materials[i] != null && m_Materials[i].m_InstanceOwner != this) m_Materials[i] = MakeInstance(m_Materials[i]);
-				}
-				return (Material[])m_Materials.Clone();
-			}
-			set { sharedMaterials = value; }
-		}
-
 		Material MakeInstance(Material source)
 		{
 			var copy = new Material(source);
@@ -72,18 +41,6 @@ namespace UnityEngine
 			copy.m_InstanceOwner = this;
 			return copy;
 		}
-
-		public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
-		public string sortingLayerName { get { return m_SortingLayerName; } set { m_SortingLayerName = value; } }
-		public int sortingLayerID { get { return m_SortingLayerID; } set { m_SortingLayerID = value; } }
-		public bool receiveShadows { get { return m_ReceiveShadows; } set { m_ReceiveShadows = value; } }
-		public Rendering.ShadowCastingMode shadowCastingMode { get { return m_CastShadows; } set { m_CastShadows = value; } }
-		public bool castShadows { get { return m_CastShadows != Rendering.ShadowCastingMode.Off; } set { m_CastShadows = value ? Rendering.ShadowCastingMode.On : Rendering.ShadowCastingMode.Off; } }
-		public int lightmapIndex { get { return m_LightmapIndex; } set { m_LightmapIndex = value; } }
-		public bool useLightProbes { get { return m_UseLightProbes; } set { m_UseLightProbes = value; } }
-
-		public Matrix4x4 localToWorldMatrix { get { return transform.localToWorldMatrix; } }
-		public Matrix4x4 worldToLocalMatrix { get { return transform.worldToLocalMatrix; } }
 
 		/// The local box of what is drawn, if there is one.
 		internal virtual bool GetLocalBounds(out Bounds local, out bool worldSpace)

@@ -10,8 +10,6 @@ namespace UnityEngine
 
 		public TextAsset() : this(new byte[0]) { }
 
-		public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text ?? "")) { }
-
 		public TextAsset(byte[] bytes)
 		{
 			m_Bytes = bytes ?? new byte[0];

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): Texture, FilterMode, TextureWrapMode
 namespace UnityEngine
 {
-	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+	public enum FilterMode { Point = 0, Bilinear = 1 }
 
 	public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
 
@@ -20,9 +20,5 @@ namespace UnityEngine
 		public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
 		public int anisoLevel = 1;
 		public float mipMapBias;
-
-		public Vector2 texelSize {
-			get { return new Vector2(width > 0 ? 1f / width : 0f, height > 0 ? 1f / height : 0f); }
-		}
 	}
 }

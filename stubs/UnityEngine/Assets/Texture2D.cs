@@ -46,17 +46,6 @@ namespace UnityEngine
 		public override int width { get { return m_Width; } set { throw new NotSupportedException("Texture2D.width is read-only: use Resize"); } }
 		public override int height { get { return m_Height; } set { throw new NotSupportedException("Texture2D.height is read-only: use Resize"); } }
 
-		public TextureFormat format { get { return m_Format; } }
-
-		public int mipmapCount {
-			get {
-				if (!m_MipChain) return 1;
-				int n = 1, s = Math.Max(m_Width, m_Height);
-				while (s > 1) { s >>= 1; n++; }
-				return n;
-			}
-		}
-
 		public bool isReadable { get { return m_Readable; } }
 
 		// -- pixels --
@@ -75,8 +64,6 @@ namespace UnityEngine
 			SetPixels32(0, 0, m_Width, m_Height, colors, miplevel);
 		}
 
-		public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors) { SetPixels32(x, y, blockWidth, blockHeight, colors, 0); }
-
 		public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors, int miplevel)
 		{
 			CheckBlock(x, y, blockWidth, blockHeight, colors == null ? -1 : colors.Length);
@@ -90,10 +77,6 @@ namespace UnityEngine
 
 		public Color[] GetPixels() { return GetPixels(0, 0, m_Width, m_Height, 0); }
 
-		public Color[] GetPixels(int miplevel) { return GetPixels(0, 0, m_Width, m_Height, miplevel); }
-
-		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight) { return GetPixels(x, y, blockWidth, blockHeight, 0); }
-
 		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight, int miplevel)
 		{
 			CheckBlock(x, y, blockWidth, blockHeight, blockWidth * blockHeight);
@@ -106,34 +89,11 @@ namespace UnityEngine
 			return result;
 		}
 
-		public void SetPixels(Color[] colors) { SetPixels(0, 0, m_Width, m_Height, colors, 0); }
-
-		public void SetPixels(Color[] colors, int miplevel) { SetPixels(0, 0, m_Width, m_Height, colors, miplevel); }
-
-		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors) { SetPixels(x, y, blockWidth, blockHeight, colors, 0); }
-
-		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors, int miplevel)
-		{
-			CheckBlock(x, y, blockWidth, blockHeight, colors == null ? -1 : colors.Length);
-			if (miplevel != 0) return;
-			for (int j = 0; j < blockHeight; j++) {
-				for (int i = 0; i < blockWidth; i++) {
-					m_Pixels[(y + j) * m_Width + x + i] = Quantize((Color32)colors[j * blockWidth + i]);
-				}
-			}
-		}
-
 		/// The pixel at (x, y), outside the texture as the wrap mode says.
 		public Color GetPixel(int x, int y)
 		{
 			if (m_Width == 0 || m_Height == 0) return Color.clear;
 			return m_Pixels[Wrap(y, m_Height) * m_Width + Wrap(x, m_Width)];
-		}
-
-		public void SetPixel(int x, int y, Color color)
-		{
-			if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
-			m_Pixels[y * m_Width + x] = Quantize((Color32)color);
 		}
 
 		/// Bilinear sample at normalised (u, v), texel centres at (i + 0.5) / size.
@@ -309,23 +269,6 @@ namespace UnityEngine
 			if (makeNoLongerReadable) m_Readable = false;
 		}
 
-		/// New size; the content is cleared (Unity leaves it undefined).
-		public bool Resize(int width, int height)
-		{
-			return Resize(width, height, m_Format, m_MipChain);
-		}
-
-		public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-		{
-			if (width < 0 || height < 0) return false;
-			m_Width = width;
-			m_Height = height;
-			m_Format = format;
-			m_MipChain = hasMipMap;
-			m_Pixels = new Color32[width * height];
-			return true;
-		}
-
 		/// Reads the screen (or RenderTexture.active) into the texture at (destX, destY). The stand-in
 		/// renders nothing: the screen is blank, transparent black (opaque black in a format without alpha).
 		public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
@@ -364,48 +307,6 @@ namespace UnityEngine
 		}
 
 		// -- PNG --
-
-		/// A PNG of level 0 (RGB for formats without alpha, else RGBA), 8 bits a channel.
-		public byte[] EncodeToPNG()
-		{
-			bool alpha = m_Format != TextureFormat.RGB24 && m_Format != TextureFormat.RGB565;
-			var info = new ImageInfo(Math.Max(1, m_Width), Math.Max(1, m_Height), 8, alpha);
-			var stream = new MemoryStream();
-			var writer = new PngWriter(stream, info);
-			var line = new ImageLine(info);
-			for (int row = 0; row < info.Rows; row++) {
-				int y = m_Height - 1 - row;
-				for (int x = 0; x < info.Cols; x++) {
-					Color32 c = (x < m_Width && y >= 0) ? m_Pixels[y * m_Width + x] : new Color32(0, 0, 0, 0);
-					if (alpha) ImageLineHelper.SetPixel(line, x, c.r, c.g, c.b, c.a);
-					else ImageLineHelper.SetPixel(line, x, c.r, c.g, c.b);
-				}
-				writer.WriteRow(line, row);
-			}
-			writer.End();
-			return stream.ToArray();
-		}
-
-		/// Loads a PNG: the texture takes its size, in ARGB32 as Unity loads a PNG. False if it is not a PNG.
-		public bool LoadImage(byte[] data) { return LoadImage(data, false); }
-
-		public bool LoadImage(byte[] data, bool markNonReadable)
-		{
-			int w, h;
-			Color32[] pixels;
-			try {
-				pixels = ReadPng(new MemoryStream(data), out w, out h);
-			}
-			catch (Exception) {
-				return false;
-			}
-			m_Width = w;
-			m_Height = h;
-			m_Format = TextureFormat.ARGB32;
-			m_Pixels = pixels;
-			if (markNonReadable) m_Readable = false;
-			return true;
-		}
 
 		/// For Resources.Load: the PNG file as an RGBA32 texture named after the file.
 		internal static Texture2D LoadPngFile(string file)
