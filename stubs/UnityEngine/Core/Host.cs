@@ -13,7 +13,7 @@ namespace UnityEngine
 			RegisterScene(index, null, build);
 		}
 
-		/// <summary>As RegisterScene(index, build), with a name for SceneManager.LoadScene(name) / Application.LoadLevel(name).</summary>
+		/// <summary>As RegisterScene(index, build), with a name for Scene.name.</summary>
 		public static void RegisterScene(int index, string name, Action build)
 		{
 			Runtime.s_Scenes[index] = new Runtime.SceneEntry { name = name ?? ("Scene" + index), build = build };
