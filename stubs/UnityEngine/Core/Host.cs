@@ -13,16 +13,10 @@ namespace UnityEngine
 			RegisterScene(index, null, build);
 		}
 
-		/// <summary>As RegisterScene(index, build), with a name for SceneManager.LoadScene(name) / Application.LoadLevel(name).</summary>
+		/// <summary>As RegisterScene(index, build), with a name for Scene.name.</summary>
 		public static void RegisterScene(int index, string name, Action build)
 		{
 			Runtime.s_Scenes[index] = new Runtime.SceneEntry { name = name ?? ("Scene" + index), build = build };
-		}
-
-		/// <summary>SceneManager.LoadScene(index): at once between frames, else at the end of the current frame.</summary>
-		public static void LoadScene(int index)
-		{
-			Runtime.RequestLoad(index);
 		}
 
 		/// <summary>One frame: fixed steps, Update, coroutines, LateUpdate, camera render messages, OnGUI, end-of-frame
@@ -82,8 +76,5 @@ namespace UnityEngine
 			Resources.ClearCache();
 			QuitRequested = false;
 		}
-
-		/// <summary>The root objects of the scene in creation order (inactive ones too).</summary>
-		internal static List<GameObject> SceneRoots() { return Runtime.SceneRoots(); }
 	}
 }
