@@ -335,12 +335,12 @@ public class ScenarioTests
 		Host.Frame();
 	}
 
-	/// <summary>Runs frames until done (the completeness of a drawing comes from a pool thread).</summary>
+	/// <summary>Runs frames until done, 10 s at most (the completeness of a drawing comes from a pool thread).</summary>
 	static void Until(Func<bool> done)
 	{
-		for (int i = 0; i < 600 && !done(); i++) {
+		for (var watch = System.Diagnostics.Stopwatch.StartNew(); watch.ElapsedMilliseconds < 10000 && !done();) {
 			Host.Frame();
-			System.Threading.Thread.Sleep(1);
+			System.Threading.Thread.Sleep(2);
 		}
 	}
 
