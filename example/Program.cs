@@ -1,8 +1,10 @@
 // The host: plays Unity's part for the app (see ../shared/DESIGN.md, "The start"): it loads
 // scene 0, runs frames and feeds touches and keys from its commands.
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -41,6 +43,19 @@ public static class Program
 		Host.Frame();
 	}
 
+	/// <summary>Runs the frames of that time at a device's pace, 60 to a second of real time, so the app's worker threads get their time.</summary>
+	static void Wait(float seconds)
+	{
+		var clock = Stopwatch.StartNew();
+		int frames = Mathf.RoundToInt(seconds * 60f);
+		for (int i = 1; i <= frames; i++) {
+			Host.Frame();
+			long ahead = i * 1000L / 60 - clock.ElapsedMilliseconds;
+			if (ahead > 0)
+				Thread.Sleep((int)ahead);
+		}
+	}
+
 	/// <summary>Runs one command; false on quit.</summary>
 	public static bool Run(string line)
 	{
@@ -54,7 +69,7 @@ public static class Program
 		});
 		switch (words[0]) {
 		case "frames": Host.Frames((int)n[0]); break;
-		case "wait": Host.Frames(Mathf.RoundToInt(n[0] * 60f)); break;
+		case "wait": Wait(n[0]); break;
 		case "tap": Host.PointerDown(n[0], n[1]); Host.Frame(); Host.PointerUp(); Host.Frame(); break;
 		case "down": Host.PointerDown(n[0], n[1]); Host.Frame(); break;
 		case "move": Host.PointerMove(n[0], n[1]); Host.Frame(); break;
