@@ -178,6 +178,25 @@ public class ScenarioTests
 	}
 
 	[Fact]
+	public void StagesGoOnPastAssetEntriesRepeatedMacroLinesAndNoCamera()
+	{
+		Start();
+		var b = new GameObject("b");
+		Play(
+			E("setactive 0", AudioClip.Create("beep", 44100, 1, 44100, false), E("", b)),
+			E("macro m", null, E("print in m")),
+			E("m", null, E(""), E(""), E("{o}", b), E("{o}", b)),
+			E("print after"));
+		Assert.Equal("in m\nafter\n", Printed(2));
+		Assert.False(b.activeSelf);
+		Object.Destroy(Camera.main.gameObject);
+		Host.Frame();
+		Play(E("soundfade beep 0"), E("print faded"));
+		Assert.Equal("faded\n", Printed(2));
+		Assert.Empty(Host.Exceptions);
+	}
+
+	[Fact]
 	public void ObjectCommandsShowMoveCloneFilterAndMessage()
 	{
 		Start();

@@ -439,6 +439,10 @@ public static class ScenarioStages
                 }
             }
 
+            if (tfm == null && !(obj is T))
+            {
+                yield break;
+            }
             yield return ObjOrTfmTo<T>(obj, tfm);
         }
         T ObjOrTfmTo<T>(Object obj, Transform tfm)
@@ -1137,7 +1141,11 @@ public static class ScenarioStages
             for (int i = 0; i < subentries.Count; i++)
             {
                 ScenarioEntry entry = subentries[i];
-                substitutes.Add(entry.val_data.Trim(), entry.obj_data);
+                string name = entry.val_data.Trim();
+                if (name.Length > 0)
+                {
+                    substitutes[name] = entry.obj_data;
+                }
             }
 
             return substitutes;
@@ -1903,6 +1911,7 @@ public static class ScenarioStages
             Camera main_cam = Camera.main;
             if (main_cam == null)
             {
+                is_finished = true;
                 return;
             }
 
@@ -2917,8 +2926,9 @@ public static class ScenarioStages
                 ContourAnalyzisSettings.Instance.MarkerScale = MarkerScale;
                 ContourAnalyzisSettings.Instance.EraserScale = EraserScale;
                 MouseEmulator mouse = MouseEmulator.Instance;
-                Vector3 start_pos = drawables[0].DrawingZoneBounds.center;
-                start_pos = drawables[0].transform.TransformPoint(start_pos);
+                ContourDrawable first = drawables.Find(d => d != null);
+                Vector3 start_pos = first.DrawingZoneBounds.center;
+                start_pos = first.transform.TransformPoint(start_pos);
                 mouse.SetPos(start_pos);
                 is_active = true;
             }
@@ -2936,6 +2946,10 @@ public static class ScenarioStages
                 for (int i = 0; i < drawables.Count; i++)
                 {
                     ContourDrawable drawable = drawables[i];
+                    if (drawable == null)
+                    {
+                        continue;
+                    }
                     drawable.DrawingEnabled = false;
                     drawable.FadeDirection = fade_direction;
                     Looker looker = drawable.GetComponent<Looker>();
