@@ -6,7 +6,7 @@ public static class ScenarioUtils
     public static float AnimSpeed = 1;
     public static float SoundVolume = 1;
 
-    // Plays the clip on the main camera's child "Audio:<clip name>" (made on first use).
+    // Plays the clip on the main camera's child "Audio:<clip name>" (made on first use; a root object of that name while there is no main camera).
     public static AudioSource PlaySound(AudioClip clip, float volume = 1)
     {
         if (clip == null)
@@ -17,6 +17,11 @@ public static class ScenarioUtils
         Camera cam = Camera.main;
         Transform parent = cam != null ? cam.transform : null;
         Transform tfm = parent != null ? parent.Find(name) : null;
+        if (parent == null)
+        {
+            GameObject root = GameObject.Find("/" + name);
+            tfm = root != null ? root.transform : null;
+        }
         if (tfm == null)
         {
             tfm = new GameObject(name).transform;

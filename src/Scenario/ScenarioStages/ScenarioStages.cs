@@ -664,7 +664,7 @@ public static class ScenarioStages
                     for (int i = 0; i < args.Length; i++)
                     {
                         string var_value_str = args[i];
-                        if ("+-*/".Contains(var_value_str))
+                        if (var_value_str.Length == 1 && "+-*/".Contains(var_value_str))
                         {
                             op = var_value_str;
                         }
