@@ -91,6 +91,10 @@ public class UITests
 		}
 		Assert.Null(GameObject.Find("label_ru"));
 		Assert.False(GameObject.Find("mark_ru").GetComponent<Renderer>().enabled);
+		// no mesh for the language (nor for the default one): the sign still takes its own texture
+		GameObject.Find("sign").GetComponent<MeshLangSwitcher>().rootMeshLocation = "UI/Meshes/none";
+		Tap("lang_ru");
+		Assert.Equal("sign_ru", GameObject.Find("sign").GetComponent<Renderer>().sharedMaterial.mainTexture.name);
 	}
 
 	[Fact]

@@ -29,14 +29,15 @@ public class MeshLangSwitcher : BaseLangSwitcher  {
 			path = rootMeshLocation + "/" + name + "_" + langName + "_mesh";
 			var mesh = Resources.Load<Mesh>(path);
 			if (mesh == null) {
-				if (uniMode && langName != "uni") {
-					langName = "uni";
-					path = rootMeshLocation + "/" + name + "_" + langName + "_mesh";					
+				string meshLangName = langName;
+				if (uniMode && meshLangName != "uni") {
+					meshLangName = "uni";
+					path = rootMeshLocation + "/" + name + "_" + meshLangName + "_mesh";					
 					mesh = Resources.Load<Mesh>(path);					
 				}
 				if (mesh == null) {
-					langName = AppSettings.instance.UI.defaultLangStr;
-					path = rootMeshLocation + "/" + name + "_" + langName + "_mesh";
+					meshLangName = AppSettings.instance.UI.defaultLangStr;
+					path = rootMeshLocation + "/" + name + "_" + meshLangName + "_mesh";
 					mesh = Resources.Load<Mesh>(path);
 				}
 			}
