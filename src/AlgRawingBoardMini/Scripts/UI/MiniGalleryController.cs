@@ -232,7 +232,7 @@ public class MiniGalleryController : FullInspector.BaseBehavior
             }
             else
             {
-                time = Mathf.Clamp(0.4f + 0.1f * i, 0.5f, 0.8f);
+                time = Mathf.Clamp(0.4f + 0.1f * Mathf.Abs(i), 0.5f, 0.8f);
 
             }
             _v_cached = transform.localPosition;
