@@ -59,6 +59,7 @@ public class TouchEffect : MonoBehaviour {
 		
 		if(Input.touchCount <= 0 && _touchGO != null){
 			StartCoroutine(DestroyTouchGO(_touchGO, 0.5f));
+			_touchGO = null;
 		} 
 	}
 	
