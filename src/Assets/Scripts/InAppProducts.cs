@@ -113,6 +113,7 @@ public class InAppProducts : BaseScriptableObject<FullInspector.FullSerializerSe
 	}
 
 	public int GetCountBoughtProducts() {
+		if (_products == null) { return 0; }
 		int cnt = 0;
 		for (int i = 0; i < _products.Count; i++) {
 			if (_products[i].isBought) {
