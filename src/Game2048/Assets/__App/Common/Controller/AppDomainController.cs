@@ -137,6 +137,7 @@ public class AppDomainController : GlobalSingletonBehaviour<AppDomainController>
 				_appLinkLocal[appKey] = false;
 				MgCommonUtils.GetAppInStore(appId);
 			}
+			return true;
 		}
 		return false;
 	}
