@@ -14,6 +14,8 @@ namespace UnityEngine
 			return Coroutines.Start(this, routine, null);
 		}
 
+		public void StopAllCoroutines() { Coroutines.StopAll(this); }
+
 		/// <summary>Calls the method of this script after time seconds of game time.</summary>
 		public void Invoke(string methodName, float time) { Invokes.Add(this, methodName, time, -1f); }
 	}

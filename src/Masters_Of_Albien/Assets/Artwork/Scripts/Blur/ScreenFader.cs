@@ -109,6 +109,7 @@ public class ScreenFader : MonoBehaviour
 			direction = ScreenFader.dir;
 			ScreenFader.dir = 0;
 			flash_time_start = Time.time;
+			StopAllCoroutines();
 			StartCoroutine(FadeUpdate());
 		}
 	}
