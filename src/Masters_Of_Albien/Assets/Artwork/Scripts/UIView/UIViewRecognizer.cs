@@ -89,9 +89,8 @@ public class UIViewRecognizer: MonoBehaviour {
 				if (ButtonWidget.countTouchInProcess <= 0) {
 					
 					Debug.Log("走到了ButtonWidget.countTouchInProcess <= 0");
-					
+					CloseView();
 				}
-				CloseView();
 			}
 			else 
 			{ 
