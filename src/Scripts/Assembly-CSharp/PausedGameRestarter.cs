@@ -97,6 +97,7 @@ public class PausedGameRestarter : MonoBehaviour {
         if(need_to_restore_sound) return;
         need_to_restore_sound = true;
 
+        listener_paused = AudioListener.pause;
         AudioListener.pause = true;
         listener_volume = AudioListener.volume;
         AudioListener.volume = 0;
