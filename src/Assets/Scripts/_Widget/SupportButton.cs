@@ -30,7 +30,7 @@ public class SupportButton : ButtonWidget
     [InspectorShowIf("isUIContainer")]
     [InspectorTooltip("Относительно родительский объект UIContainer")]
     [InspectorCategory("Action")]
-    public Vector3 positionUIView = Vector3.zero;
+    public Vector3 positionUIView = new Vector3(-41.0f, -13.0f, -7.0f);
 
     [InspectorName("Scale UIView")]
     [InspectorShowIf("isUIContainer")]
@@ -116,10 +116,6 @@ public class SupportButton : ButtonWidget
             
             if (UIContainer)
             {
-                    positionUIView.z = -7.0f;
-                    positionUIView.x = -41.0f;
-                    positionUIView.y = -13.0f;
-                
                     uiView.transform.parent = UIContainer.transform;
                     uiView.transform.localPosition = positionUIView;
                     uiView.transform.localRotation = rotationUIView;
