@@ -62,6 +62,8 @@ public class MgScreenFaderController : GlobalSingletonBehaviour<MgScreenFaderCon
 		if (_faderCtrl != null) {
 			if (duration > 0f) {
 				_faderCtrl.fadingParams.duration = duration;
+			} else {
+				_faderCtrl.fadingParams.duration = AppSettings.instance.Effect.fading.duration;
 			}
 
 			_faderCtrl.OnFading (mode);
