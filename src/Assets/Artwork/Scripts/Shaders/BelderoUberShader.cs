@@ -196,7 +196,7 @@ public static class BelderoUberShader
 		case GrayscaleMode.Perceived:
 			return new Vector4(0.490918f, 0.831264f, 0.260768f, +1f);
 		case GrayscaleMode.W3C:
-			return new Vector4(0.299f, 0.587f, 0.144f, +0f);
+			return new Vector4(0.299f, 0.587f, 0.114f, +0f);
 		}
 		return Vector4.zero;
 	}
