@@ -5,16 +5,17 @@ public static class SysUtilsProxy {
 
 	static AndroidJavaObject GetActivity()
 	{
-		AndroidJavaClass player = new AndroidJavaClass ("com.unity3d.player.UnityPlayer");
+		using AndroidJavaClass player = new AndroidJavaClass ("com.unity3d.player.UnityPlayer");
 		return player.GetStatic<AndroidJavaObject> ("currentActivity");
 	}
 
 	/// <summary>Launch intent of the installed app (package appUri), else null</summary>
 	static AndroidJavaObject GetLaunchIntent(AndroidJavaObject activity, string appUri)
 	{
-		AndroidJavaObject pm = activity.Call<AndroidJavaObject> ("getPackageManager");
+		using AndroidJavaObject pm = activity.Call<AndroidJavaObject> ("getPackageManager");
 		AndroidJavaObject intent = pm.Call<AndroidJavaObject> ("getLaunchIntentForPackage", appUri);
 		if (intent == null || intent.Call<string> ("getPackage") != appUri) {
+			intent?.Dispose ();
 			return null;
 		}
 		return intent;
@@ -25,18 +26,20 @@ public static class SysUtilsProxy {
 		if (string.IsNullOrEmpty (appUri)) {
 			return false;
 		}
-		return GetLaunchIntent (GetActivity (), appUri) != null;
+		using AndroidJavaObject activity = GetActivity ();
+		using AndroidJavaObject intent = GetLaunchIntent (activity, appUri);
+		return intent != null;
 	}
 
 	public static bool OpenApp(string appUri, bool newTask)
 	{
-		AndroidJavaObject activity = GetActivity ();
-		AndroidJavaObject intent = GetLaunchIntent (activity, appUri);
+		using AndroidJavaObject activity = GetActivity ();
+		using AndroidJavaObject intent = GetLaunchIntent (activity, appUri);
 		if (intent == null) {
 			return false;
 		}
 		if (newTask) {
-			intent.Call<AndroidJavaObject> ("addFlags", 0x10000000); // FLAG_ACTIVITY_NEW_TASK
+			intent.Call<AndroidJavaObject> ("addFlags", 0x10000000).Dispose (); // FLAG_ACTIVITY_NEW_TASK
 		}
 		activity.Call ("startActivity", intent);
 		return true;
