@@ -71,6 +71,30 @@ public class PaintingTests
 		Assert.All(brush.CachedPixmap.pixels.Take(64), c => Assert.True(c.SameAs(new Color32(0, 255, 0, 128))));
 		var round = new CanvasPainterBrush((Texture)null, 6, Red);
 		Assert.True(round.CachedPixmap[3, 3].a > 0 && round.CachedPixmap[0, 0].a == 0);
+		var half = new Texture2D(4, 4, TextureFormat.RGBA32, false); // another shape at the same size
+		half.SetPixels32(Enumerable.Range(0, 16).Select(i => new Color32(255, 255, 255, (byte)(i % 4 < 2 ? 255 : 0))).ToArray());
+		brush.Set(half, 8, new Color32(0, 255, 0, 128));
+		Assert.Equal(0, brush.CachedPixmap[7, 4].a);
+		Assert.Equal(128, brush.CachedPixmap[0, 4].a);
+	}
+
+	[Fact]
+	public void TheGpuTileRedrawQuadLiesOnItsTileWhereverTheCanvasStands()
+	{
+		StartupTests.Start();
+		var painter = new CanvasPainter_GPU();
+		painter.TileSize = 16;
+		painter.Parent = new GameObject("canvas").transform;
+		painter.Parent.position = new Vector3(300f, 200f, 0f);
+		painter.Brush = new CanvasPainterBrush((Texture)null, 6, Red);
+		painter.Begin();
+		painter.Paint(6, 6);
+		painter.End();
+		Host.Frame();
+		var quad = (Mesh)typeof(TexturePainter).GetField("mesh", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+		var tile = painter.Tiles[new Vector2i(0, 0)].mesh.bounds;
+		Assert.InRange((quad.vertices[0] - tile.min).magnitude, 0f, 1f);
+		Assert.InRange((quad.vertices[2] - tile.max).magnitude, 0f, 1f);
 	}
 
 	[Fact]

@@ -134,9 +134,7 @@ public class CanvasPainterBrush
     if(!only_color_changed) {
       if(BrushTexture != null) {
         CachedTexture = BrushTexture;
-        if(size_changed || OriginalSizePixmap == null) {
-          OriginalSizePixmap = (Pixmap<Color32>)CachedTexture;
-        }
+        OriginalSizePixmap = (Pixmap<Color32>)CachedTexture;
         ResizePixmap();
         CachedTextureMustBeDestroyed = false;
       } else if(BrushPixmap != null) {

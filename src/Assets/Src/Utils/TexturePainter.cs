@@ -101,7 +101,7 @@ public class TexturePainter : MonoBehaviour
   private Vector3 ViewPoint(float x, float y)
   {
     Vector3 res = cam.ViewportToWorldPoint(new Vector3(x, y));
-    return tile.tfm.worldToLocalMatrix.MultiplyVector(res);
+    return tile.tfm.worldToLocalMatrix.MultiplyPoint3x4(res);
   }
 
   private void OnPostRender()
