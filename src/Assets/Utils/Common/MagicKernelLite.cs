@@ -397,7 +397,7 @@ public static class MagicKernelLite
 						bb += w * t.b;
 						aa += w * t.a;
 					}
-					destArr[ i + y * destw ] = new UnityEngine.Color32( (byte)r, (byte)g, (byte)bb, (byte)aa );
+					destArr[ i + y * destw ] = new UnityEngine.Color32( (byte)( r + 0.5f ), (byte)( g + 0.5f ), (byte)( bb + 0.5f ), (byte)( aa + 0.5f ) );
 				}
 			}
 		}else{
@@ -434,7 +434,7 @@ public static class MagicKernelLite
 						bb += w * t.b;
 						aa += w * t.a;
 					}
-					destArr[ x + i * destw ] = new UnityEngine.Color32( (byte)r, (byte)g, (byte)bb, (byte)aa );
+					destArr[ x + i * destw ] = new UnityEngine.Color32( (byte)( r + 0.5f ), (byte)( g + 0.5f ), (byte)( bb + 0.5f ), (byte)( aa + 0.5f ) );
 				}
 			}
 		}else if( xf == 1 ){

@@ -90,7 +90,7 @@ public static class PixmapColorMagicResampler
 				b += c * src.b;
 				a += c * src.a;
 			}
-			o[i] = new Color32( (byte)r, (byte)g, (byte)b, (byte)a );
+			o[i] = new Color32( (byte)( r + 0.5f ), (byte)( g + 0.5f ), (byte)( b + 0.5f ), (byte)( a + 0.5f ) );
 		}
 	}
 
