@@ -99,8 +99,8 @@ public class PaintingPerformanceTest : MonoBehaviour {
         dtex.Apply(false);
 
         int repeats = Mathf.Max(1, BakingRepeats);
-        int time = 0;
-        int total_time = 0;
+        float time = 0;
+        float total_time = 0;
         for(int i = 0; i < repeats; ++i) {
             time = TestBaking(size, dtex, BakingAntialiasScale);
             total_time += time;
@@ -115,7 +115,7 @@ public class PaintingPerformanceTest : MonoBehaviour {
         UnityEngine.Object.Destroy(dtex);
     }
 
-    int TestBaking(Vector2 final_size, 
+    float TestBaking(Vector2 final_size, 
                     Texture deriv_tex,
                     float aa_scale) {
         Pixmap<Color32> aa_pixmap = null;
@@ -143,7 +143,7 @@ public class PaintingPerformanceTest : MonoBehaviour {
         UnityEngine.Object.Destroy(aa_texture);
         UnityEngine.Object.Destroy(aa_cosSinMask);
 
-        return (int)stopwatch.ElapsedMilliseconds;
+        return (float)stopwatch.Elapsed.TotalMilliseconds;
     }
 
 
@@ -233,7 +233,7 @@ public class PaintingPerformanceTest : MonoBehaviour {
                 int step = 1;
                 int brushes_count = dbc.brushes.Length;
                 if(brush_preset.random) {
-                    step = UnityEngine.Random.Range(1, brushes_count - 1);
+                    step = UnityEngine.Random.Range(1, brushes_count);
                 }
                 dbc.current_id = (current_id + step) % brushes_count;
 
