@@ -407,7 +407,7 @@ public abstract class CanvasPainter
         TS,TS);
       const float HALF = 0.5f;
       float hs = HALF / size;
-      Rect uv_rect = new Rect(0 + hs,0 + hs, 1 - hs,1 - hs);
+      Rect uv_rect = new Rect(0 + hs,0 + hs, 1 - 2*hs,1 - 2*hs);
       mesh.SetSpriteMesh(null, rect, 0, uv_rect, 0, rect);
 
       // init transform
