@@ -20,6 +20,12 @@ namespace UnityEngine
 			}
 		}
 
+		/// The materials, one a submesh (copies of the array, as Unity gives and takes them).
+		public Material[] sharedMaterials {
+			get { return m_Materials == null ? new Material[0] : (Material[])m_Materials.Clone(); }
+			set { m_Materials = (Material[])value.Clone(); }
+		}
+
 		/// The renderer's own copy of its first material, made once (named "<name> (Instance)"), as Unity does.
 		public Material material {
 			get {

@@ -70,7 +70,7 @@ namespace Beldero.Utils
 			return mf != null ? mf.sharedMesh : null;
 		}
 
-		// dst shows the same mesh with the same material
+		// dst shows the same mesh with the same materials
 		public static void CloneMeshAndRenderer( this GameObject src, GameObject dst ){
 			var mf = src.GetComponent<MeshFilter>();
 			if( mf != null ){
@@ -79,7 +79,7 @@ namespace Beldero.Utils
 			var mr = src.GetComponent<MeshRenderer>();
 			if( mr != null ){
 				var dst_mr = dst.EnsureComponent<MeshRenderer>();
-				dst_mr.sharedMaterial = mr.sharedMaterial;
+				dst_mr.sharedMaterials = mr.sharedMaterials;
 				dst_mr.enabled = mr.enabled;
 			}
 		}
