@@ -255,6 +255,25 @@ public class ColouringTests : IDisposable
 	}
 
 	[Fact]
+	public void FrameAnimationWithoutAReplacerTakesTheEventAndARemovedOneNoLonger()
+	{
+		var zone = Zone();
+		var rndr = zone.GetComponent<Renderer>();
+		var own = rndr.sharedMaterial.mainTexture;
+		var frame = new Material(Shader.Find("Unlit/Transparent")) { mainTexture = new Texture2D(4, 4) };
+		zone.deriv_info.DstFrames.Add(frame);
+		var anim = zone.gameObject.AddComponent<ContourFrameAnim>();
+		Host.Frame();
+		Messenger.Broadcast<int, GameObject>("AE_ReplaceTexture", 0, zone.gameObject);
+		Assert.Same(frame.mainTexture, rndr.sharedMaterial.mainTexture);
+		UnityEngine.Object.Destroy(anim);
+		Host.Frame();
+		Assert.Same(own, rndr.sharedMaterial.mainTexture);
+		Messenger.Broadcast<int, GameObject>("AE_ReplaceTexture", 0, zone.gameObject);
+		Assert.Same(own, rndr.sharedMaterial.mainTexture);
+	}
+
+	[Fact]
 	public void MetadataRoundTripsAndTheDataHolderFollowsTheSettings()
 	{
 		var meta = new ContourMetadata { TotalWeight = 7, TotalCount = 5, AverageRadius = 0.25f };
@@ -287,6 +306,10 @@ public class ColouringTests : IDisposable
 		info.UpdateSettings(zone, settings);
 		Assert.False(info.MustBeRebuilt(settings, false));
 		Assert.True(info.MustBeRebuilt(settings, true));
+		info.UpdateSettings(zone, settings);
+		// the source file's write time as the editor stored it at the build; the file has changed since
+		typeof(TextureAssetInfo).GetField("_last_modified", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(info.SrcTexInfo, "2014-02-28T10:00:00");
+		Assert.True(info.MustBeRebuilt(settings, false));
 	}
 
 	[Fact]

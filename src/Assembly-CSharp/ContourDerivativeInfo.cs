@@ -41,7 +41,7 @@ public class TextureAssetInfo
       }
    }
 
-   public bool HasChanged { get { return !Equals((TextureAssetInfo)tex); } }
+   public bool HasChanged { get { return !AreEqual(this, (TextureAssetInfo)tex); } }
 
    public static bool AreEqual(TextureAssetInfo a, TextureAssetInfo b)
    {

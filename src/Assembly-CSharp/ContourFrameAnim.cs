@@ -53,6 +53,11 @@ public class ContourFrameAnim : MonoBehaviour
 
    void OnDisable()
    {
+      if (Application.isPlaying)
+      {
+         Messenger.RemoveListener<int, GameObject>("AE_ReplaceTexture", AE_ReplaceTexture);
+      }
+
       ReplaceTexture(-1);
    }
 
@@ -69,14 +74,15 @@ public class ContourFrameAnim : MonoBehaviour
 
    void ReplaceTexture(int index)
    {
-      if (enabled == false)
+      if (enabled == false && index != -1)
          return;
       
       if (index == current_frame)
          return;
       current_frame = index;
       
-      tex_replacer.activeTextureIndex = index;
+      if (tex_replacer != null)
+         tex_replacer.activeTextureIndex = index;
 
       if (drawable == null || rndr == null)
          return;
