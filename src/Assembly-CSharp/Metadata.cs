@@ -161,7 +161,7 @@ public class ContourMetadata
 
    public void Save(string path)
    {
-      var fs = File.OpenWrite(path);
+      using var fs = File.Create(path);
       var bin_stream = new BinaryWriter(fs);
       Write(bin_stream);
       fs.Flush();

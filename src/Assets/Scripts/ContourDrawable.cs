@@ -228,8 +228,8 @@ public class ContourDrawable : MonoBehaviour
                 Vector3 dir_x = new Vector3(tr.x - lb.x, 0, 0);
                 Vector3 dir_y = new Vector3(0, tr.y - lb.y, 0);
 
-                dir_x = convert.MultiplyVector(dir_t + dir_x);
-                dir_y = convert.MultiplyVector(dir_t + dir_y);
+                dir_x = convert.MultiplyPoint3x4(dir_t + dir_x);
+                dir_y = convert.MultiplyPoint3x4(dir_t + dir_y);
 
                 return new Bounds(Vector3.zero, new Vector3(dir_x.magnitude, dir_y.magnitude));
             }
@@ -1762,7 +1762,7 @@ public class ContourDrawable : MonoBehaviour
         string load_path = UserPaintingSavePath(SavePath_Final);
         if (System.IO.File.Exists(load_path)) {
             
-            var fs = System.IO.File.OpenRead(load_path);
+            using var fs = System.IO.File.OpenRead(load_path);
             var stream = new System.IO.BinaryReader(fs);
            
             if (HasTemplate) {
@@ -1864,7 +1864,7 @@ public class ContourDrawable : MonoBehaviour
         if (!System.IO.Directory.Exists(saveDir)) {
             System.IO.Directory.CreateDirectory(saveDir);
         }
-        var fs = System.IO.File.OpenWrite(save_path);
+        var fs = System.IO.File.Create(save_path);
         var stream = new System.IO.BinaryWriter(fs);
 
         if (HasTemplate) {
