@@ -27,7 +27,7 @@ public static class Scenes
 	static void Logo()
 	{
 		MainCamera();
-		GlobalSingletonBehaviour<AppState>.instance.ToString();
+		GlobalSingletonBehaviour<AppState>.Run();
 		var settings = new GameObject("ContourAnalyzisSettings").AddComponent<ContourAnalyzisSettings>();
 		settings.DrawingZoneMaterial = Resources.Load<Material>("MiniGame/Materials/drawingZone");
 		var test = new GameObject("PaintingPerformanceTest");

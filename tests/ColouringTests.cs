@@ -7,7 +7,7 @@ using Beldero.Utils;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue (E): colouring a template with ContourDrawable, saving it, its frames and the start-up performance test.</summary>
+/// <summary>Colouring a template with ContourDrawable, saving it, its frames and the start-up performance test.</summary>
 public class ColouringTests : IDisposable
 {
 	static readonly Color32 Red = new Color32(220, 30, 30, 255);

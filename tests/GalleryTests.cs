@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue (G): the gallery of scene 2, launching a game, the colouring toolbar and the effects.</summary>
+/// <summary>The gallery of scene 2, launching a game, the colouring toolbar and the effects.</summary>
 public class GalleryTests
 {
 	const string Red = "com.melrovik.drawing.mi.red";

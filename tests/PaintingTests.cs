@@ -4,18 +4,18 @@ using Beldero.Utils;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue (D): the painting engine through its public calls.</summary>
+/// <summary>The painting engine through its public calls.</summary>
 public class PaintingTests
 {
 	static readonly Color32 Red = new Color32(200, 30, 40, 255);
 
-	static CanvasPainter_CPU Painter(int brush, Color32 color)
+	static CanvasPainter_CPU Painter(int size, Color32 color)
 	{
 		StartupTests.Start();
 		var painter = new CanvasPainter_CPU();
 		painter.TileSize = 16;
 		painter.Parent = new GameObject("canvas").transform;
-		painter.Brush = new CanvasPainterBrush((Texture)null, brush, color);
+		painter.Brush = new CanvasPainterBrush((Texture)null, size, color);
 		return painter;
 	}
 

@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using static UITests;
 
-/// <summary>Issue (C): purchases, the full-version offer, cross-promotion, push notifications, through scene 2.</summary>
+/// <summary>Purchases, the full-version offer, cross-promotion, push notifications, through scene 2.</summary>
 public class PurchaseTests
 {
 	const string Red = "com.melrovik.drawing.mi.red";

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Issue (F): scenarios held by a ScenarioPlayer, as a Unity scene holds them, run by the interpreter.</summary>
+/// <summary>Scenarios held by a ScenarioPlayer, as a Unity scene holds them, run by the interpreter.</summary>
 public class ScenarioTests
 {
 	public class Receiver : MonoBehaviour

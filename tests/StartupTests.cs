@@ -5,7 +5,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Issue (A): the app's start-up from scene 0, its settings, languages and view modes.</summary>
+/// <summary>The app's start-up from scene 0, its settings, languages and view modes.</summary>
 public class StartupTests
 {
 	/// <summary>Starts the app as the example does, in a new data folder (or the one given).</summary>

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>Issue (B): buttons, languages, the parental gate, links, views, back key, trail, through scene 2.</summary>
+/// <summary>Buttons, languages, the parental gate, links, views, back key, trail, through scene 2.</summary>
 public class UITests
 {
 	/// <summary>Starts the app and loads scene 2 (the gallery with the menu).</summary>

@@ -33,7 +33,7 @@ namespace UnityEngine
 		public static void TexCoord2(float x, float y) { }
 	}
 
-	/// Draw calls: kept as nothing (Blit makes the target active, as Unity leaves it).
+	/// Draw calls: kept as nothing.
 	public sealed class Graphics
 	{
 		public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { }

@@ -118,8 +118,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		// -- list forms --
-
 		// -- whole mesh --
 
 		public void Clear() { Clear(true); }

@@ -1,10 +1,9 @@
-// Stand-in for the Unity engine (UnityEngine): ParticleEmitter (legacy particles: state only, nothing simulated but lifetimes)
+// Stand-in for the Unity engine (UnityEngine): ParticleEmitter (legacy particles: state only, nothing simulated)
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	/// The legacy emitter's settings, kept. Emit() makes particles that live (minEnergy + maxEnergy) / 2 seconds
-	/// of game time; `emit` (continuous emission) is a flag only, it makes no particles here.
+	/// The legacy emitter's settings, kept; `emit` (continuous emission) is a flag only, it makes no particles here.
 	public class ParticleEmitter : Component
 	{
 		[SerializeField] bool m_Enabled = true;

@@ -62,11 +62,8 @@ namespace UnityEngine
 		internal static object CallByName(object target, string name, object value, bool coroutine)
 		{
 			MethodInfo[] ms = Find(target.GetType(), name);
-			if (ms.Length == 0) {
-				if (coroutine)
-					return null;
+			if (ms.Length == 0)
 				return null;
-			}
 			MethodInfo m = Pick(ms, value);
 			ParameterInfo[] ps = m.GetParameters();
 			if (ps.Length == 1 && value != null && !ps[0].ParameterType.IsInstanceOfType(value)) {

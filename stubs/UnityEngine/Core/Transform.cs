@@ -82,8 +82,6 @@ namespace UnityEngine
 		public Vector3 InverseTransformPoint(Vector3 position) { return worldToLocalMatrix.MultiplyPoint3x4(position); }
 		public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
 
-		// --- movement ---
-
 		// --- hierarchy ---
 
 		public Transform parent {

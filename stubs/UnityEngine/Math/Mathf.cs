@@ -55,7 +55,5 @@ namespace UnityEngine
 		{
 			return Abs(b - a) < Max(0.000001f * Max(Abs(a), Abs(b)), Epsilon * 8f);
 		}
-
-		// Unity's critically damped spring; deltaTime given by the caller
 	}
 }
