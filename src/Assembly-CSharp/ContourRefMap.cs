@@ -70,8 +70,6 @@ public class ContourRefMap : Pixmap<int>
       for (int i = 0; i < s; ++i)
          pixels[i] = bin_stream.ReadInt32();
 
-      var m = new ContourRefMap{w = w, h = h, pixels = pixels};
-
-      return m;
+      return new ContourRefMap{w = w, h = h, pixels = pixels};
    }
 }

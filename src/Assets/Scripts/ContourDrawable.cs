@@ -13,7 +13,7 @@ using Beldero.Utils;
 public class ContourDrawable : MonoBehaviour
 {
     public const int RenderQueue_DrawingZone = ( 1000 + 4000 );
-    public const int RenderQueue_Painter = ( 1000 + 4000 ) + 1; // @see RenderQueue_DrawingZone
+    public const int RenderQueue_Painter = RenderQueue_DrawingZone + 1;
     
 	const string SavePath_Temporary = "TemporaryTextures";
     const string SavePath_Final = "SavedTextures";
@@ -142,7 +142,7 @@ public class ContourDrawable : MonoBehaviour
     /// <summary>
     /// Time of the last mouse press
     /// </summary>
-    public float TimeSinceMousePress { get; set; }
+    public float LastMousePressTime { get; set; }
     
     public bool ReproductionMode {
         get { return AutoDraw || deriv_info.ReproductionMode; }
@@ -564,7 +564,7 @@ public class ContourDrawable : MonoBehaviour
             
                 // Применение изменений к контуру
                 if (isOpaque == 1) {
-                    SetShaderKeepQueue(mat, PaintingShader1);
+                    SetShaderKeepQueue(mat, FillingShader);
                 }
                 else {
                     SetShaderKeepQueue(mat, PaintingShader);
@@ -759,7 +759,7 @@ public class ContourDrawable : MonoBehaviour
                 Completeness = Mathf.Max(completeness1, completeness2);
                 
                 if (Completeness > s.SufficientCompleteness) {
-                    if (Time.time > TimeSinceMousePress + s.DelayBeforeAccept) {
+                    if (Time.time > LastMousePressTime + s.DelayBeforeAccept) {
                         IsComplete = true;
                     }
                 }
@@ -835,7 +835,7 @@ public class ContourDrawable : MonoBehaviour
         }
         
         if (paint_mode != 0) {
-            TimeSinceMousePress = Time.time;
+            LastMousePressTime = Time.time;
         }
 
         if (!deriv_info.ReproductionMode) {
@@ -938,7 +938,7 @@ public class ContourDrawable : MonoBehaviour
 
         float diameter = scale * 2;
 
-        Color32 color = painter.EraserMode ? (Color32) (Color) Color.white : s.MarkerColor;
+        Color32 color = painter.EraserMode ? (Color32) Color.white : s.MarkerColor;
         
         CanvasBrushPreset bp = s.ActiveBrushPreset(painter.EraserMode);
         CanvasBrushPreset.DrawableBrushCollection collection = bp.GetBrushCollection(this);
@@ -1067,7 +1067,7 @@ public class ContourDrawable : MonoBehaviour
 
     
     #region Lazy properties
-    Shader PaintingShader1;
+    Shader FillingShader;
     Shader PaintingShader;
 
     Material _PaintingMaterial;
@@ -1095,7 +1095,7 @@ public class ContourDrawable : MonoBehaviour
                     }
                     
                     PaintingShader = _PaintingMaterial.shader;
-                    PaintingShader1 = Shader.Find("Custom/FillingShader");
+                    FillingShader = Shader.Find("Custom/FillingShader");
                 }
             }
             return _PaintingMaterial;
@@ -1111,7 +1111,7 @@ public class ContourDrawable : MonoBehaviour
                 }
                 else {
                     Vector2i tex_size = PaintingTextureSize;
-                    _PaintingPixmap = new Pixmap<Color32>(tex_size.x, tex_size.y, ((Color) Color.white).SetA(0f));
+                    _PaintingPixmap = new Pixmap<Color32>(tex_size.x, tex_size.y, Color.white.SetA(0f));
                 }
 
                 UpdatePaintingTexture();
@@ -1422,7 +1422,7 @@ public class ContourDrawable : MonoBehaviour
         int ppos_i = (int) (ppos * 255);
         int rpos_i = (int) (rpos * 255);
         int gpos_i = (int) (gpos * 255);
-        int reverse_dx = (int) Mathf.RoundToInt(mask_dx);
+        int reverse_dx = Mathf.RoundToInt(mask_dx);
         int reverse_dx2 = Mathf.Max(reverse_dx, 1); // Mul capacity requirement
         int mpos_i2 = mpos_i + 255 / reverse_dx2 - 1; // Check overflow
         int ppos_i2 = ppos_i + 255 / reverse_dx2 - 1; // Check overflow
@@ -1591,7 +1591,7 @@ public class ContourDrawable : MonoBehaviour
         AllowedTiles = null;
         NonemptyTiles = null;
         PaintingShader = null;
-        PaintingShader1 = null;
+        FillingShader = null;
 
         _PaintingMaterial = _PaintingMaterial.Dispose();
 
@@ -1633,7 +1633,7 @@ public class ContourDrawable : MonoBehaviour
         AllowedTiles = null;
         NonemptyTiles = null;
         PaintingShader = null;
-        PaintingShader1 = null;
+        FillingShader = null;
         
         if (_painter != null) _painter.Dispose();
         _painter = null;
@@ -1670,7 +1670,7 @@ public class ContourDrawable : MonoBehaviour
         CameraSizeInitialized = false;
         IgnoreContourRadius = false;
         startedOnWidget = false;
-        TimeSinceMousePress = 0;
+        LastMousePressTime = 0;
         
         if (_DrawingEnabled) {
             GetComponent<Renderer>().enabled = true;
@@ -2177,8 +2177,8 @@ public class ContourDrawable : MonoBehaviour
         long sumRA = 0, sumGA = 0, sumBA = 0, sumA = 0;
         int ref_w = state.ref_w;
         int ref_h = state.ref_h;
-        var corners = state.ref_pixels;
-        var ref_accounted = new bool[corners.Length];
+        var ref_pixels = state.ref_pixels;
+        var ref_accounted = new bool[ref_pixels.Length];
         int ref_count = 0;
         
         var addRef = new Action<int>(rc_id => {
@@ -2243,31 +2243,31 @@ public class ContourDrawable : MonoBehaviour
                     if(src.a >= 128) {
                         int u = (x * ref_w / w);
                         int v = (y * ref_h / h);
-                        int deriv_value = corners[u + v * ref_w];
-                        int rc_id = deriv_value & 0xFFFFFF;
+                        int deriv_value = ref_pixels[u + v * ref_w];
+                        int rc_id = deriv_value & ContourRefMap.BIT_ID_MASK;
                         addRef.Invoke(rc_id);
-                        if ((deriv_value & unchecked((int) 0x80000000)) != 0) {
+                        if ((deriv_value & ContourRefMap.BIT_NB0) != 0) {
                             addRef.Invoke(rc_id - 1);
                         }
-                        if ((deriv_value & 0x40000000) != 0) {
+                        if ((deriv_value & ContourRefMap.BIT_NB1) != 0) {
                             addRef.Invoke(rc_id + 1);
                         }
-                        if ((deriv_value & 0x20000000) != 0) {
+                        if ((deriv_value & ContourRefMap.BIT_NB2) != 0) {
                             addRef.Invoke(rc_id - ref_w);
                         }
-                        if ((deriv_value & 0x10000000) != 0) {
+                        if ((deriv_value & ContourRefMap.BIT_NB3) != 0) {
                             addRef.Invoke(rc_id + ref_w);
                         }
-                        if ((deriv_value & 0x08000000) != 0) {
+                        if ((deriv_value & ContourRefMap.BIT_NB4) != 0) {
                             addRef.Invoke(rc_id - 1 - ref_w);
                         }
-                        if ((deriv_value & 0x04000000) != 0) {
+                        if ((deriv_value & ContourRefMap.BIT_NB5) != 0) {
                             addRef.Invoke(rc_id - 1 + ref_w);
                         }
-                        if ((deriv_value & 0x02000000) != 0) {
+                        if ((deriv_value & ContourRefMap.BIT_NB6) != 0) {
                             addRef.Invoke(rc_id + 1 - ref_w);
                         }
-                        if ((deriv_value & 0x01000000) != 0) {
+                        if ((deriv_value & ContourRefMap.BIT_NB7) != 0) {
                             addRef.Invoke(rc_id + 1 + ref_w);
                         }
                     }

@@ -81,7 +81,7 @@ public class DrawableHintAnimator : MonoBehaviourSingleton<DrawableHintAnimator>
 
         // Ends after one pass, when the drawing ends or the user starts to paint
         float t = Duration > 0 ? (Time.time - start_time) / Duration : 1f;
-        if (t >= 1f || !drawable.DrawingEnabled || drawable.TimeSinceMousePress > start_time) {
+        if (t >= 1f || !drawable.DrawingEnabled || drawable.LastMousePressTime > start_time) {
             drawable = null;
             SetVisible(false);
             return;

@@ -8,7 +8,7 @@ using Debug = UnityEngine.Debug;
 public class PaintingPerformanceTest : MonoBehaviour {
 
 
-    private const int RenderQueue_DrawingZone = 5000;
+    private const int RenderQueue_DrawingZone = ContourDrawable.RenderQueue_DrawingZone;
     private const int RenderQueue_Painter = RenderQueue_DrawingZone + 1;
 
     public int PaintingRepeats = 5;
@@ -88,7 +88,7 @@ public class PaintingPerformanceTest : MonoBehaviour {
             size = Vector2.Scale(size, 
                                  new Vector2(Screen.width, Screen.height));
         }
-        int _size = (int)size.x * (int)size.y;
+        int pixels_count = (int)size.x * (int)size.y;
 
         Color32[] dcolors = new Color32[BakingDerivSize * BakingDerivSize];
         for(int i = 0; i < dcolors.Length; ++i) {
@@ -110,7 +110,7 @@ public class PaintingPerformanceTest : MonoBehaviour {
         
         Debug.Log("Baking total: " + total_time);
 
-        ContourAnalyzisSettings.MaxBakingPixels = _size / mss * BakingMaxTime;
+        ContourAnalyzisSettings.MaxBakingPixels = pixels_count / mss * BakingMaxTime;
 
         UnityEngine.Object.Destroy(dtex);
     }

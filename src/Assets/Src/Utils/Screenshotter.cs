@@ -53,7 +53,7 @@ public class Screenshotter : MonoBehaviour
 
   private void OnPostRender()
   {
-    if(grab & ScreenshotEncodingState == 0) {
+    if(grab & ScreenshotEncodingState == EncodingState.inactive) {
       grab = false;
       ScreenshotEncode();
       Audio.PlaySound(flash_sound);
@@ -127,13 +127,13 @@ public class Screenshotter : MonoBehaviour
     get
     {
       if(Time.time > HardResetTime) saver = null;
-      return saver != null ? 1 : 0;
+      return saver != null ? EncodingState.encoding : EncodingState.inactive;
     }
   }
 
   private void ScreenshotEncode()
   {
-    if(ScreenshotEncodingState > 0) return;
+    if(ScreenshotEncodingState != EncodingState.inactive) return;
     HardResetTime = Time.time + HardResetPeriod;
     saver = new ThreadedImageSaver(path, ensure_dirs);
 
