@@ -752,8 +752,7 @@ public class AppSettings : BaseScriptableObject<FullSerializerSerializer> {
 							{MageAppType.Freemium,false}
 					};
 
-				bool newValue = value;
-				_usePatchOBB.SafeSet (_activeAppType, newValue);
+				_usePatchOBB.SafeSet (_activeAppType, value);
 			}
 		}
 		#endregion
@@ -862,8 +861,7 @@ public class AppSettings : BaseScriptableObject<FullSerializerSerializer> {
 
 				_bundleVersions.SafeSet (_activeAppType, value);
 
-				string newVer_str = value;
-				System.Version newVer = GetVersion (newVer_str);
+				System.Version newVer = GetVersion (value);
 			}
 		}
 
@@ -978,9 +976,7 @@ public class AppSettings : BaseScriptableObject<FullSerializerSerializer> {
 		}
 
 		public string GetAppsDevUri () {
-			string retVal = string.Empty;
-			retVal = "http://kids.example/";
-			return retVal;
+			return "http://kids.example/";
 		}
 
 		[ShowInInspector]

@@ -153,8 +153,7 @@ public class AppState : GlobalSingletonBehaviour<AppState> {
 		Application.targetFrameRate = 60;
 		loadingSceneIndex = _appSettings.Scene.MainIndex; // default
 		
-		int test = PlayerPrefs.GetInt ("UA_ScreenDeviceInfo", 0);
-		if (test == 0) {
+		if (PlayerPrefs.GetInt ("UA_ScreenDeviceInfo", 0) == 0) {
 			PlayerPrefs.SetInt ("UA_ScreenDeviceInfo", 1);
 			PlayerPrefs.Save ();
 		}

@@ -14,8 +14,7 @@ public class CPUIViewClose : ButtonWidget
 	
 	protected override bool DoBreakTouch()
 	{
-		bool condition = !widgetSettings.canExecute;
-		if(condition) return true;
+		if(!widgetSettings.canExecute) return true;
 		return AppState.Instance.lockWidgets && !ignoreLockWidget;
 	}
 	protected override void DoTouch() 

@@ -71,8 +71,7 @@ public class CPUIViewManager : BaseBehavior
 		get
 		{
 			if(_lockTap) return true;
-			bool condition2 = CPStateController.Instance.IsClosingUIView;
-			if(condition2) return true;
+			if(CPStateController.Instance.IsClosingUIView) return true;
 			return ButtonWidget.countTouchInProcess > 0;
 		}
 	}	
