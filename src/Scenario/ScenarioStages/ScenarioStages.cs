@@ -1404,12 +1404,12 @@ public static class ScenarioStages
         {
             bool enable_all = ArgsContain(args, "all", 0);
             bool solid = FindIntArg(args, "NB", 1) != 0;
-            bool c = FindIntArg(args, "B", 1) != 0;
+            bool children = FindIntArg(args, "B", 1) != 0;
             bool show = cmd_name == "show";
 
             foreach (GameObject obj in GatherObjects<GameObject>())
             {
-                ObjectUtils.EnableAllComponents(obj, show, enable_all, solid, c);
+                ObjectUtils.EnableAllComponents(obj, show, enable_all, solid, children);
             }
 
             is_finished = true;
@@ -3170,9 +3170,9 @@ public static class ScenarioStages
         {
             get
             {
-                foreach (DrawEntry drawable in draw_sequence)
+                foreach (DrawEntry entry in draw_sequence)
                 {
-                    if (drawable.is_transitionary_state)
+                    if (entry.is_transitionary_state)
                     {
                         return true;
                     }
@@ -3483,9 +3483,9 @@ public static class ScenarioStages
             float t = Time.time - time_since_index_change;
             t = Mathf.Clamp01(t / analyzis_settings.CameraRelaxationTime);
 
-            Vector4 ih = splin[t];
-            float hermite_inverted = ih.x + ih.y - ih.w;
-            float hermite = ih.z + 2 * ih.w;
+            Vector4 weights = splin[t];
+            float hermite_inverted = weights.x + weights.y - weights.w;
+            float hermite = weights.z + 2 * weights.w;
             cam_pos = starting_pos * hermite_inverted + target_pos * hermite;
             cam_size = starting_size * hermite_inverted + target_size * hermite;
 

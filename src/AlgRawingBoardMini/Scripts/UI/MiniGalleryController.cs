@@ -127,7 +127,7 @@ public class MiniGalleryController : FullInspector.BaseBehavior
         float shortPushRange = (0.45f) * _itemWFull;
         float delayTime = 1.1f;
         float swipeStartTime = Time.time;
-        float velocity = TouchKit.instance.pixelsToUnityUnitsMultiplier.x;
+        float pixelsToUnits = TouchKit.instance.pixelsToUnityUnitsMultiplier.x;
         float pixelIsPerCm = TouchKit.instance.ScreenPixelsPerCm;
         float swipeVelocity = 0.0f;
         float _shortPushRangeCm = shortPushRange / pixelIsPerCm;
@@ -155,7 +155,7 @@ public class MiniGalleryController : FullInspector.BaseBehavior
             }
             if (r.state == TKGestureRecognizerState.Recognized)
             {
-                swipeVelocity = velocity * r.swipeVelocity * pixelIsPerCm;
+                swipeVelocity = pixelsToUnits * r.swipeVelocity * pixelIsPerCm;
                 swipeStartTime = Time.time;
 
 
@@ -186,7 +186,7 @@ public class MiniGalleryController : FullInspector.BaseBehavior
                 prevItem = _activeItem;
             }
             _v_cached = transform.localPosition;
-            _v_cached.x += velocity * r.deltaTranslation.x;
+            _v_cached.x += pixelsToUnits * r.deltaTranslation.x;
             UpdateScrollBox(_v_cached);
         };
         _panRecognizer.gestureCompleteEvent += (r) =>
@@ -411,9 +411,9 @@ public class MiniGalleryController : FullInspector.BaseBehavior
                 activeItem = itm;
             }
             float scale = 1f;
-            if (Mathf.Abs(v) < _x1)
+            if (Mathf.Abs(v) < _itemWidth)
             {
-                scale += activeItemGrowth * Mathf.Sin((_x1 - Mathf.Abs(v)) / _x1 * PI05);
+                scale += activeItemGrowth * Mathf.Sin((_itemWidth - Mathf.Abs(v)) / _itemWidth * PI05);
             }
             itm.transform.localScale = new Vector3(scale, scale, 1f);
         }
@@ -421,7 +421,7 @@ public class MiniGalleryController : FullInspector.BaseBehavior
     }
 
     private bool __recalcRange = true;
-    private float _x1;
+    private float _itemWidth;
     private Vector3 __touchLocation = Vector3.zero;
     private IEnumerator AsyncRunActiveScenario()
     {
@@ -864,8 +864,8 @@ public class MiniGalleryController : FullInspector.BaseBehavior
 
         _itemDistance = ItemDistanceByAspect[_aspect];
         Bounds _bounds = sourceBoxes[0].GetComponent<Renderer>().bounds;
-        _x1 = _bounds.size.x;
-        _itemWFull = _x1 + _itemDistance;
+        _itemWidth = _bounds.size.x;
+        _itemWFull = _itemWidth + _itemDistance;
         _galerryH = _bounds.size.y + 64f;
         _galleryBounds = new Bounds(_bounds.center, new Vector3(3f * _itemWFull, _galerryH, 0f));
 

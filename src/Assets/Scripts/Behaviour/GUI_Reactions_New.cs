@@ -272,12 +272,12 @@ public class GUI_Reactions_New : MonoBehaviourSingleton<GUI_Reactions_New>
             random_emitter.emit = random_color_swirl.IsReacting;
         }
 
-        bool is_allowed = ScenarioStages.Stage_Draw.IsTransitionaryState;
+        bool is_transitionary = ScenarioStages.Stage_Draw.IsTransitionaryState;
         bool is_prev_possible = ScenarioStages.Stage_Draw.PrevIsPossible;
         bool is_next_possible = ScenarioStages.Stage_Draw.NextIsPossible;
 
-        is_prev_possible &= !is_allowed;
-        is_next_possible &= !is_allowed;
+        is_prev_possible &= !is_transitionary;
+        is_next_possible &= !is_transitionary;
         SetArrowState(ArrowPrev, ArrowPrevOff, is_prev_possible);
         SetArrowState(ArrowNext, ArrowNextOff, is_next_possible);
         if (WobblePrev != null) WobblePrev.Locked = !is_prev_possible;

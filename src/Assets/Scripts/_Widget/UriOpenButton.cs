@@ -16,9 +16,8 @@ public class BaseOpenUrlButton : ButtonWidget
 
     protected override bool DoBreakTouch()
     {
-        bool isBrk = (!ignoreLockWidget && GlobalSingletonBehaviour<AppState>.instance.lockWidgets)
+        return (!ignoreLockWidget && GlobalSingletonBehaviour<AppState>.instance.lockWidgets)
             || !widgetSettings.canExecute;
-        return isBrk;
     }
 
     protected override void DoTouch()
@@ -74,8 +73,7 @@ public class UriOpenButton : BaseOpenUrlButton
 
     public override string GetUri()
     {
-        string uri = this.uri.SafeGet(Application.platform, defaultUri);
-        return uri;
+        return uri.SafeGet(Application.platform, defaultUri);
     }
 
 }

@@ -118,10 +118,10 @@ public static class MagicKernelLite
 	}
 
 	public static Beldero.Utils.Pixmap<T> ResampleConservative<T>( Beldero.Utils.Pixmap<T> pm, Accumulator<T,float> acc, float xf, float yf, ref Beldero.Utils.Pixmap<T> pm1, ref Beldero.Utils.Pixmap<T> pm2 ){
-		int wi = pm.h;
+		int hi = pm.h;
 		int wo = (int)Math.Round( xf * pm.w );
 		int ho = (int)Math.Round( yf * pm.h );
-		int lena = wo * wi;
+		int lena = wo * hi;
 		int lenb = wo * ho;
 		int l1 = pm1 != null ? pm1.pixels.Length : 0;
 		int l2 = pm2 != null ? pm2.pixels.Length : 0;
@@ -130,7 +130,7 @@ public static class MagicKernelLite
 		if( xf != 1 ){
 			a = ConservativeChoice( lena, ref pm1, ref l1, ref pm2, ref l2 );
 			a.w = wo;
-			a.h = wi;
+			a.h = hi;
 			var src = pm;
 			var dest = a;
 			int srcXMax = src.w - 1;
@@ -278,10 +278,10 @@ public static class MagicKernelLite
 	}
 
 	public static Beldero.Utils.Pixmap<T> ResampleConservative<T>( Beldero.Utils.Pixmap<T> pm, Accumulator<T,double> acc, double xf, double yf, ref Beldero.Utils.Pixmap<T> pm1, ref Beldero.Utils.Pixmap<T> pm2 ){
-		int wi = pm.h;
+		int hi = pm.h;
 		int wo = (int)Math.Round( xf * pm.w );
 		int ho = (int)Math.Round( yf * pm.h );
-		int lena = wo * wi;
+		int lena = wo * hi;
 		int lenb = wo * ho;
 		int l1 = pm1 != null ? pm1.pixels.Length : 0;
 		int l2 = pm2 != null ? pm2.pixels.Length : 0;
@@ -290,7 +290,7 @@ public static class MagicKernelLite
 		if( xf != 1 ){
 			a = ConservativeChoice( lena, ref pm1, ref l1, ref pm2, ref l2 );
 			a.w = wo;
-			a.h = wi;
+			a.h = hi;
 			var src = pm;
 			var dest = a;
 			int srcXMax = src.w - 1;
@@ -358,10 +358,10 @@ public static class MagicKernelLite
 	}
 
 	public static Beldero.Utils.Pixmap<UnityEngine.Color32> ResampleConservative( Beldero.Utils.Pixmap<UnityEngine.Color32> pm, float xf, float yf, ref Beldero.Utils.Pixmap<UnityEngine.Color32> pm1, ref Beldero.Utils.Pixmap<UnityEngine.Color32> pm2 ){
-		int wi = pm.h;
+		int hi = pm.h;
 		int wo = (int)Math.Round( xf * pm.w );
 		int ho = (int)Math.Round( yf * pm.h );
-		int lena = wo * wi;
+		int lena = wo * hi;
 		int lenb = wo * ho;
 		int l1 = pm1 != null ? pm1.pixels.Length : 0;
 		int l2 = pm2 != null ? pm2.pixels.Length : 0;
@@ -369,7 +369,7 @@ public static class MagicKernelLite
 		if( xf != 1 ){
 			a = ConservativeChoice( lena, ref pm1, ref l1, ref pm2, ref l2 );
 			a.w = wo;
-			a.h = wi;
+			a.h = hi;
 			var src = pm;
 			var dest = a;
 			int srcXMax = src.w - 1;

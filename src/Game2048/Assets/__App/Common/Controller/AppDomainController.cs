@@ -52,7 +52,7 @@ public class AppDomainController : GlobalSingletonBehaviour<AppDomainController>
 		AppSettings.AppDomainSettings dSettings = _appDomains[appKey];
 		var links = dSettings.appLinks;
 
-		string appId, freemiumAppId, appLocalUri;
+		string appId, fullAppId, appLocalUri;
 
 		//если freemium
 		if (links.ContainsKey(MageAppType.Freemium))
@@ -90,7 +90,7 @@ public class AppDomainController : GlobalSingletonBehaviour<AppDomainController>
 				//если установленного full не обнаружено и есть lite
 				if (links.ContainsKey(MageAppType.Lite))
 				{
-					freemiumAppId = appId;
+					fullAppId = appId;
 					appId = links[MageAppType.Lite].appId;
 					appLocalUri = MgCommonUtils.GetAppLocalUri(appId);
 					if (SysUtilsProxy.AppIsInstalled(appLocalUri))
@@ -104,7 +104,7 @@ public class AppDomainController : GlobalSingletonBehaviour<AppDomainController>
 						//для Full брэнда открываем в магазине ссылку на full
 						if (AppSettings.instance.appInfo.activeAppType == MageAppType.Full)
 						{
-							MgCommonUtils.GetAppInStore(freemiumAppId);
+							MgCommonUtils.GetAppInStore(fullAppId);
 						}
 						else
 						{

@@ -44,7 +44,7 @@ public class TouchEffect : MonoBehaviour {
 	{
 		if(Input.touchCount > 0) 
 		{
-			if ((bool) _touchGO )
+			if (_touchGO)
 			{
 				Vector3 point = gameObject.GetComponent<Camera>().ScreenToWorldPoint(Input.mousePosition);
 				point = new Vector3(point.x, point.y, 5);
