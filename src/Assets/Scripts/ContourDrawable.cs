@@ -1731,16 +1731,16 @@ public class ContourDrawable : MonoBehaviour
 
     
     string UserPaintingSavePath(string superdir) {
-        string bff;
+        string rel_path;
         if (HasTemplate) {
-            bff = deriv_info.SrcPath;
+            rel_path = deriv_info.SrcPath;
         }
         else {
-            bff = (SaveTilesGlobal ? "GlobalTiles/" : deriv_info.SrcPath + "_") + name;
+            rel_path = (SaveTilesGlobal ? "GlobalTiles/" : deriv_info.SrcPath + "_") + name;
         }
         
-        bff = superdir + "/" + bff;
-        return Application.persistentDataPath + "/" +  bff + ".painting";
+        rel_path = superdir + "/" + rel_path;
+        return Application.persistentDataPath + "/" +  rel_path + ".painting";
     }
     
     /// <summary>
@@ -1831,7 +1831,7 @@ public class ContourDrawable : MonoBehaviour
                     
                     int w = stream.ReadInt16();
                     int h = stream.ReadInt16();
-                    int pm4 = stream.ReadInt32();
+                    int type = stream.ReadInt32();
                     byte[] pm_bytes = stream.ReadBytes(w*h*4);
                     
                     painter.TileAction(tile_x, tile_y, delegate (CanvasPainter.TextureTile tile) {

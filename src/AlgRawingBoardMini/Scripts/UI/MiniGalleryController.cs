@@ -636,14 +636,14 @@ public class MiniGalleryController : FullInspector.BaseBehavior
         UpdateScrollBox(transform.localPosition);
 
         Vector3 newPosition = transform.localPosition;
-        GameObject[] _items = GameObject.FindGameObjectsWithTag("" + p_packIndex);
-        if (_items != null && _items.Length > 0)
+        GameObject[] packItems = GameObject.FindGameObjectsWithTag("" + p_packIndex);
+        if (packItems != null && packItems.Length > 0)
         {
-            for (int i = 0; i < _items.Length; i++)
+            for (int i = 0; i < packItems.Length; i++)
             {
-                if (_items[i].transform.parent == transform)
+                if (packItems[i].transform.parent == transform)
                 {
-                    newPosition.x = -_items[i].transform.localPosition.x - p_itemIndex * _itemWFull;
+                    newPosition.x = -packItems[i].transform.localPosition.x - p_itemIndex * _itemWFull;
                     break;
                 }
             }

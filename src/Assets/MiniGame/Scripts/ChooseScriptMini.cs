@@ -19,8 +19,7 @@ public class ChooseScriptMini : MonoBehaviour {
 	{
 		if(!ScenarioPlayer.global_vars.ContainsKey(NameVar)) { return 0;}
 		
-		int VarValue = System.Convert.ToInt32(ScenarioPlayer.global_vars[NameVar]);
-		return VarValue;
+		return System.Convert.ToInt32(ScenarioPlayer.global_vars[NameVar]);
 	}
 	
 	void SetValue(string NameVar, int VarValue)

@@ -582,15 +582,15 @@ public class GUI_Reactions_New : MonoBehaviourSingleton<GUI_Reactions_New>
         ContourAnalyzisSettings cas = MonoBehaviourSingleton<ContourAnalyzisSettings>.Instance;
         if (cas == null) return;
 
-        string wum_wtype = SplitStr(ref name, ":");
-        string wum_wvalue = SplitStr(ref wum_wtype, "=");
+        string wtype = SplitStr(ref name, ":");
+        string wvalue = SplitStr(ref wtype, "=");
 
-        if (wum_wvalue == "random")
+        if (wvalue == "random")
         {
             eraser_select_counter = 0;
             cas.MarkerIsEraser = false;
         }
-        else if (wum_wvalue == "eraser")
+        else if (wvalue == "eraser")
         {
             eraser_select_counter++;
 
@@ -603,7 +603,7 @@ public class GUI_Reactions_New : MonoBehaviourSingleton<GUI_Reactions_New>
         else
         {
             eraser_select_counter = 0;
-            string[] rgba = wum_wvalue.Split(',');
+            string[] rgba = wvalue.Split(',');
             int r = int.Parse(rgba[0]);
             int g = int.Parse(rgba[1]);
             int b = int.Parse(rgba[2]);

@@ -97,11 +97,11 @@ public static class BelderoUberShader
 	{
 		if (!material) return;
 
-		var minfo = material.shader ? material.shader.name : string.Empty;
+		var shaderName = material.shader ? material.shader.name : string.Empty;
 		Set(material, name,
 			material.HasProperty("_MainTex_Alpha"),
 			material.HasProperty("_Color"),
-			minfo.Contains("Particle"));
+			shaderName.Contains("Particle"));
 	}
 
 	public static void Set(Material material, string name, bool alpha, bool color, bool vertex)
