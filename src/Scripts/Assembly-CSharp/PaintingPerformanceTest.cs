@@ -8,9 +8,6 @@ using Debug = UnityEngine.Debug;
 public class PaintingPerformanceTest : MonoBehaviour {
 
 
-    private const int RenderQueue_DrawingZone = ContourDrawable.RenderQueue_DrawingZone;
-    private const int RenderQueue_Painter = RenderQueue_DrawingZone + 1;
-
     public int PaintingRepeats = 5;
     public int PaintingBrushID = 0;
     public float PaintingTargetTime = 0.02f;
@@ -185,7 +182,7 @@ public class PaintingPerformanceTest : MonoBehaviour {
         painter.TileSize = cas.TileSize;
         painter.Parent = transform;
         painter.CanvasMaterial = CanvasPainter.DefaultCanvasMaterial().MarkGC();
-        painter.CanvasMaterial.renderQueue = RenderQueue_Painter;
+        painter.CanvasMaterial.renderQueue = ContourDrawable.RenderQueue_Painter;
         dbc.Update(size, Color.black);
 
         stopwatch.Reset();
